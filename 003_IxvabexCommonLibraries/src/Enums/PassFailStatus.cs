@@ -1,0 +1,15 @@
+namespace Ixvabex.Common.Libraries.Enums
+{
+    /// <summary>
+    /// Stored as ProfileTestResult.PassFailStatusId. Skipped results are scored with penalty
+    /// values.
+    /// </summary>
+    public enum PassFailStatus
+    {
+        InconsistentBaseline = 1,
+        Passed = 2,
+        Failed_TooLow = 3,
+        Failed_TooHigh = 4,
+        Skipped = 5
+    }
+}

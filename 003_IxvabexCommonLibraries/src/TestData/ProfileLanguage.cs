@@ -1,0 +1,21 @@
+namespace Ixvabex.Common.Libraries.TestData
+{
+    /// <summary>
+    /// Other is 0, so an uninitialised language reads as Other, not English.
+    /// </summary>
+    public enum ProfileLanguage
+    {
+        Other = 0,
+        English = 1,
+        Spanish = 2,
+        Chinese = 3,
+        Tagalog = 4,
+        Vietnamese = 5,
+        Arabic = 6,
+        French = 7,
+        Korean = 8,
+        Russian = 9,
+        Haitian = 10,
+        German = 11
+    }
+}

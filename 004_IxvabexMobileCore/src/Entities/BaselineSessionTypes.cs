@@ -1,0 +1,23 @@
+namespace Ixvabex.Mobile.Core.Entities
+{
+    /// <summary>
+    /// Values are compared against Organization.WorkforceLevel, so renumbering changes
+    /// HasWorkforceAssessment.
+    /// </summary>
+    public enum BaselineSessionTypes
+    {
+        OldMassBaselineSession = 1,
+        OldSymptomSession = 2,
+        ExistingProfileSingleTest = 3,
+        OldSymptomSessionNewProfile = 4,
+        NewProfileSingleTest = 5,
+        Covid19SurveySession = 6,
+        ReadyCheck3TestSession = 7,
+        GroupSession = 8,
+        ExistingProfileSession = 9,
+        FakeCodeAssessment = 10,
+        NewProfileSession = 11,
+        GroupSingleTest = 12,
+        FakeCodeScreening = 13
+    }
+}

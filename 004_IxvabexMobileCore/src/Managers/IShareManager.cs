@@ -1,0 +1,10 @@
+namespace Ixvabex.Mobile.Core.Managers
+{
+    /// <summary>
+    /// Shares a file by path, with its MIME type.
+    /// </summary>
+    public interface IShareManager
+    {
+        void ShareFile(string filePath, string mimeType);
+    }
+}

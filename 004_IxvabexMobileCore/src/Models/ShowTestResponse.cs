@@ -1,0 +1,7 @@
+namespace Ixvabex.Mobile.Core.Models
+{
+    public class ShowTestResponse
+    {
+        public bool IsProceedingToTest { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ixvabex.Mobile.Core.ViewModels
+{
+    /// <summary>
+    /// Navigation parameter; a null SelectedProfileId means no profile is chosen.
+    /// </summary>
+    public class BaselineCodeParameters
+    {
+        public int? SelectedProfileId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using MvvmCross.ViewModels;
+using Ixvabex.Mobile.Core.ViewModels.Base;
+
+namespace Ixvabex.Mobile.Core.ViewModels
+{
+    public class PreviousTestsModalViewModel : BaseViewModel
+    {
+    }
+}

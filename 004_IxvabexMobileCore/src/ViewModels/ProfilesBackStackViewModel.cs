@@ -1,0 +1,8 @@
+using Ixvabex.Mobile.Core.ViewModels.Base;
+
+namespace Ixvabex.Mobile.Core.ViewModels
+{
+    public class ProfilesBackStackViewModel : BaseViewModel
+    {
+    }
+}

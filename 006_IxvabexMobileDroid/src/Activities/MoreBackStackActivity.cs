@@ -1,0 +1,19 @@
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using MvvmCross.Platforms.Android.Views;
+using Ixvabex.Mobile.Core.ViewModels;
+using Ixvabex.Mobile.Droid.Activities.Base;
+
+namespace Ixvabex.Mobile.Droid.Activities
+{
+    /// <summary>
+    /// Handles orientation and screen size changes itself; all stack behaviour comes from the base
+    /// class.
+    /// </summary>
+    [Activity(Theme = "@style/AppTheme", LaunchMode = LaunchMode.SingleTask, Exported = false, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
+    public class MoreBackStackActivity : BaseMvvmBackStackActivity<MoreBackStackViewModel>
+    {
+       
+    }
+}

@@ -1,0 +1,13 @@
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+
+using Ixvabex.Mobile.Core.ViewModels;
+using Ixvabex.Mobile.Core.ViewModels.TestOrderScreens;
+
+namespace Ixvabex.Mobile.Droid.Fragments
+{
+    [MvxFragmentPresentation(typeof(TestBackStackViewModel), "fragmentContainer", true)]
+    public class CobaltHeadRotationTestFragment : TestFragment<CobaltHeadRotationTestViewModel>
+    {
+
+    }
+}
