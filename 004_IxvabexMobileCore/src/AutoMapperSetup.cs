@@ -1,6 +1,7 @@
 using AutoMapper;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Models;
+using Profile = Ixvabex.Mobile.Core.Entities.Profile;
 
 namespace Ixvabex.Mobile.Core
 {

@@ -5,14 +5,14 @@ using Ixvabex.Mobile.Core.Services;
 
 namespace Ixvabex.Mobile.Core
 {
-    public class DebugHelper
+    public static class DebugHelper
     {
         /// <summary>
         /// Sends the exception to the crash service only outside production unless trackInProd is
         /// set; any failure here, including resolving the environment, is swallowed so reporting
-        /// never throws.
+        /// never throws. showDebuggerException is taken from callers and changes nothing.
         /// </summary>
-        public static void DebugException(Exception e, bool trackInProd = false)
+        public static void DebugException(this Exception e, bool trackInProd = false, bool showDebuggerException = false)
         {
             try
             {
@@ -27,8 +27,6 @@ namespace Ixvabex.Mobile.Core
 
             }
         }
-
-        public DebugHelper() { }
 
     }
 }

@@ -19,6 +19,8 @@ namespace Ixvabex.Mobile.Core.Sports
         {
             #region Initialize
 
+            RealmModuleInitializer.Initialize();
+
             // The factory runs each time a JsonConvert call takes its defaults, so every caller
             // gets a fresh settings object with camelCase names, ISO dates and UTC time zones.
             JsonConvert.DefaultSettings = () =>

@@ -68,5 +68,11 @@ namespace Ixvabex.Common.Libraries.EntityModels
 
         [JsonProperty("Description")]
         public string Description { get; set; }
+
+        /// <summary>
+        /// Optional ordering of the option within its question.
+        /// </summary>
+        [JsonProperty("Position")]
+        public int? Position { get; set; }
     }
 }

@@ -10,6 +10,9 @@ namespace Ixvabex.Common.Libraries.Enums
         Passed = 2,
         Failed_TooLow = 3,
         Failed_TooHigh = 4,
-        Skipped = 5
+        Skipped = 5,
+        // Names some callers use for the two failing statuses.
+        Failed = Failed_TooLow,
+        Abnormal = Failed_TooHigh
     }
 }

@@ -74,6 +74,10 @@ namespace Ixvabex.Common.Libraries.Enums
         CobaltArmsExtendedNoGreen = 102,
         CobaltArmsExtendedNoGreenFoam = 103,
         ReactionTime2 = 104,
+        GroupInteraction = 105,
+        ImmediateMemory = 106,
+        DelayedMemory = 107,
+        ReactionTime = 108,
 
         mBESS = 1001,
         MotionReaction = 1002,

@@ -128,6 +128,68 @@ namespace Ixvabex.Common.Libraries.Enums
         [Description("Visual Motion Sensitivity 2")]CobaltArmsExtendedNoGreen = 102,
         [Description("Visual Motion Sensitivity 2 (Foam)")]CobaltArmsExtendedNoGreenFoam = 103,
         [Description("Reaction Time 2")]ReactionTime2 = 104,
-        [Description("Impulse Control 2")]ImpulseControl2 = 105
+        [Description("Impulse Control 2")]ImpulseControl2 = 105,
+        /// <summary>
+        /// Other names callers use for the tests above. Each keeps its twin's label, so
+        /// DescriptionAttr gives the same text whichever name ToString picks.
+        /// </summary>
+        Unknown = None,
+        [Description("Reaction Time")]Reaction = SimpleReactionMotion,
+        [Description("Reaction Time")]ReactionTime = SimpleReactionMotion,
+        [Description("Reaction Time 2")]ReactionTimeV2 = ReactionTime2,
+        [Description("Reaction Time 2")]Reaction_New = ReactionTime2,
+        [Description("Impulse Control 2")]ImpulseControlV2 = ImpulseControl2,
+        [Description("Impulse Control 2")]ImpulseControl_New = ImpulseControl2,
+        [Description("Inspection Time (New Algorithm)")]InspectionTime_New = InspectionTimeUpdated,
+        [Description("Memory")]Memory_Old = Memory,
+        [Description("Memory (New Algorithm)")]Memory_New = MemoryUpdated,
+        [Description("Number Counting 15")]NumberCounting = NumberCounting15,
+        [Description("Cued Stroop")]CuedStroopMovement = CuedStroop,
+        /// <summary>
+        /// Tests that callers name but that have no number above; they take the next free numbers.
+        /// </summary>
+        Balance = 106,
+        BalanceBeamV1 = 107,
+        Cobalt4c = 108,
+        CobaltArmsExtendedPoor = 109,
+        Corsi = 110,
+        CraniocervicalFlexionTest = 111,
+        FingerFlex = 112,
+        FiveTimesSitToStand = 113,
+        FourStageBalance = 114,
+        FunctionalHopsV1 = 115,
+        FunctionalSitToStandV1 = 116,
+        FunctionalSquatPreTx = 117,
+        FunctionalSquatPostTx = 118,
+        GroupInteraction = 119,
+        HeelToToeTandem = 120,
+        InspectionTest = 121,
+        InspectionTimeLeftRight = 122,
+        InspectionTimeMasked = 123,
+        IntelligentWalking = 124,
+        K30Reaction = 125,
+        MarkTrailsB = 126,
+        MotorMemory = 127,
+        NBack = 128,
+        NumberCountingForward = 129,
+        NumberCountingBackward = 130,
+        BackwardNumberCounting = NumberCountingBackward,
+        NumberCountingForward_New = 131,
+        Organization = 132,
+        OrganizationSurvey1 = 133,
+        ShapeDisplayV1 = 134,
+        ShapeMemory = 135,
+        SkipCountingBy3s = 136,
+        Symptoms = 137,
+        SynaptoSetup = 138,
+        Updrs = 139,
+        VOMS = 140,
+        VOMSHorizontal = 141,
+        VocalMotorTesting = 142,
+        /// <summary>
+        /// IsBalance counts every number from VornaBalanceReactionTime to VornaBalanceDualTask.
+        /// </summary>
+        VornaBalanceReactionTime = 143,
+        VornaBalanceDualTask = 144
     }
 }

@@ -13,7 +13,7 @@ namespace Ixvabex.Common.Libraries.Extensions
         /// <summary>
         /// Should match the isTest & Is_Test tests (balance not assessments)
         /// </summary> 
-        public static bool IsBalance(this Tests testType) => testType > 0 && testType < Tests.Neuromotor ||
+        public static bool IsBalance(this Tests testType) => testType > 0 && testType < Tests.SimpleReactionMotion ||
                                                              testType >= Tests.VornaBalanceReactionTime && testType <= Tests.VornaBalanceDualTask;
 
         public static bool IsNotTest(this Tests testType) => testType == Tests.None;

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Ixvabex.Common.Libraries.Extensions
 {
-    public static class MathExtensions
+    public static partial class MathExtensions
     {
         public static double StdDev(this IEnumerable<int> values)
         {
@@ -230,7 +230,7 @@ namespace Ixvabex.Common.Libraries.Extensions
         /// <param name="tFirst"></param>
         /// <param name="tLast"></param>
         /// <returns></returns>
-        public static List<MotionData> GetEvenlySpacedData(this List<MotionData> realData, double interval, double tFirst, double tLast, bool isAccel)
+        public static List<MotionData> GetEvenlySpacedData(this List<MotionData> realData, double interval, double tFirst, double tLast, bool isAccel = true)
         {
             var data = new List<MotionData>();
             if (realData.Count < 2) return data;
@@ -308,6 +308,24 @@ namespace Ixvabex.Common.Libraries.Extensions
                 t = t + interval;
             }
             return data;
+        }
+
+        /// <summary>
+        /// Resamples a short window of records at 1 ms steps strictly between startTicks and
+        /// endTimeStamp, so consecutive windows that start at the previous last point join
+        /// without repeats.
+        /// </summary>
+        public static List<MotionData> GetEvenlySpacedData(this List<MotionData> realData, double startTicks, double endTimeStamp, bool isAccel = true)
+        {
+            return realData.GetEvenlySpacedData(1, startTicks + 1, endTimeStamp, isAccel);
+        }
+
+        /// <summary>
+        /// Quaternion form of the windowed resampling above.
+        /// </summary>
+        public static List<QuaternionData> GetEvenlySpacedData(this List<QuaternionData> realData, double startTicks, double endTimeStamp)
+        {
+            return realData.GetEvenlySpacedData(1, startTicks + 1, endTimeStamp);
         }
 
         /// <summary>

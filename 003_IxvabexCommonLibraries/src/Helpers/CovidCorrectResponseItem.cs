@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Ixvabex.Common.Libraries.Characterization.Minerva.Output;
 using Ixvabex.Common.Libraries.Extensions;
 
 namespace Ixvabex.Common.Libraries.Helpers

@@ -5,7 +5,7 @@ namespace Ixvabex.Common.Libraries.Helpers
     /// </summary>
     public static class UnitConversion
     {
-        public static double? InchesToMeters(double? inches)
+        public static double? InchesToMeters(this double? inches)
         {
             if (!inches.HasValue)
                 return null;
@@ -24,7 +24,7 @@ namespace Ixvabex.Common.Libraries.Helpers
             return inches;
         }
 
-        public static double? PoundsToKg(double? pounds)
+        public static double? PoundsToKg(this double? pounds)
         {
             if (!pounds.HasValue)
                 return null;

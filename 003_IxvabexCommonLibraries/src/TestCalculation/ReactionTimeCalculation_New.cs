@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixvabex.Common.Libraries.Extensions;
-using Ixvabex.Common.Libraries.Logging;
 using Ixvabex.Common.Libraries.TestData;
 
 namespace Ixvabex.Common.Libraries.TestCalculation {

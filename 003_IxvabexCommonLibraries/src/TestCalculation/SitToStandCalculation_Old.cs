@@ -85,8 +85,8 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 
         private void SetCompositeXYZData()
         {
-            var evenTimeStampedAccelData = AccelData.GetEvenlySpacedData_OccurredOn(1.0, TestStartedTime);
-            var evenTimeStampedGyroData = GyroData.GetEvenlySpacedData_OccurredOn(1.0, TestStartedTime, positive: false);
+            var evenTimeStampedAccelData = AccelData.GetEvenlySpacedData_OccurredOn(1.0, TestStartedTime, isAccel: true);
+            var evenTimeStampedGyroData = GyroData.GetEvenlySpacedData_OccurredOn(1.0, TestStartedTime, isAccel: false);
 
             // Uses the first 1000 evenly spaced samples (about the first second at 1 ms spacing)
             // as the resting posture; needs at least 502 samples, which the 2000-sample guard
@@ -332,6 +332,11 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                 Stats.Add(stats);
             }
         }
+
+        /// <summary>
+        /// Growing window: each stats entry covers every record added so far.
+        /// </summary>
+        public SlidingWindowStatistics() : this(false) { }
 
         public SlidingWindowStatistics(bool isFiniteWindow)
         {

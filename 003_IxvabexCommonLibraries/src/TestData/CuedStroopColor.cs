@@ -9,6 +9,7 @@ namespace Ixvabex.Common.Libraries.TestData
         Green = 1,
         Red = 2,
         Yellow = 3,
-        Black = 4
+        Black = 4,
+        White = 5
     }
 }

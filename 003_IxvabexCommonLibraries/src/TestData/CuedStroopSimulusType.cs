@@ -2,7 +2,8 @@ namespace Ixvabex.Common.Libraries.TestData
 {
     /// <summary>
     /// From 0 to 5, even values are word stimuli and odd values are colour stimuli. Values 6 to 8
-    /// are all colour stimuli.
+    /// are all colour stimuli. From 9 on are the touch test's categories, where the cue and the
+    /// stimulus name the same kind.
     /// </summary>
     public enum CuedStroopSimulusType
     {
@@ -14,6 +15,25 @@ namespace Ixvabex.Common.Libraries.TestData
         ColorIncongruent = 5,
         ColorNeutralFatigue = 6,
         ColorNeutralDrug = 7,
-        ColorNeutralAlcohol = 8
+        ColorNeutralAlcohol = 8,
+        // Other names the results code uses for the values above.
+        NeutralWord = WordNeutral,
+        NeutralColor = ColorNeutral,
+        CongruentWord = WordCongruent,
+        CongruentColor = ColorCongruent,
+        IncongruentWord = WordIncongruent,
+        IncongruentColor = ColorIncongruent,
+        FatigueNeutral = ColorNeutralFatigue,
+        DrugNeutral = ColorNeutralDrug,
+        AlcoholNeutral = ColorNeutralAlcohol,
+        WordWordNeutralCongruent = 9,
+        WordWordSemi = 10,
+        WordWordIncongruent = 11,
+        ColorColorNeutralCongruent = 12,
+        ColorColorSemi = 13,
+        ColorColorIncongruent = 14,
+        DrugDrugNeutralCongruent = 15,
+        DrugDrugSemi = 16,
+        DrinkingSemi = 17
     }
 }

@@ -8,6 +8,8 @@ namespace Ixvabex.Common.Libraries.TestData
         PrematureReaction = 1,
         MotionDataGapTooHigh = 2,
         MovementOnRedCurrentTest = 3,
-        MovementOnRedLaterTest = 4
+        MovementOnRedLaterTest = 4,
+        TestCancelled = 5,
+        NotRecorded = 6
     }
 }

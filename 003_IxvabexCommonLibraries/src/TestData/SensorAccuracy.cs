@@ -9,6 +9,8 @@ namespace Ixvabex.Common.Libraries.TestData
         Uncalibrated = 0,
         Low = 1,
         Medium = 2,
-        High = 3
+        High = 3,
+        // The platforms' name for a reading of unknown accuracy.
+        Unreliable = Uncalibrated
     }
 }

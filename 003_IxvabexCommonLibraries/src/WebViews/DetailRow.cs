@@ -1,4 +1,3 @@
-using Ixvabex.Common.Libraries.Models;
 using Ixvabex.Common.Libraries.Extensions;
 
 namespace Ixvabex.Common.Libraries.WebViews {

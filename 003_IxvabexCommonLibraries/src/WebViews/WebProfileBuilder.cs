@@ -1,5 +1,4 @@
 using Ixvabex.Common.Libraries.EntityModels;
-using Ixvabex.Common.Libraries.Enumerations.Demand;
 using Ixvabex.Common.Libraries.Extensions;
 using Ixvabex.Common.Libraries.Helpers;
 using System;

@@ -337,11 +337,11 @@ namespace Ixvabex.Common.Libraries.WebViews
 				// Stays null when the survey has no answers. Phq9Score and Gad7Score then end up
 				// null rather than 0, because adding a null int? gives null.
 				int? questionTotal = null; //only set when questionnaire is PHQ9 or GAD7
-				if (data.OrganizationSurveyId == (int)OrganizationSurveys.PHQ9)
+				if (data.OrganizationSurveyId == (int)StandardOrganizationSurveys.Phq9)
 				{
 					IsPhq9 = true;
 				}
-				else if (data.OrganizationSurveyId == (int)OrganizationSurveys.GAD7)
+				else if (data.OrganizationSurveyId == (int)StandardOrganizationSurveys.Gad7)
 				{
 					IsGad7 = true;
 				}
@@ -373,11 +373,11 @@ namespace Ixvabex.Common.Libraries.WebViews
 
 					var rr = new DetailRow(value, valueDisplay, ordinalTestNumber);
 
-					if (data.OrganizationSurveyId == (int)OrganizationSurveys.COVID_19)
+					if (data.OrganizationSurveyId == (int)StandardOrganizationSurveys.Covid19)
 					{
 						#region COVID-19 questionnaire logic
 
-						WebOrganizationSurveyItem wosi = builder.SetCovidPassFailStatus(question);
+						OrganizationSurveyItem wosi = builder.SetCovidPassFailStatus(question);
 						// A COVID item that fails is flagged, and one failure marks the whole
 						// survey as failed.
 						rr.IsFlagged = !wosi.DidPass;
@@ -460,7 +460,7 @@ namespace Ixvabex.Common.Libraries.WebViews
 					Gad7Score += questionTotal;
 				}
 
-				if (data.OrganizationSurveyId == (int)OrganizationSurveys.COVID_19)
+				if (data.OrganizationSurveyId == (int)StandardOrganizationSurveys.Covid19)
 				{
 					// DidPass is set here before the status block below, so for COVID surveys the
 					// answers decide pass or fail, not PassFailStatusId.

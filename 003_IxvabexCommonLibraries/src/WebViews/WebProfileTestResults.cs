@@ -9,7 +9,6 @@ using Ixvabex.Common.Libraries.Helpers;
 using Ixvabex.Common.Libraries.TestData;
 using static Ixvabex.Common.Libraries.Enums.Enumerations;
 using Tests = Ixvabex.Common.Libraries.Enums.Tests;
-using Ixvabex.Common.Libraries.Models;
 
 namespace Ixvabex.Common.Libraries.WebViews {
     public class WebProfileTestResults {

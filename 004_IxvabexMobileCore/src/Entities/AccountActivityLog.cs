@@ -29,6 +29,18 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public string PatientId { get; set; }
 
+        public int? AccountId { get; set; }
+
+        /// <summary>
+        /// JSON text of the profile ids the activity concerns.
+        /// </summary>
+        public string ProfileIds { get; set; }
+
+        /// <summary>
+        /// JSON text of any extra details, or null.
+        /// </summary>
+        public string AdditionalData { get; set; }
+
         public string Username { get; set; }
 
         /// <summary>

@@ -13,6 +13,14 @@ namespace Ixvabex.Mobile.Core.Entities
         ViewGroup = 6,
         ViewDashboard = 7,
         ViewTestResult = 8,
-        ViewBaselineSessionDetails = 9
+        ViewBaselineSessionDetails = 9,
+        BaselinesTabClicked = 10,
+
+        // Other names for the same activities.
+        ProfileView = ViewProfile,
+        ViewedProfile = ViewProfile,
+        PatientProfileViewed = ViewProfile,
+        DownloadPdfReport = DownloadProfilePdf,
+        TestDownloadedPdf = DownloadProfilePdf
     }
 }

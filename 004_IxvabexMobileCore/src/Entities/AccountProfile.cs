@@ -24,7 +24,7 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public string AccountId { get; set; }
 
-        public string ProfileId { get; set; }
+        public int ProfileId { get; set; }
 
         /// <summary>
         /// The primary key is the int Id; ClientId is a separate column.
@@ -33,6 +33,15 @@ namespace Ixvabex.Mobile.Core.Entities
         public new int Id { get; set; }
 
         public int PatientId { get; set; }
+
+        /// <summary>
+        /// Looked up from ProfileId when read; not stored.
+        /// </summary>
+        [Realms.Ignored]
+        public Profile Profile { get; set; }
+
+        [Realms.Ignored]
+        public Account Account { get; set; }
 
         /// <summary>
         /// Create and modify dates are neither stored in Realm nor serialized here.

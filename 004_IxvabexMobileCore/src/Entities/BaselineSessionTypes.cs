@@ -18,6 +18,16 @@ namespace Ixvabex.Mobile.Core.Entities
         FakeCodeAssessment = 10,
         NewProfileSession = 11,
         GroupSingleTest = 12,
-        FakeCodeScreening = 13
+        FakeCodeScreening = 13,
+
+        // Names used when building codes: a team code is a group session, a code without a
+        // profile makes a new (dependent) profile; assessments run the whole protocol, screenings
+        // a single test.
+        TeamBaselineAssessment = GroupSession,
+        TeamBaselineScreening = GroupSingleTest,
+        DependentBaselineAssessment = NewProfileSession,
+        DependentBaselineScreen = NewProfileSingleTest,
+        BaselineAssessment = ExistingProfileSession,
+        BaselineScreen = ExistingProfileSingleTest
     }
 }

@@ -10,6 +10,10 @@ namespace Ixvabex.Mobile.Core.Entities
         Passed = 2,
         FailedInProgress = 3,
         Failed = 4,
-        Dismissed = 5
+        Dismissed = 5,
+
+        // Names used for locally created demands.
+        Active = Scheduled,
+        Pending = Scheduled
     }
 }

@@ -2,6 +2,8 @@ using Realms;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
 using Ixvabex.Mobile.Core.Enums;
 using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
 using System.Runtime.Serialization;
 
 namespace Ixvabex.Mobile.Core.Entities
@@ -25,6 +27,15 @@ namespace Ixvabex.Mobile.Core.Entities
         public new string ClientId { get; set; }
 
         public string Name { get; set; }
+
+        public int Position { get; set; }
+
+        /// <summary>
+        /// The profiles in this group (the inverse of Profile.Groups); not stored.
+        /// </summary>
+        [Ignored]
+        [JsonIgnore]
+        public IList<Profile> Profiles { get; } = new List<Profile>();
 
         public string SupervisorId { get; set; }
 

@@ -10,21 +10,11 @@ namespace Ixvabex.Mobile.Core.Entities
     /// A synced web page entry; the app may need to require sign-in before opening Url.
     /// </summary>
     [Realms.Preserve(AllMembers = true)]
-    public class MobileWebview : RealmObject, ISyncEntity, ISyncUpdatable
+    public partial class MobileWebview : RealmObject, ISyncEntity, ISyncUpdatable
     {
         public MobileWebview()
         {
         }
-
-        [RealmProperty(PropertyName = ConstDbColumnNames.Id, PrimaryKey = true)]
-        public new int Id { get; set; }
-
-        public string Title { get; set; }
-
-        [RealmProperty(PropertyName = "ClientId")]
-        public new string ClientId { get; set; }
-
-        public string Url { get; set; }
 
         public bool RequiresAuthentication { get; set; }
 
@@ -37,17 +27,6 @@ namespace Ixvabex.Mobile.Core.Entities
         public DateTime ModifyDate { get; set; }
 
         #region ISyncEntity
-
-        /// <summary>
-        /// Casts the stored int without checking it, so unknown values become unnamed enum values.
-        /// </summary>
-        [Ignored]
-        [IgnoreDataMember]
-        public SyncOperation SyncOperation
-        {
-            get => (SyncOperation) SyncOperationId;
-            set => SyncOperationId = (int) value;
-        }
 
         [RealmProperty(PropertyName = ConstDbColumnNames.SyncOperation)]
         public int SyncOperationId { get; set; }

@@ -10,7 +10,7 @@ namespace Ixvabex.Mobile.Core.Entities
 	/// <summary>
 	/// ClientId is the Realm key; Id is the server's identifier.
 	/// </summary>
-	public class MobileWebview : RealmObject, ISyncEntity
+	public partial class MobileWebview : RealmObject, ISyncEntity
 	{
 		/// <summary>Locally generated unique identifier used as the primary key.</summary>
 		[JsonIgnore]

@@ -2,17 +2,16 @@ using System;
 using System.Security.Principal;
 using Realms;
 using Ixvabex.Mobile.Core.Enums;
-using MvvmCross.ViewModels;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
 
 namespace Ixvabex.Mobile.Core.Entities
 {
     /// <summary>
-    /// An in-memory view model that joins a profile, an account link and an organization; it is not
-    /// a RealmObject and holds its own sync fields.
+    /// Joins a profile, an account link and an organization; stored in Realm with ClientId as the
+    /// key, and holds its own sync fields.
     /// </summary>
     [Preserve(AllMembers = true)]
-    public class OrgConnect : MvxNotifyPropertyChanged, ISyncEntity, ISyncUpdatable
+    public class OrgConnect : RealmObject, ISyncEntity, ISyncUpdatable
     {
         public OrgConnect()
         {
@@ -20,7 +19,10 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public int Id { get; set; }
 
-        public string ClientId { get; set; }
+        [PrimaryKey]
+        public string ClientId { get; set; } = Guid.NewGuid().ToString("N");
+
+        public int ChildOrganizationId { get; set; }
 
         public string Name { get; set; }
 

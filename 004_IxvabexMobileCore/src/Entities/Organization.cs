@@ -31,6 +31,8 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public bool IsRestricted { get; set; }
 
+        public bool IsSysAdminAccessLevel { get; set; }
+
         /// <summary>
         /// Sysadmin access lifts the restriction outright; otherwise either the restricted flag or
         /// a workforce level above 0 restricts baselines.
@@ -111,6 +113,39 @@ namespace Ixvabex.Mobile.Core.Entities
         public bool IsFirstProfileOrg { get; set; }
 
         public bool IsActive { get; set; }
+
+        public bool IsPasscodeEnabled { get; set; }
+
+        public bool IsSkipTestEnabled { get; set; }
+
+        public bool IsAtHomeTestingEnabled { get; set; }
+
+        public bool IsExpeditedBaselineEnabled { get; set; }
+
+        public bool IsIxvabexVisaEnabled { get; set; }
+
+        public bool DynamicProtocolsEnabled { get; set; }
+
+        public bool EnableCovidContactQuestions { get; set; }
+
+        public bool EnableNewTestViewVisualizations { get; set; }
+
+        public bool EnablePatientAccountCreation { get; set; }
+
+        public bool FlagTestOnCovidTemperatureSkip { get; set; }
+
+        /// <summary>
+        /// A TimeSpan in text form, e.g. "14.00:00:00".
+        /// </summary>
+        public string ProfileFlagDisplayInterval { get; set; }
+
+        public string MedicalProfessionalName { get; set; }
+
+        public string SupportPhone { get; set; }
+
+        public int? MinResponseMins { get; set; }
+
+        public int? MaxResponseMins { get; set; }
 
         #region ISyncEntity
 

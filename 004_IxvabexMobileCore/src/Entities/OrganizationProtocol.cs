@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Realms;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
@@ -26,6 +27,26 @@ namespace Ixvabex.Mobile.Core.Entities
         public new string ClientId { get; set; }
 
         public int ProtocolId { get; set; }
+
+        public int OrganizationProtocolId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public int LegacyProtocolId { get; set; }
+
+        public bool SymptomsEnabled { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        public IList<OrganizationProtocolItem> Items { get; } = new List<OrganizationProtocolItem>();
+
+        /// <summary>
+        /// Items as received inside a baseline session; the caller copies them into Items.
+        /// </summary>
+        [Ignored]
+        public List<OrganizationProtocolItem> ReceivedItems { get; set; } = new List<OrganizationProtocolItem>();
 
         public bool IsDefault { get; set; }
 

@@ -74,6 +74,14 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public int ProtocolTestId { get; set; }
 
+        public int OrganizationProtocolItemId { get; set; }
+
+        public int RegulationMeasureId { get; set; }
+
+        public int RegulationMeasureOrder { get; set; }
+
+        public int? OrganizationSurveyId { get; set; }
+
         public int GroupingId { get; set; }
 
         public string Timer { get; set; }

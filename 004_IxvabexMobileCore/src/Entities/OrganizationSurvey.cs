@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Realms;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
@@ -30,6 +31,22 @@ namespace Ixvabex.Mobile.Core.Entities
         public bool IsFallMeasureSurvey { get; set; }
 
         public bool IsActive { get; set; }
+
+        public int OrganizationSurveyId { get; set; }
+
+        public IList<OrganizationSurveyItem> Items { get; } = new List<OrganizationSurveyItem>();
+
+        /// <summary>
+        /// Items as received inside a baseline session; the caller copies them into Items.
+        /// </summary>
+        [Ignored]
+        public List<OrganizationSurveyItem> ReceivedItems { get; set; } = new List<OrganizationSurveyItem>();
+
+        /// <summary>
+        /// The answered items of a taken survey, as read back from a result's data.
+        /// </summary>
+        [Ignored]
+        public List<OrganizationSurveyItem> Answers { get; set; }
 
         #region ISyncEntity
 

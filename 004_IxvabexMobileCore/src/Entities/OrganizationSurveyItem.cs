@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Realms;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
@@ -18,7 +19,7 @@ namespace Ixvabex.Mobile.Core.Entities
         [RealmProperty(PropertyName = ConstDbColumnNames.Id, PrimaryKey = true)]
         public new int Id { get; set; }
 
-        public int OrganizationSurveyId { get; set; }
+        public int? OrganizationSurveyId { get; set; }
 
         [RealmProperty(PropertyName = "ClientId")]
         public new string ClientId { get; set; }
@@ -27,7 +28,39 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public int Order { get; set; }
 
+        public int? Position { get; set; }
+
+        public string Text { get; set; }
+
+        public string Description { get; set; }
+
+        public int OrganizationSurveyItemTypeId { get; set; }
+
         public bool IsActive { get; set; }
+
+        public int OrganizationSurveyItemId { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        public IList<OrganizationSurveyItemAnswer> Items { get; } = new List<OrganizationSurveyItemAnswer>();
+
+        /// <summary>
+        /// Answers as received inside a baseline session; the caller copies them into Items.
+        /// </summary>
+        [Ignored]
+        public List<OrganizationSurveyItemAnswer> ReceivedItems { get; set; } = new List<OrganizationSurveyItemAnswer>();
+
+        /// <summary>
+        /// The answer given while taking the survey; runtime only.
+        /// </summary>
+        [Ignored]
+        public List<int> SelectedAnswerIds { get; set; } = new List<int>();
+
+        [Ignored]
+        public string FreeFormAnswer { get; set; }
+
+        [Ignored]
+        public bool? DidPass { get; set; }
 
         #region ISyncEntity
 

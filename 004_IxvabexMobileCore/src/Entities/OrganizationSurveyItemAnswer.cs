@@ -33,6 +33,14 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public bool IsDefault { get; set; }
 
+        public int OrganizationSurveyItemAnswerId { get; set; }
+
+        public string Text { get; set; }
+
+        public string Description { get; set; }
+
+        public int Position { get; set; }
+
         #region ISyncEntity
 
         /// <summary>

@@ -6,6 +6,7 @@ using Newtonsoft.Json.Converters;
 using Realms;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.Extensions;
+using Ixvabex.Common.Libraries.Utils;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Models;

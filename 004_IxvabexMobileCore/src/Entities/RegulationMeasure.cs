@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Realms;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
@@ -34,6 +35,29 @@ namespace Ixvabex.Mobile.Core.Entities
         public bool IsEvent { get; set; }
 
         public int RegulationMeasureId{ get; set; }
+
+        public string Description { get; set; }
+
+        public int OrganizationId { get; set; }
+
+        public int? OrganizationSurveyId { get; set; }
+
+        public bool IsDeleted { get; set; }
+
+        /// <summary>
+        /// Selection state of a picker; runtime only.
+        /// </summary>
+        [Ignored]
+        [JsonIgnore]
+        public bool IsSelected { get; set; }
+
+        public IList<RegulationMeasureTest> Tests { get; } = new List<RegulationMeasureTest>();
+
+        /// <summary>
+        /// Tests as received inside a baseline session; the caller copies them into Tests.
+        /// </summary>
+        [Ignored]
+        public List<RegulationMeasureTest> ReceivedTests { get; set; } = new List<RegulationMeasureTest>();
 
         public int? BeginText{ get; set; }
 

@@ -69,5 +69,16 @@ namespace Ixvabex.Mobile.Core.Entities
         {
             Id = id;
         }
+
+        /// <summary>
+        /// Keeps the language the symptom was rated in; Name stays English.
+        /// </summary>
+        public Symptom(int id, string languageCode) : this(id)
+        {
+            LanguageCode = languageCode;
+        }
+
+        [JsonIgnore]
+        public string LanguageCode { get; set; }
     }
 }

@@ -14,5 +14,7 @@ namespace Ixvabex.Mobile.Core.Entities
         public List<Symptom> Symptoms { get; set; }
 
         public bool Skipped { get; set; }
+
+        public string LanguageCode { get; set; }
     }
 }

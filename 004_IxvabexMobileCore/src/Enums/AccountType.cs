@@ -8,6 +8,11 @@ namespace Ixvabex.Mobile.Core.Enums
         Basic = 1,
         Employee = 2,
         Supervisor = 3,
-        Covid19Profile = 4
+        Covid19Profile = 4,
+        // Sports names; User is the standard account, the others are taken past Patient = 5 (003 copy).
+        User = Basic,
+        Assistant = 6,
+        Coach = 7,
+        SafetyCoach = 8
     }
 }

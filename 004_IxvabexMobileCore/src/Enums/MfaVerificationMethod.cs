@@ -11,6 +11,8 @@ namespace Ixvabex.Mobile.Core.Enums
         Email = 1,
 
         [Description("PhoneNumber")]
-        PhoneNumber = 2
+        PhoneNumber = 2,
+
+        Sms = PhoneNumber
     }
 }

@@ -3,16 +3,17 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.Extensions;
+using Ixvabex.Common.Libraries.Utils;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Managers;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Utils;
-using Ixvabex.Mobile.Core.Validations;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using TimeZoneConverter;
+using BaselineSessionTypes = Ixvabex.Mobile.Core.Entities.BaselineSessionTypes;
 
 namespace Ixvabex.Mobile.Core.Extensions
 {
@@ -309,6 +310,11 @@ namespace Ixvabex.Mobile.Core.Extensions
             return account != null && (account.AccountTypeId == 2 || account.AccountTypeId == 4);
         }
 
+        public static bool IsPatient(this Account account)
+        {
+            return account != null && account.AccountTypeId == (int)AccountType.Patient;
+        }
+
         public static bool HasCovid19Survey(this ProfileTest test)
         {
             // Throws if Results is null.
@@ -387,7 +393,7 @@ namespace Ixvabex.Mobile.Core.Extensions
                 // Only test id 73 can be a survey. It is the COVID-19 survey only when the payload
                 // deserializes with survey id 6.
                 var survey = Utilities.TryDeserializeSnakeOrPascal<OrganizationSurvey>(testResult.Data);
-                return survey != null && survey.OrganizationSurveyId.HasValue && survey.OrganizationSurveyId.Value == 6;
+                return survey != null && survey.OrganizationSurveyId == 6;
             }
 
             return false;

@@ -6,7 +6,6 @@ using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.Utils.MessengerModels;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels.Base;
-using Ixvabex.Mobile.Core.ViewModels.Controls;
 
 namespace Ixvabex.Mobile.Core.Models
 {

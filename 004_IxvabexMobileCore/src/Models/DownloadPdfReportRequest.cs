@@ -7,5 +7,6 @@ namespace Ixvabex.Mobile.Core.Models
         public string Password { get; set; }
         public int SelectedTestId { get; set; }
         public List<int> IncludedTestIds { get; set; }
+        public string Timezone { get; set; }
     }
 }

@@ -16,6 +16,7 @@ namespace Ixvabex.Mobile.Core.Models
         public string GroupName { get; set; }
         public int? ProtocolId { get; set; }
         public int OrganizationId { get; set; }
+        public string OrganizationName { get; set; }
         public List<OrganizationProtocolItemModel> ProtocolItems { get; set; }
         public string ProfileName { get; set; }
         public string ProtocolName { get; set; }

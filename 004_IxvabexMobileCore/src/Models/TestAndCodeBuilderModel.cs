@@ -1,6 +1,7 @@
 namespace Ixvabex.Mobile.Core.Models
 {
     using System;
+    using System.Collections.Generic;
     using Ixvabex.Mobile.Core.Entities;
 
     public class TestAndCodeBuilderModel
@@ -14,6 +15,7 @@ namespace Ixvabex.Mobile.Core.Models
         public ProfileEvent CurrentEvent { get; set; }
         public Profile Profile { get; set; }
         public CodeBuilderModel Code { get; set; }
+        public List<BaselineSessionAccountNotificationModel> BaselineSessionAccountNotifications { get; set; }
 
         /// <summary>
         /// Values used to create a session code; null fields are left for the server to decide.
@@ -27,6 +29,7 @@ namespace Ixvabex.Mobile.Core.Models
             public bool? ShowResultsAfterSession { get; set; }
             public int? BaselineSessionTypeId { get; set; }
             public bool? IsNonBaseline { get; set; }
+            public bool IsAccountCreationEnabled { get; set; }
         }
     }
 }

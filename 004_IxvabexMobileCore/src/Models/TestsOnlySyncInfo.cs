@@ -7,7 +7,6 @@ using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.Utils.MessengerModels;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels.Base;
-using Ixvabex.Mobile.Core.ViewModels.Controls;
 using System;
 using System.Collections.Generic;
 

@@ -23,6 +23,11 @@ namespace Ixvabex.Mobile.Core.Services
 
         public string AuthHeaderValue { get; private set; }
 
+        /// <summary>
+        /// Bearer token for the PDF downloads; no sign-in sets it, so they fall back to Basic.
+        /// </summary>
+        public string JwtToken { get; set; }
+
         public void SetAuthentication(string username, string password)
         {
             // A missing name or password clears the stored value rather than keeping an old one.

@@ -19,6 +19,7 @@ using Ixvabex.Mobile.Core.Managers;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Utils.Result;
 using Xamarin.Essentials;
+using Profile = Ixvabex.Mobile.Core.Entities.Profile;
 
 namespace Ixvabex.Mobile.Core.Services
 {
@@ -36,9 +37,10 @@ namespace Ixvabex.Mobile.Core.Services
         /// <summary>
         /// Dependencies are resolved from the MvvmCross container at construction time, so they
         /// must be registered before this service is created. The showErrorPopup argument decides
-        /// whether failures pop up an alert.
+        /// whether failures pop up an alert. requiresHeaders is taken from callers written for an
+        /// older form and changes nothing: the Basic header goes with every call once ApiAuth holds it.
         /// </summary>
-        public ApiService(bool showErrorPopup)
+        public ApiService(bool showErrorPopup = false, bool requiresHeaders = true)
         {
             DeviceManager = Mvx.IoCProvider.Resolve<IDeviceManager>();
             Environment = Mvx.IoCProvider.Resolve<IAppEnvironment>();
@@ -155,6 +157,11 @@ namespace Ixvabex.Mobile.Core.Services
                 null, true);
         }
 
+        public async Task<Result<TestsOnlySyncInfo>> RetrieveProfileTestsSyncInfoAsync(int profileId)
+        {
+            return await ExecuteRequestAsync<TestsOnlySyncInfo>($"sync/tests/{profileId}", HttpMethod.Get);
+        }
+
         public async Task<Result<SettingInfo>> RetrieveSettingsInfoAsync()
         {
             return await ExecuteRequestAsync<SettingInfo>($"sync/settings/{Environment.SystemTypeId}",
@@ -180,7 +187,24 @@ namespace Ixvabex.Mobile.Core.Services
                 $"baseline-sessions/getallsessions/{organizationId ?? string.Empty}", HttpMethod.Get);
         }
 
+        public async Task<Result<List<BaselineSession>>> RetrieveAllSessionsForProfileAsync(string profileId)
+        {
+            return await ExecuteRequestAsync<List<BaselineSession>>($"profiles/{profileId}/sessions", HttpMethod.Get);
+        }
+
         // POST
+
+        public async Task<Result<List<BaselineSessionAccountNotification>>> CreateOrUpdateBaselineSessionAccountNotifications(
+            int baselineSessionId, List<BaselineSessionAccountNotification> notifications)
+        {
+            return await ExecuteRequestAsync<List<BaselineSessionAccountNotification>>(
+                $"baseline-sessions/{baselineSessionId}/accountnotifications", HttpMethod.Post, notifications);
+        }
+
+        public async Task<Result<ProfileAccessLink>> GenerateProfileAccessLink(int profileId)
+        {
+            return await ExecuteRequestAsync<ProfileAccessLink>($"profiles/{profileId}/accesslink", HttpMethod.Post);
+        }
 
         public async Task<Result<BaselineSession>> CreateAsync(BaselineSession session)
         {

@@ -12,11 +12,9 @@ using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
 using Realms;
-using Ixvabex.Common.Libraries.Constants.Responses;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.Extensions;
 using Ixvabex.Common.Libraries.Helpers;
-using Ixvabex.Mobile.Core.Constants;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Entities.Interfaces;
 using Ixvabex.Mobile.Core.Enums;
@@ -35,10 +33,14 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Primitives;
 using TimeZoneConverter;
 using MvvmCross.Commands;
-using Ixvabex.Mobile.Core.Services.DeviceSettings.Abstract;
 using System.Globalization;
 using Microsoft.AppCenter;
 using Plugin.LocalNotifications;
+using AccountType = Ixvabex.Mobile.Core.Enums.AccountType;
+using DemandStatus = Ixvabex.Mobile.Core.Entities.DemandStatus;
+using DemandType = Ixvabex.Mobile.Core.Entities.DemandType;
+using Group = Ixvabex.Mobile.Core.Entities.Group;
+using MfaVerificationMethod = Ixvabex.Mobile.Core.Enums.MfaVerificationMethod;
 
 namespace Ixvabex.Mobile.Core.Services
 {
@@ -98,6 +100,20 @@ namespace Ixvabex.Mobile.Core.Services
 
         public abstract Task<Result> LogOutAsync();
 
+        /// <summary>
+        /// Finishes a sign-in whose account came from the server (password or SAML): stores it as the current account.
+        /// </summary>
+        public virtual async Task<Account> AuthenticatePartTwo(string username, Account account)
+        {
+            await SetCurrentAccount(account);
+            return account;
+        }
+
+        public async Task<Result<ProfileAccessLink>> GenerateProfileAccessLink(int profileId)
+        {
+            return await new ApiService(true).GenerateProfileAccessLink(profileId);
+        }
+
         public abstract void SaveTest(ProfileTest profileTest);
 
         public abstract ProfileEvent GetCurrentEvent(int profileId, Realm realm = null);
@@ -145,6 +161,15 @@ namespace Ixvabex.Mobile.Core.Services
         }
 
         public TestDataModel CurrentTest { get; set; }
+
+        public TestDataModel GetCurrentTest() => CurrentTest;
+
+        public void SetCurrentTest(TestDataModel test) => CurrentTest = test;
+
+        /// <summary>
+        /// Two-letter code of the language chosen in the app; "ES" and "FR" switch texts, any other is English.
+        /// </summary>
+        public string CurrentLanguageCode { get; set; } = "EN";
 
         public BaselineSession CurrentBaselineSession { get; set; }
 
@@ -583,8 +608,10 @@ namespace Ixvabex.Mobile.Core.Services
             return true;
         }
 
-        public async Task<Result> BeginBaselineProcedure(string baselineCode, bool openInNewModal)
+        /// <param name="profileId">The profile the code is taken for, used when the session names none.</param>
+        public async Task<Result> BeginBaselineProcedure(string code, bool openInNewModal = false, int? profileId = null)
         {
+            var baselineCode = code;
             // Rejects a second call that arrives within one second of the previous start, for
             // example from a repeated tap or a deep link firing twice. The rejection comes back as
             // an Unauthorized failure with the text "Double call".
@@ -636,6 +663,8 @@ namespace Ixvabex.Mobile.Core.Services
             }
 
             this.CurrentBaselineSession = session.Value;
+            if (this.CurrentBaselineSession.Profile == null && profileId != null)
+                this.CurrentBaselineSession.Profile = GetRealmInstance().All<Profile>().FirstOrDefault(x => x.Id == profileId);
 
             // Add protocol objects that are contained inside received objects collections
             foreach (var protocolItem in this.CurrentBaselineSession.OrganizationProtocol.ReceivedItems)
@@ -1571,7 +1600,7 @@ namespace Ixvabex.Mobile.Core.Services
             return latestDemand;
         }
 
-        public List<ProfileTestDemand> GetUpcomingDemands(int profileId, DemandType? demandType, Realm realm = null)
+        public List<ProfileTestDemand> GetUpcomingDemands(int profileId, DemandType? demandType = null, Realm realm = null)
         {
             realm ??= GetRealmInstance();
 
@@ -2139,7 +2168,7 @@ Typical wait times are {chosenOrg.MinResponseMins} to {chosenOrg.MaxResponseMins
 
                 var activity = new AccountActivityLog
                 {
-                    ActivityDate = DateTimeOffset.UtcNow,
+                    ActivityDate = DateTime.UtcNow,
                     ActivityTypeId = (short)accessType,
                     ProfileIds = JsonConvert.SerializeObject(profileIds),
                     AccountId = this.GetCurrentAccount()?.Id,

@@ -23,6 +23,10 @@ namespace Ixvabex.Mobile.Core.Services
 
         string ContentV2BaseUrl { get; }
 
+        string SamlBaseUrl { get; }
+
+        string CodeDeeplinkUrl { get; }
+
         bool IsSports { get; }
 
         bool IsImpairment { get; }

@@ -72,7 +72,7 @@ namespace Ixvabex.Mobile.Core.Services
 			return testTypesList;
 		}
 
-		public List<BaseChainableViewModel> MeasureCollectionToViewModels(IMeasureBlueprint collection, bool isFirstEverTest)
+		public List<BaseChainableViewModel> MeasureCollectionToViewModels(IMeasureBlueprint collection, bool isFirstEverTest = false)
 		{
 			var viewModels = new List<BaseChainableViewModel>();
 

@@ -6,7 +6,6 @@ using Ixvabex.Common.Libraries.TestData;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.Models;
-using Ixvabex.Mobile.Core.Strings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using BaselineSessionTypes = Ixvabex.Mobile.Core.Entities.BaselineSessionTypes;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

@@ -1,6 +1,5 @@
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
-using Ixvabex.Common.Libraries.Constants;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
@@ -10,6 +9,7 @@ using Ixvabex.Mobile.Core.ViewModels.Base;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using BaselineSessionTypes = Ixvabex.Mobile.Core.Entities.BaselineSessionTypes;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

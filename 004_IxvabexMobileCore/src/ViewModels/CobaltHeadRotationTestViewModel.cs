@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Ixvabex.Mobile.Core.Managers;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Ixvabex.Mobile.Core.Translations;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Common.Libraries.Extensions;
 using System.Linq;

@@ -6,13 +6,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
-using Ixvabex.Mobile.Core.Services.DataReporting;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.TestData;
 using System.Threading;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
-using Ixvabex.Common.Libraries.TestData.CompletionItems;
 using Microsoft.AppCenter.Crashes;
 
 namespace Ixvabex.Mobile.Core.ViewModels

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Ixvabex.Common.Libraries.DataTypes;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
@@ -14,8 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using static Ixvabex.Common.Libraries.Constants;
-using Constants = Ixvabex.Mobile.Core.Utils.Constants;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

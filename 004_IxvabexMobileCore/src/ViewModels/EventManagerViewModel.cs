@@ -1,4 +1,3 @@
-using Ixvabex.Common.Libraries.DataTypes;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
@@ -16,7 +15,6 @@ using Realms;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using static Ixvabex.Common.Libraries.Constants;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

@@ -9,7 +9,6 @@ using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.TestCalculation;
 using Ixvabex.Common.Libraries.TestData;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.ManagedObjects;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using System;
@@ -18,6 +17,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using TrialDataModel = Ixvabex.Mobile.Core.Entities.TrialDataModel;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

@@ -1,7 +1,6 @@
 using MvvmCross.Commands;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.ManagedObjects;
 using Ixvabex.Mobile.Core.Utils.Result;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using System;

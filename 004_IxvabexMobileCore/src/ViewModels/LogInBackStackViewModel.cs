@@ -1,6 +1,5 @@
 using MvvmCross.Commands;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.ManagedObjects;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 
 namespace Ixvabex.Mobile.Core.ViewModels

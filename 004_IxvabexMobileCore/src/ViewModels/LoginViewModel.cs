@@ -1,7 +1,6 @@
 using MvvmCross.Commands;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Managers;
-using Ixvabex.Mobile.Core.ManagedObjects;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Xamarin.Essentials;
 using System;
@@ -30,6 +29,15 @@ namespace Ixvabex.Mobile.Core.ViewModels
         {
             get => _email;
             private set => SetProperty(ref _email, value);
+        }
+
+        /// <summary>
+        /// Fills the email in before the screen opens, e.g. from the SAML screen.
+        /// </summary>
+        public string InitialEmail
+        {
+            get => Email;
+            set => Email = value;
         }
 
         public string Password

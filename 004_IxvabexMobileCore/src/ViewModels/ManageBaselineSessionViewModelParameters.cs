@@ -1,14 +1,11 @@
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Ixvabex.Common.Libraries;
-using Ixvabex.Common.Libraries.Entities.ApiResponses;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsApi;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Realms;
 using Plugin.LocalNotifications;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsAppApi;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

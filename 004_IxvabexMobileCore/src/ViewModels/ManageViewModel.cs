@@ -6,14 +6,8 @@ using MvvmCross.ViewModels;
 using Realms;
 using Ixvabex.Common.Libraries;
 using Ixvabex.Common.Libraries.Enums;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsAppApi;
-using Ixvabex.Common.Libraries.Entities.ApiResponses;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsApi;
-using Ixvabex.Common.Libraries.Entities.ApiResponses.MyKineticsAppApi;
 using Ixvabex.Common.Libraries.TestCalculation;
-using Ixvabex.Mobile.Core.Entities.Tests;
 using Plugin.LocalNotifications;
-using Ixvabex.Mobile.Core.Entities.EntityInterface;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

@@ -4,10 +4,8 @@ using Plugin.LocalNotifications;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.TestCalculation;
 using System.Collections.Generic;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsAppApi;
 using System.Threading.Tasks;
 using MvvmCross.Commands;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsApi;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

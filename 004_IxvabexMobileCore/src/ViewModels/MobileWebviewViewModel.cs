@@ -7,10 +7,7 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Realms;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsAppApi;
-using Ixvabex.Common.Libraries.Entities.ApiResponses;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.Entities.Tests;
 using Ixvabex.Mobile.Core.Managers;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 

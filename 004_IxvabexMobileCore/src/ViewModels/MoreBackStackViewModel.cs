@@ -4,12 +4,8 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using Ixvabex.Common.Libraries.Entities.ApiRequests.MyKineticsAppApi;
-using Ixvabex.Common.Libraries.Entities.ApiResponses;
 using Ixvabex.Common.Libraries.Enums;
-using Ixvabex.Mobile.Core.Commands;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.Interfaces;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 
 namespace Ixvabex.Mobile.Core.ViewModels

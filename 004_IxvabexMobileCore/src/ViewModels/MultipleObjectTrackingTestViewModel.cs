@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Ixvabex.Common.Libraries.Enums;
 using System.Collections.Generic;
-using Ixvabex.Mobile.Core.Helpers;
 using Ixvabex.Mobile.Core.Entities;
 using MvvmCross.ViewModels;
 

@@ -1,7 +1,7 @@
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.WebViews;
+using Ixvabex.Common.Libraries.Utils;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.Entities.RealmObjects;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.Utils;
 using System;

@@ -3,7 +3,6 @@ using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Ixvabex.Common.Libraries.Extensions;
 using Ixvabex.Mobile.Core.Enums;
-using Ixvabex.Mobile.Core.Exceptions;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using System;

@@ -1,9 +1,7 @@
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Ixvabex.Common.Libraries.Extensions;
-using Ixvabex.Common.Libraries.Utilities.Extentions;
 using Ixvabex.Mobile.Core.Enums;
-using Ixvabex.Mobile.Core.Exceptions;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using Ixvabex.Mobile.Core.ViewModels.Base;

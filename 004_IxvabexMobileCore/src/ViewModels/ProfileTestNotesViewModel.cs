@@ -1,7 +1,6 @@
 using MvvmCross.Commands;
 using Realms;
 using Ixvabex.Common.Libraries.Extensions;
-using Ixvabex.Common.Libraries.Utilities.Extentions;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Extensions;

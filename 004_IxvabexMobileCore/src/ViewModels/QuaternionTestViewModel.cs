@@ -1,5 +1,4 @@
 using MvvmCross;
-using Ixvabex.Common.Libraries.Diagnostics;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.TestData;
 using Ixvabex.Mobile.Core.Managers;

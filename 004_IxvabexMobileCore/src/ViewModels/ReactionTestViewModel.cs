@@ -16,6 +16,7 @@ using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.Managers;
 using Ixvabex.Mobile.Core.Models;
+using TrialDataModel = Ixvabex.Mobile.Core.Entities.TrialDataModel;
 
 namespace Ixvabex.Mobile.Core.ViewModels {
     /// <summary>

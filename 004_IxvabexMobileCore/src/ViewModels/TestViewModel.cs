@@ -13,7 +13,6 @@ using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.Extensions;
 using Ixvabex.Common.Libraries.TestData;
 using Ixvabex.Common.Libraries.WebViews;
-using Ixvabex.Mobile.Core.Managers.Abstract;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Models;
@@ -21,6 +20,7 @@ using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Xamarin.Essentials;
+using TrialDataModel = Ixvabex.Mobile.Core.Entities.TrialDataModel;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {
@@ -322,7 +322,10 @@ namespace Ixvabex.Mobile.Core.ViewModels
         #endregion
 
         #region Counting
-        protected async Task CountdownAsync(int seconds = 3, bool getReadyMessage = false)
+        /// <summary>
+        /// checkForDownsampling is taken from callers and changes nothing here.
+        /// </summary>
+        protected async Task CountdownAsync(int seconds = 3, bool getReadyMessage = false, bool checkForDownsampling = false)
         {
             TestState = TestStateEnum.CountingDown;
 

@@ -1,7 +1,6 @@
 using MvvmCross.Presenters.Attributes;
 using MvvmCross.ViewModels;
 
-using Ixvabex.Mobile.Core.Presenters;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 
 namespace Ixvabex.Mobile.Core.ViewModels

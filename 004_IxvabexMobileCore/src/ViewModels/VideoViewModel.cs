@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Presenters.Attributes;
 
-using Ixvabex.Mobile.Core.Presenters;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Ixvabex.Mobile.Core.Managers;
 

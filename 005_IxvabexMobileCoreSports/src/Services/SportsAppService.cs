@@ -1,13 +1,9 @@
 using Acr.UserDialogs;
 using Realms;
 using Ixvabex.Common.Libraries.Enums;
-using Ixvabex.Common.Libraries.Models;
-using Ixvabex.Common.Libraries.ViewModels;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Enums;
-using Ixvabex.Mobile.Core.Logger;
 using Ixvabex.Mobile.Core.Models;
-using Ixvabex.Mobile.Core.Models.Endpoint.Response;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.Utils;
 using Ixvabex.Mobile.Core.Utils.Result;

@@ -10,7 +10,7 @@ namespace Ixvabex.Mobile.Core.Sports.Services
     public class SportsDevEnvironment : IAppEnvironment
     {
         private const string _apiBaseUrl = "https://dev-api.company.example";
-        public string ApiBaseUrl => _apiBaseUrl;
+        public string ApiBaseUrl => System.Environment.GetEnvironmentVariable("IXVABEX_API_BASE_URL") ?? _apiBaseUrl;
         
         public bool IsTargetingProd => ApiBaseUrl == "https://api.company.example";
         public string SamlBaseUrl => "https://dev-portal.company.example";

@@ -10,11 +10,11 @@ namespace Ixvabex.Mobile.Core.Sports.Services
     public class SportsEnvironment : IAppEnvironment
     {
         public const string _apiBaseUrl = "https://mobileapi.vendor.example";
-        public string ApiBaseUrl => _apiBaseUrl;
+        public string ApiBaseUrl => System.Environment.GetEnvironmentVariable("IXVABEX_API_BASE_URL") ?? _apiBaseUrl;
 
         /// <summary>
-        /// Compares against the same constant ApiBaseUrl returns, so this is always true for this
-        /// edition.
+        /// Compares against the constant ApiBaseUrl returns unless the IXVABEX_API_BASE_URL setting
+        /// points it elsewhere, so this is true for this edition without that setting.
         /// </summary>
         public bool IsTargetingProd => ApiBaseUrl == _apiBaseUrl;
         public string SamlBaseUrl => "https://portal.vendor.example";

@@ -5,7 +5,6 @@ using Ixvabex.Common.Libraries;
 using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Enums;
-using Ixvabex.Mobile.Core.Helpers;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.Sports.ViewModels;
@@ -138,7 +137,7 @@ namespace Ixvabex.Mobile.Core.Sports.Services
             {
                 Id = 0,
                 ShowResultsAfterSession = true,
-                BaselineSessionTypeId = isAssessment ? (int)BaselineSessionTypeEnum.Assessment : (int)BaselineSessionTypeEnum.Test,
+                BaselineSessionTypeId = isAssessment ? (int)Entities.BaselineSessionTypes.FakeCodeAssessment : (int)Entities.BaselineSessionTypes.FakeCodeScreening,
                 IsNonBaseline = isNonBaseline,
                 Organization = null,
                 OrganizationId = App.CurrentOrgId,

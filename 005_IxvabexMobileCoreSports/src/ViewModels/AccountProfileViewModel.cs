@@ -184,7 +184,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             }
         }
 
-        protected override async Task UpdateJson(object sender = null, EventArgs eventArgs = null)
+        protected override void UpdateJson(object sender = null, EventArgs eventArgs = null)
         {
         }
 

@@ -81,7 +81,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             var realm = App.GetRealmInstance();
             var currentProfile = App.GetCurrentAccountProfile(realm);
 
-            if (App?.GetCurrentOrganization() != null && currentProfile != null && App.AccountTypeId == (int)AccountTypeEnum.PATIENT)
+            if (App?.GetCurrentOrganization() != null && currentProfile != null && App.AccountTypeId == (int)Ixvabex.Common.Libraries.Enums.AccountType.Patient)
             {
                 await ShowProfiles(new NonRealmGroupModel
                 {

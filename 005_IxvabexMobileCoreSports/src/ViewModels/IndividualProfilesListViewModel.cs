@@ -7,7 +7,6 @@ using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Utils.Extensions;
 using Ixvabex.Mobile.Core.Utils.Result;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using System;
@@ -120,7 +119,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 
             // Demand flags are only computed for non-patient accounts. For patients they keep
             // their defaults.
-            if (App.AccountTypeId != (int)AccountTypeEnum.PATIENT)
+            if (App.AccountTypeId != (int)Ixvabex.Common.Libraries.Enums.AccountType.Patient)
             {
                 list = AddDemandInfo(list, true, true);
             }

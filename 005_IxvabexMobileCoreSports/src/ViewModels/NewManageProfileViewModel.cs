@@ -216,19 +216,9 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 // links the saved profile to the running session.
                 realm.Write(() => App.CurrentBaselineSession.Profile = saveResult.Value);
 
-                // These three session types open the procedure with an animated appearance. All
-                // other types use the default transition.
-                switch (App.CurrentBaselineSession.BaselineSessionTypeId)
-                {
-                    case (int)BaselineSessionTypeEnum.FootballMultiMetric:
-                    case (int)BaselineSessionTypeEnum.SoccerMultiMetric:
-                    case (int)BaselineSessionTypeEnum.PlyometricsInfared:
-                        await Navigation.Navigate<BaselineProcedureViewModel>(new MvxBundle(new Dictionary<string, string> { { "TransitionModeKey", "TransitionModeAppearAnimated" } }));
-                        break;
-                    default:
-                        await Navigation.Navigate<BaselineProcedureViewModel>();
-                        break;
-                }
+                // The animated session types (football/soccer multi-metric, plyometrics) exist in no
+                // BaselineSessionTypes copy, so every type uses the default transition.
+                await Navigation.Navigate<BaselineProcedureViewModel>();
             }
             else if (saveResult.Value?.Id != null && saveResult.Value.Id != 0)
             {

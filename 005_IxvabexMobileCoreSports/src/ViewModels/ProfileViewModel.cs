@@ -49,7 +49,10 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             ShowFlaggedTestDialogCommand = new MvxCommand(ShowFlaggedTestDialog);
         }
 
-        protected override async Task UpdateJson(object sender = null, EventArgs eventArgs = null)
+        // The base calls UpdateJson without waiting; the awaiting callers here use UpdateJsonAsync.
+        protected override void UpdateJson(object sender = null, EventArgs eventArgs = null) => _ = UpdateJsonAsync();
+
+        private async Task UpdateJsonAsync()
         {
             // Rebuilds the web view JSON; when no profile detail can be built, Json keeps its
             // previous value and no change is raised.
@@ -221,7 +224,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                         }
                     }
                     // Runs after the realm and blocker are disposed.
-                    await UpdateJson();
+                    await UpdateJsonAsync();
                 }
             }
 
@@ -241,7 +244,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             }
             else
             {
-                await UpdateJson();
+                await UpdateJsonAsync();
             }
             HideLoading();
         }
@@ -401,13 +404,13 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             {
                 // Image ids 1 and 2 open the flagged dialog, 3 the scheduled dialog; any other id
                 // does nothing. Both dialogs refresh the JSON when their callback runs.
-                SportsApp.PopupFlaggedTestDialog(Profile, Dialogs, async () => { await UpdateJson(); });
+                SportsApp.PopupFlaggedTestDialog(Profile, Dialogs, async () => { await UpdateJsonAsync(); });
                 return;
             }
             //scheduled test
             if (WebProfile != null && WebProfile.CovidDemandStatusImageId == 3)
             {
-                SportsApp.PopupScheduledTestDialog(Profile, Dialogs, async () => { await UpdateJson(); });
+                SportsApp.PopupScheduledTestDialog(Profile, Dialogs, async () => { await UpdateJsonAsync(); });
             }
         }
         

@@ -174,7 +174,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 			base.ViewDestroy(viewFinishing);
 		}
 
-		protected void UpdateInfo(object sender = null, NotifyCollectionChangedEventArgs e = null)
+		protected override void UpdateInfo(object sender = null, NotifyCollectionChangedEventArgs e = null)
 		{
 			// If the organization or account changed since this screen opened, the screen is
 			// closed, but the rest of this method still runs.
@@ -245,7 +245,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 			Json = newJson;
 		}
 
-		public Task HandleProfileSelected(ProfileListModel profile)
+		public override Task HandleProfileSelected(ProfileListModel profile)
 		{
 			if (!IsShownForCodeCreation)
 			{
@@ -275,7 +275,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 			}
 		}
 
-		public async Task ShowProfileNew(ProfileListModel profile)
+		public override async Task ShowProfileNew(ProfileListModel profile)
 		{
 			if (profile == null)
 			{
@@ -332,7 +332,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 			await Navigation.Navigate<ProfileViewModel, ProfileViewModelParameters>(parameters);
 		}
 
-		protected void AddDemandInfo(List<ProfileCellModel> profiles, bool includeEvents = true, bool includeLastTest = true)
+		protected override IEnumerable<ProfileCellModel> AddDemandInfo(IEnumerable<ProfileCellModel> profiles, bool includeEvents = true, bool includeLastTest = true)
 		{
 			var latestDemandDictionary = App.GetLatestDemandDictionary(DemandType.TestDemandType);
 			var openEventDictionary = App.GetOpenEventDictionary();
@@ -352,9 +352,10 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 
 				SetDemandFlag(profile, latestDemandList);
 			}
+			return profiles;
 		}
 
-		public async Task ShowActions()
+		public override async Task ShowActions()
 		{
 			var options = new ActionSheetConfig();
 			options.SetTitle("Group Actions");

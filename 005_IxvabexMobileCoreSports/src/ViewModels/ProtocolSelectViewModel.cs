@@ -4,8 +4,6 @@ using Newtonsoft.Json;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Extensions;
-using Ixvabex.Mobile.Core.Infrastructure;
-using Ixvabex.Mobile.Core.Messages;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Services.Listener;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Services.Listener;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using System;
 using System.Collections.Generic;

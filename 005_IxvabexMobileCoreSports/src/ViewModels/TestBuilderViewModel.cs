@@ -5,12 +5,9 @@ using Acr.UserDialogs;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Ixvabex.Common.Libraries.Enums;
-using Ixvabex.Common.Libraries.Services;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.Logger;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Utils.Helper;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using Realms;
 

@@ -13,18 +13,13 @@ using MvvmCross.Plugin.Messenger;
 using Realms;
 using AutoMapper;
 
-using Ixvabex.Mobile.Core.API;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Presenters;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Ixvabex.Mobile.Core.Utils.MessengerModels;
-using Ixvabex.Mobile.Core.Models.RealmModels;
-using Ixvabex.Mobile.Core.Models.AutoMapper;
 using Realms.Exceptions;
 using System.Net.Http;
-using Ixvabex.Mobile.Core.Utils.Converters;
 using Ixvabex.Mobile.Core.Utils.Result;
 using System.Collections;
 

@@ -13,11 +13,9 @@ using Ixvabex.Mobile.Core.Utils.MessengerModels;
 using Xamarin.Essentials;
 using Realms;
 using Ixvabex.Mobile.Core.Entities;
-using Ixvabex.Mobile.Core.Presenters.Helpers;
 using Ixvabex.Mobile.Core.Utils.Result;
 using System.Collections.Generic;
 using Ixvabex.Mobile.Core.Extensions;
-using Ixvabex.Mobile.Core.Bridges.Commands;
 using Newtonsoft.Json;
 
 namespace Ixvabex.Mobile.Core.ViewModels.Abstract

@@ -12,10 +12,8 @@ using Realms;
 
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Presenters;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Ixvabex.Mobile.Core.Utils.MessengerModels;
-using Ixvabex.Mobile.Core.Models.AutoMapper;
 
 namespace Ixvabex.Mobile.Core.ViewModels.Abstract
 {

@@ -165,7 +165,7 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
             if (latestDemandList.Any())
             {
                 profile.HasFailedTest =
-                    latestDemandList.Any(x => x.DemandStatusId == (int) TestDemandStatus.Failed);
+                    latestDemandList.Any(x => x.DemandStatusId == (int) DemandStatus.Failed);
                 profile.HasMissedTest =
                     latestDemandList.Any(x => x.IsMissed());
                 profile.HasScheduledTest =

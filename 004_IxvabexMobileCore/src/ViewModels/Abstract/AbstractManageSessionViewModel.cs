@@ -10,11 +10,9 @@ using Newtonsoft.Json;
 
 using Realms;
 
-using Ixvabex.Mobile.Core.Bridges.Commands;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Presenters;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Ixvabex.Mobile.Core.Utils.MessengerModels;
 using Ixvabex.Mobile.Core.Utils.Result;

@@ -10,7 +10,6 @@ using Realms;
 
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Services;
-using Ixvabex.Mobile.Core.Presenters;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Ixvabex.Mobile.Core.Utils.Result;
 using Microsoft.AppCenter.Analytics;
@@ -32,6 +31,8 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
         /// Flag for if this is a new profile
         /// </summary>
         public bool IsNewProfile { get { return Parameter.IsNewProfile; } }
+
+        public bool IsAccountCreationEnabled { get { return Parameter.IsAccountCreationEnabled; } }
 
         /// <summary>
         /// This gets the Json properties which is used to populate the UI
@@ -77,5 +78,7 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
         public bool IsNewProfile { get; set; }
 
         public int? CreatedInGroupId { get; set; }
+
+        public bool IsAccountCreationEnabled { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using Ixvabex.Mobile.Core.Models.Json;
 using Ixvabex.Mobile.Core.Services;
 using MvvmCross.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels.Base;

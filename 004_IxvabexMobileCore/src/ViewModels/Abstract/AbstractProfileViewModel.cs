@@ -22,6 +22,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Profile = Ixvabex.Mobile.Core.Entities.Profile;
 
 namespace Ixvabex.Mobile.Core.ViewModels.Abstract
 {

@@ -5,7 +5,6 @@ using Acr.UserDialogs;
 using MvvmCross.Commands;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
-using Ixvabex.Mobile.Core.Models.Json;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Group = Ixvabex.Mobile.Core.Entities.Group;

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Realms;
 using Xamarin.Essentials;
+using Profile = Ixvabex.Mobile.Core.Entities.Profile;
 
 namespace Ixvabex.Mobile.Core.ViewModels.Abstract
 {

@@ -14,6 +14,8 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
 
         public int? CreatedInGroupId { get; set; }
 
+        public bool IsAccountCreationEnabled { get; set; }
+
         public List<NonRealmGroupModel> Groups { get; set; }
 
         public List<NonRealmOrganizationProtocolModel> Protocols { get; set; }

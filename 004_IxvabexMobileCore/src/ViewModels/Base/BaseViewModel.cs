@@ -92,6 +92,11 @@ namespace Ixvabex.Mobile.Core.ViewModels.Base
         public void ShowLoading(string message = "Processing...") => Hud.Show(message);
 
         public virtual void HideLoading() => Hud.Dismiss();
+
+        /// <summary>
+        /// Called by the web pages' changeLanguage message with a code such as "ES" or "FR".
+        /// </summary>
+        public void ChangeLanguage(string languageCode) => App.CurrentLanguageCode = languageCode;
         #endregion
 
         /***********/

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Text.RegularExpressions;
 
-namespace Ixvabex.Mobile.Core.Utils
+namespace Ixvabex.Common.Libraries.Utils
 {
     public static class Utilities
     {
@@ -91,11 +91,11 @@ namespace Ixvabex.Mobile.Core.Utils
             } 
             catch(Exception e)
             {
-                DebugHelper.DebugException(e, breakpoint:false);
+                StaticLogger.TryLogException(e);
                 return default(T);
             }
         }
-        public static T DeserializeSnakeOrPascal<T>(string data)
+        public static T DeserializeSnakeOrPascal<T>(this string data)
         {
             T result = default(T);
             if (string.IsNullOrEmpty(data))
@@ -124,5 +124,21 @@ namespace Ixvabex.Mobile.Core.Utils
         }
 
         #endregion
+
+        /// <summary>
+        /// Returns null when the evaluation throws.
+        /// </summary>
+        public static double? TryEvaluate(Func<double> evaluate)
+        {
+            try
+            {
+                return evaluate();
+            }
+            catch (Exception e)
+            {
+                StaticLogger.TryLogException(e);
+                return null;
+            }
+        }
     }
 }
