@@ -24,6 +24,11 @@ namespace Ixvabex.Mobile.iOS
 
         protected WebViewHolder webViewHolder { get; set; }
 
+        /// <summary>
+        /// The screen showing in the selected tab: the top of its navigation stack when it has one.
+        /// </summary>
+        public UIViewController VisibleUIViewController => (SelectedViewController as UINavigationController)?.VisibleViewController ?? SelectedViewController;
+
         public MainTabBarController(IntPtr handle) : base(handle)
         {
             // Resolved in the constructor so the holder is available before the first

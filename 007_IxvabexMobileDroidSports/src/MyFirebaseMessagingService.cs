@@ -8,7 +8,6 @@ using AndroidX.Core.Content;
 using Firebase.Messaging;
 using Plugin.FirebasePushNotification;
 using Ixvabex.Mobile.Droid.Activities;
-using Ixvabex.Mobile.Droid.Activities.SignIn;
 using System.Collections.Generic;
 
 namespace Ixvabex.Mobile.Droid.Sports

@@ -11,7 +11,6 @@ using Ixvabex.Mobile.Core;
 using Ixvabex.Mobile.Core.Managers;
 using Ixvabex.Mobile.Core.Sports.Services;
 using Ixvabex.Mobile.Core.Sports.ViewModels;
-using Ixvabex.Mobile.Core.Database.Realm;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.Droid.Activities.Base;
 using Ixvabex.Mobile.Droid.Fragments;

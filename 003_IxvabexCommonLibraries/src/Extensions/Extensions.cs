@@ -34,7 +34,11 @@ namespace Ixvabex.Common.Libraries.Extensions
 
         public static bool IsNumberCounting(this Tests testType) => testType  == Tests.NumberCounting15 ||
                                                                     testType  == Tests.NumberCounting20 ||
-                                                                    testType  == Tests.NumberCounting24;
+                                                                    testType  == Tests.NumberCounting24 ||
+                                                                    testType  == Tests.NumberCountingForward ||
+                                                                    testType  == Tests.NumberCountingBackward ||
+                                                                    testType  == Tests.NumberCountingForward_New ||
+                                                                    testType  == Tests.SkipCountingBy3s;
 
         public static bool IsMultipleObjectTracking(this Tests testType) => testType == Tests.MultipleObjectTracking;
 

@@ -143,6 +143,7 @@ namespace Ixvabex.Mobile.Core.Services
             if (syncInfo == null) return Result.Failure(ResultErrorType.Unexpected);
             if (syncInfo.IsFailure) return syncInfo;
 
+            AttachReceivedChildren(null, null, null, syncInfo.Value.Tests);
             using (var realm = Data.GetRealmInstance())
             {
                 realm.Write(() => ProcessSyncEntities(syncInfo.Value.Tests, realm));
@@ -171,6 +172,27 @@ namespace Ixvabex.Mobile.Core.Services
                     entity.ClientId = existing.FirstOrDefault()?.ClientId ?? Guid.NewGuid().ToString();
                 realm.Add(entity, update: true);
             }
+        }
+
+        /// <summary>
+        /// Moves the children the server sends inside each record into the stored lists, as
+        /// BeginBaselineProcedure does for a session.
+        /// </summary>
+        private static void AttachReceivedChildren(List<OrganizationProtocol> protocols, List<OrganizationSurvey> surveys,
+            List<RegulationMeasure> measures, List<ProfileTest> tests)
+        {
+            foreach (var protocol in protocols ?? new List<OrganizationProtocol>())
+                foreach (var item in protocol.ReceivedItems) protocol.Items.Add(item);
+            foreach (var survey in surveys ?? new List<OrganizationSurvey>())
+                foreach (var item in survey.ReceivedItems)
+                {
+                    foreach (var answer in item.ReceivedItems) item.Items.Add(answer);
+                    survey.Items.Add(item);
+                }
+            foreach (var measure in measures ?? new List<RegulationMeasure>())
+                foreach (var test in measure.ReceivedTests) measure.Tests.Add(test);
+            foreach (var test in tests ?? new List<ProfileTest>())
+                foreach (var result in test.ApiTestResults) test.Results.Add(result);
         }
 
         private bool TryBeginRun()
@@ -308,6 +330,7 @@ namespace Ixvabex.Mobile.Core.Services
                 realm.Write(() =>
                 {
                     if (syncInfo.IsFullSync) Data.ClearSyncData(realm);
+                    AttachReceivedChildren(syncInfo.OrganizationProtocols, syncInfo.OrganizationSurveys, syncInfo.AllMeasures, syncInfo.Tests);
 
                     if (syncInfo.AccountProfile != null)
                     {

@@ -451,6 +451,10 @@ namespace Ixvabex.Mobile.Core.Services
             CompileNumberCounting(Tests.NumberCountingForward, testResults, allTestResults);
             CompileNumberCounting(Tests.NumberCountingBackward, testResults, allTestResults);
             CompileNumberCounting(Tests.NumberCountingForward_New, testResults, allTestResults);
+            CompileNumberCounting(Tests.SkipCountingBy3s, testResults, allTestResults);
+            CompileNumberCounting(Tests.NumberCounting15, testResults, allTestResults);
+            CompileNumberCounting(Tests.NumberCounting20, testResults, allTestResults);
+            CompileNumberCounting(Tests.NumberCounting24, testResults, allTestResults);
             CompileMultipleObjectTracking(testResults, allTestResults);
             CompileCuedStroopTouch(Tests.CuedStroopTouch, testResults, allTestResults);
 
@@ -493,6 +497,8 @@ namespace Ixvabex.Mobile.Core.Services
                             x.Test.IsCobaltHeadRotation() ||
                             x.Test == Tests.IntelligentWalking ||
                             x.Test.IsFunctionalSquat() ||
+                            x.Test == Tests.FunctionalSitToStandV1 ||
+                            x.Test.IsNeuromotor() ||
                             x.Test == Tests.HeelToToeTandem ||
                             x.Test == Tests.CraniocervicalFlexionTest);
 

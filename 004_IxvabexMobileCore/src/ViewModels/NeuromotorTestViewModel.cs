@@ -9,6 +9,7 @@ using Ixvabex.Common.Libraries.Enums;
 using Ixvabex.Common.Libraries.TestData;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Managers;
+using TrialDataModel = Ixvabex.Mobile.Core.Entities.TrialDataModel;
 
 namespace Ixvabex.Mobile.Core.ViewModels
 {

@@ -163,12 +163,12 @@ namespace Ixvabex.Mobile.Core.Sports.Services
 
         public async Task PopupScheduledTestDialog(Profile profile, IUserDialogs dialogs, Action viewAppearing)
         {
-            await PopupScheduledTestDialog(profile, dialogs, viewAppearing, DemandType.ClinicSportsTest);
+            await PopupScheduledTestDialog(profile, dialogs, viewAppearing, Entities.DemandType.ClinicSportsTest);
         }
 
         public async Task PopupFlaggedTestDialog(Profile profile, IUserDialogs dialogs, Action viewAppearing)
         {
-            await PopupFlaggedTestDialog(profile, dialogs, viewAppearing, DemandType.ClinicSportsTest);
+            await PopupFlaggedTestDialog(profile, dialogs, viewAppearing, Entities.DemandType.ClinicSportsTest);
         }
 
         /// <summary>

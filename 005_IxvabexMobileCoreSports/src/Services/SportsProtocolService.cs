@@ -56,7 +56,7 @@ namespace Ixvabex.Mobile.Core.Sports.Services
 
             // Coaches skip the test builder and are sent straight to one fixed measure; everyone
             // else picks tests in the builder.
-            if(App.AccountTypeId == (int)AccountType.Coach)
+            if(App.AccountTypeId == (int)Enums.AccountType.Coach)
             {
                 Realm realm = App.GetRealmInstance();
 

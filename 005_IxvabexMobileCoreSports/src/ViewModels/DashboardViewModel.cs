@@ -510,7 +510,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
         private async Task BackToOrganizations()
         {
             App.CurrentOrgId = null;
-            await Navigation.Navigate<OrganizationsViewModel>(null);
+            await Navigation.Navigate<OrganizationsViewModel>();
         }
     }
 }

@@ -1,4 +1,4 @@
-using AutoMapper;
+using ProfileAdditionalDataModel = Ixvabex.Mobile.Core.Models.ProfileAdditionalDataModel;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
@@ -90,6 +90,17 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             private set => SetProperty(ref _groups, value);
         }
 
+        private string _accountProfilesJson;
+
+        /// <summary>
+        /// The accounts linked to this profile, which the view passes to window.updateAccountProfiles.
+        /// </summary>
+        public string AccountProfilesJson
+        {
+            get => _accountProfilesJson;
+            private set => SetProperty(ref _accountProfilesJson, value);
+        }
+
         public NewManageProfileViewModel()
         {
         }
@@ -116,6 +127,13 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             App.GetCurrentAccountProfile(realm);
         }
 
+
+        private Task UpdateAccountProfiles()
+        {
+            var accountProfiles = App.GetRealmInstance().All<AccountProfile>().Where(x => x.ProfileId == ProfileId).ToList();
+            AccountProfilesJson = JsonConvert.SerializeObject(accountProfiles.Select(x => new { x.Id, x.AccountId, x.ProfileId, x.Account?.Email }));
+            return Task.CompletedTask;
+        }
 
         /// <summary>
         /// If no stored profile matches ProfileId, this builds an unsaved profile in the current

@@ -1,4 +1,3 @@
-using AutoMapper;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -170,7 +170,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                     // null check.
                     if (App.GetCurrentOrganization().IsAtHomeTestingEnabled && !App.IsSafetyCoach)
                     {
-                        actionSheetConfig = actionSheetConfig.Add("Assign Test (Create Code)", async () => await NavigateToCreateCode(), null);
+                        actionSheetConfig = actionSheetConfig.Add("Assign Test (Create Code)", async () => await ShowEditAtHomeTests(), null);
                     }
 
                     // The menu offers Create Event or End Event, never both, depending on whether
@@ -257,7 +257,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     ProfileId = ProfileId, ProfileTestClientId = profileTest.ClientId
                 },
-                bundle: new MvxBundle(new Dictionary<string, string>
+                presentationBundle: new MvxBundle(new Dictionary<string, string>
                 {
                     {"TransitionModeKey", "TransitionModeAppearAnimated" }
                 }));
@@ -282,7 +282,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     ProfileId = ProfileId, ProfileEvent = profileEvent.CloneToNonRealmObject()
                 },
-                bundle: new MvxBundle(new Dictionary<string, string>
+                presentationBundle: new MvxBundle(new Dictionary<string, string>
                 {
                     {"TransitionModeKey", "TransitionModeAppearAnimated" }
                 }));
@@ -295,7 +295,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     ProfileId = ProfileId
                 },
-                bundle: new MvxBundle(new Dictionary<string, string>
+                presentationBundle: new MvxBundle(new Dictionary<string, string>
                 {
                     {"TransitionModeKey", "TransitionModeModalAppearAnimatedPopover" }
                 }));
@@ -309,7 +309,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     ProfileId = ProfileId
                 },
-                bundle: new MvxBundle(new Dictionary<string, string>
+                presentationBundle: new MvxBundle(new Dictionary<string, string>
                 {
                     {"TransitionModeKey", "TransitionModeModalAppearAnimatedPopover" }
                 }));
@@ -387,7 +387,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     ProfileId = ProfileId, ProfileTestClientId = mProfileTestClientId
                 },
-                bundle: new MvxBundle(new Dictionary<string, string>
+                presentationBundle: new MvxBundle(new Dictionary<string, string>
                 {
                     {"TransitionModeKey", "TransitionModeAppearAnimated" }
                 }));

@@ -67,7 +67,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
         {
             App.TryAddAccountActivityLog(profileId, AccountActivityType.ProfileView);
             var p = new ProfileViewModelParameters() {ProfileId = profileId, IsOrgConnect = false};
-            await Navigation.Navigate<ProfileViewModel, ProfileViewModelParameters>(parameters: p);
+            await Navigation.Navigate<ProfileViewModel, ProfileViewModelParameters>(param: p);
         }
 
         public void ShowActions()
@@ -105,7 +105,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 { "TransitionModeKey", "TransitionModeModalAppearAnimatedPopover" }
             });
 
-            await Navigation.Navigate<ShareCodeViewModel, ShareCodeViewModelParameters>(parameters: parameters, presentationBundle: presentationBundle);
+            await Navigation.Navigate<ShareCodeViewModel, ShareCodeViewModelParameters>(param: parameters, presentationBundle: presentationBundle);
         }
 
         private async Task UpdateSessionEndsOn()

@@ -204,7 +204,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             // to the screen after it has already run.
             TestClosing();
 
-            var currentTest = App.GetCurrentTest(false);
+            var currentTest = App.GetCurrentTest();
 
             // Only symptoms scored above 0 are kept. Score and Total start empty and are built up
             // by the loop further down.

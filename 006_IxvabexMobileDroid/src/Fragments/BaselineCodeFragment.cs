@@ -7,10 +7,7 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
-using Ixvabex.Mobile.Core.Constants;
-using Ixvabex.Mobile.Core.Helpers;
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Droid.Constants;
 using Ixvabex.Mobile.Droid.Fragments.Base;
 using Ixvabex.Mobile.Droid.Services;
 

@@ -8,7 +8,6 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Core.ViewModels.TestOrderScreens;
 
 using AR = Ixvabex.Mobile.Droid.Resource;
 

@@ -1,7 +1,6 @@
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Core.ViewModels.TestOrderScreens;
 
 namespace Ixvabex.Mobile.Droid.Fragments
 {

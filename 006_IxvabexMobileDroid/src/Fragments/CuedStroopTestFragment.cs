@@ -13,8 +13,6 @@ using MvvmCross.ViewModels;
 using Ixvabex.Mobile.Core;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Core.ViewModels.TestOrderScreens;
-using Ixvabex.Mobile.Droid.Resources.Strings;
 
 using AR = Ixvabex.Mobile.Droid.Resource;
 using Color = System.Drawing.Color;

@@ -13,7 +13,6 @@ using Android.Content.PM;
 using Newtonsoft.Json;
 
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Core.ViewModels.Interfaces;
 using Ixvabex.Mobile.Core;
 
 using Ixvabex.Mobile.Droid.Web;

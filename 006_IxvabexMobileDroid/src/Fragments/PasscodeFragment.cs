@@ -5,7 +5,6 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.Droid.Fragments.Base;
-using Ixvabex.Mobile.Droid.Utilities;
 
 namespace Ixvabex.Mobile.Droid.Fragments
 {

@@ -3,13 +3,10 @@ using Android.OS;
 using Android.Views;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
-using Ixvabex.Mobile.Core.Constants;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Droid.Constants;
 using Ixvabex.Mobile.Droid.Fragments.Base;
-using Ixvabex.Mobile.Droid.Helpers;
 using Ixvabex.Mobile.Droid.Services;
 using Ixvabex.Mobile.Droid.Web;
 

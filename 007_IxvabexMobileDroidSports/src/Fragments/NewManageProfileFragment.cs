@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Views;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
-using Ixvabex.Mobile.Core.Misc;
 using Ixvabex.Mobile.Core.Sports.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.Droid.Fragments.Base;

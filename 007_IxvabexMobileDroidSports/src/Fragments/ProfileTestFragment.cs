@@ -19,7 +19,6 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 using Newtonsoft.Json;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Sports.ViewModels;
-using Ixvabex.Mobile.Core.Utilities;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.Droid.Fragments.Abstract;
 using Ixvabex.Mobile.Droid.Sports.Fragments;

@@ -18,10 +18,8 @@ using Xamarin.Essentials;
 using Application = Android.App.Application;
 
 using Ixvabex.Mobile.Core;
-using Ixvabex.Mobile.Core.Data;
 using Ixvabex.Mobile.Core.Enums;
 using Ixvabex.Mobile.Core.Managers;
-using Ixvabex.Mobile.Core.Utilities;
 
 namespace Ixvabex.Mobile.Droid.Implementations.Managers
 {

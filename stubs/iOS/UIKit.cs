@@ -1,0 +1,1096 @@
+// Stand-in for Xamarin.iOS UIKit (not served here): plain types and members the iOS views call; properties keep what is set, methods do nothing.
+using System;
+using System.Collections.Generic;
+using CoreAnimation;
+using CoreGraphics;
+using Foundation;
+
+namespace UIKit
+{
+    public class UIResponder : NSObject
+    {
+        public UIResponder()
+        {
+        }
+
+        public UIResponder(IntPtr handle) : base(handle)
+        {
+        }
+
+        public virtual bool BecomeFirstResponder()
+        {
+            return true;
+        }
+
+        public virtual bool ResignFirstResponder()
+        {
+            return true;
+        }
+
+        public virtual bool IsFirstResponder => false;
+    }
+
+    public struct UIEdgeInsets
+    {
+        public UIEdgeInsets(nfloat top, nfloat left, nfloat bottom, nfloat right)
+        {
+            Top = top;
+            Left = left;
+            Bottom = bottom;
+            Right = right;
+        }
+
+        public static readonly UIEdgeInsets Zero = new UIEdgeInsets();
+        public nfloat Top;
+        public nfloat Left;
+        public nfloat Bottom;
+        public nfloat Right;
+    }
+
+    public class UIView : UIResponder
+    {
+        private readonly List<UIView> _subviews = new List<UIView>();
+
+        public UIView()
+        {
+        }
+
+        public UIView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIView(CGRect frame)
+        {
+            Frame = frame;
+        }
+
+        public CGRect Frame { get; set; }
+        public CGRect Bounds { get; set; }
+        public CGPoint Center { get; set; }
+        public bool Hidden { get; set; }
+        public nfloat Alpha { get; set; } = 1;
+        public virtual UIColor BackgroundColor { get; set; }
+        public UIColor TintColor { get; set; }
+        public bool UserInteractionEnabled { get; set; } = true;
+        public bool ClipsToBounds { get; set; }
+        public UIViewAutoresizing AutoresizingMask { get; set; }
+        public CALayer Layer { get; } = new CALayer();
+        public UIView Superview { get; private set; }
+        public UIView[] Subviews => _subviews.ToArray();
+        public nint Tag { get; set; }
+        public CGAffineTransform Transform { get; set; }
+        public UIWindow Window { get; set; }
+        public bool TranslatesAutoresizingMaskIntoConstraints { get; set; }
+
+        public virtual void AddSubview(UIView view)
+        {
+            view.Superview = this;
+            _subviews.Add(view);
+        }
+
+        public void BringSubviewToFront(UIView view)
+        {
+        }
+
+        public void SendSubviewToBack(UIView view)
+        {
+        }
+
+        public void InsertSubview(UIView view, nint atIndex)
+        {
+            AddSubview(view);
+        }
+
+        public void RemoveFromSuperview()
+        {
+            Superview?._subviews.Remove(this);
+            Superview = null;
+        }
+
+        public bool EndEditing(bool force)
+        {
+            return true;
+        }
+
+        public void SetNeedsLayout()
+        {
+        }
+
+        public void LayoutIfNeeded()
+        {
+        }
+
+        public void SetNeedsDisplay()
+        {
+        }
+
+        public virtual void LayoutSubviews()
+        {
+        }
+
+        public void AddGestureRecognizer(UIGestureRecognizer gestureRecognizer)
+        {
+        }
+
+        public static void Animate(double duration, Action animation)
+        {
+            animation?.Invoke();
+        }
+
+        public static void Animate(double duration, Action animation, Action completion)
+        {
+            animation?.Invoke();
+            completion?.Invoke();
+        }
+
+        public static void Animate(double duration, double delay, UIViewAnimationOptions options, Action animation, Action completion)
+        {
+            animation?.Invoke();
+            completion?.Invoke();
+        }
+    }
+
+    public class UIWindow : UIView
+    {
+        public UIWindow()
+        {
+        }
+
+        public UIWindow(CGRect frame) : base(frame)
+        {
+        }
+
+        public UIViewController RootViewController { get; set; }
+
+        public void MakeKeyAndVisible()
+        {
+        }
+    }
+
+    public class UIControl : UIView
+    {
+        public UIControl()
+        {
+        }
+
+        public UIControl(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIControl(CGRect frame) : base(frame)
+        {
+        }
+
+        public bool Enabled { get; set; } = true;
+        public bool Selected { get; set; }
+        public bool Highlighted { get; set; }
+
+        public event EventHandler TouchUpInside;
+        public event EventHandler TouchDown;
+        public event EventHandler ValueChanged;
+        public event EventHandler EditingChanged;
+        public event EventHandler EditingDidBegin;
+        public event EventHandler EditingDidEnd;
+
+        public void AddTarget(EventHandler notification, UIControlEvent events)
+        {
+        }
+
+        public void RemoveTarget(EventHandler notification, UIControlEvent events)
+        {
+        }
+
+        public void SendActionForControlEvents(UIControlEvent events)
+        {
+        }
+    }
+
+    public class UIButton : UIControl
+    {
+        private readonly Dictionary<UIControlState, string> _titles = new Dictionary<UIControlState, string>();
+
+        public UIButton()
+        {
+        }
+
+        public UIButton(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIButton(CGRect frame) : base(frame)
+        {
+        }
+
+        public UILabel TitleLabel { get; } = new UILabel();
+        public UIImageView ImageView { get; } = new UIImageView();
+        public string CurrentTitle => Title(UIControlState.Normal);
+        public UIEdgeInsets ContentEdgeInsets { get; set; }
+
+        public string Title(UIControlState state)
+        {
+            return _titles.TryGetValue(state, out var title) ? title : null;
+        }
+
+        public void SetTitle(string title, UIControlState forState)
+        {
+            _titles[forState] = title;
+        }
+
+        public void SetTitleColor(UIColor color, UIControlState forState)
+        {
+        }
+
+        public void SetImage(UIImage image, UIControlState forState)
+        {
+        }
+
+        public void SetBackgroundImage(UIImage image, UIControlState forState)
+        {
+        }
+
+        public UIImage ImageForState(UIControlState state)
+        {
+            return null;
+        }
+    }
+
+    public class UILabel : UIView
+    {
+        public UILabel()
+        {
+        }
+
+        public UILabel(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UILabel(CGRect frame) : base(frame)
+        {
+        }
+
+        public string Text { get; set; }
+        public NSAttributedString AttributedText { get; set; }
+        public UIFont Font { get; set; }
+        public UIColor TextColor { get; set; }
+        public UIColor HighlightedTextColor { get; set; }
+        public UITextAlignment TextAlignment { get; set; }
+        public nint Lines { get; set; }
+        public bool AdjustsFontSizeToFitWidth { get; set; }
+
+        public void SizeToFit()
+        {
+        }
+    }
+
+    public class UITextField : UIControl
+    {
+        public UITextField()
+        {
+        }
+
+        public UITextField(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UITextField(CGRect frame) : base(frame)
+        {
+        }
+
+        public string Text { get; set; }
+        public string Placeholder { get; set; }
+        public NSAttributedString AttributedPlaceholder { get; set; }
+        public UIFont Font { get; set; }
+        public UIColor TextColor { get; set; }
+        public UITextAlignment TextAlignment { get; set; }
+        public bool SecureTextEntry { get; set; }
+        public UIKeyboardType KeyboardType { get; set; }
+        public UIReturnKeyType ReturnKeyType { get; set; }
+        public UITextAutocapitalizationType AutocapitalizationType { get; set; }
+        public UIView InputView { get; set; }
+        public UIView InputAccessoryView { get; set; }
+        public Func<UITextField, bool> ShouldReturn { get; set; }
+    }
+
+    public interface IUITextFieldDelegate
+    {
+    }
+
+    public interface IUIWebViewDelegate
+    {
+    }
+
+    public static class UIGraphics
+    {
+        public static void BeginImageContextWithOptions(CGSize size, bool opaque, nfloat scale)
+        {
+        }
+
+        public static void RectFill(CGRect rect)
+        {
+        }
+
+        public static UIImage GetImageFromCurrentImageContext()
+        {
+            return new UIImage();
+        }
+
+        public static void EndImageContext()
+        {
+        }
+    }
+
+    public class UIScrollView : UIView
+    {
+        public UIScrollView()
+        {
+        }
+
+        public UIScrollView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIScrollView(CGRect frame) : base(frame)
+        {
+        }
+
+        public bool Bounces { get; set; }
+        public bool ScrollEnabled { get; set; } = true;
+        public UIEdgeInsets ContentInset { get; set; }
+        public CGSize ContentSize { get; set; }
+        public CGPoint ContentOffset { get; set; }
+        public UIScrollViewContentInsetAdjustmentBehavior ContentInsetAdjustmentBehavior { get; set; }
+    }
+
+    public class UITextStorage : NSObject
+    {
+        public event EventHandler DidProcessEditing;
+    }
+
+    public class UITextView : UIScrollView
+    {
+        public UITextView()
+        {
+        }
+
+        public UITextView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public string Text { get; set; }
+        public UIFont Font { get; set; }
+        public UIColor TextColor { get; set; }
+        public bool Editable { get; set; }
+        public UITextStorage TextStorage { get; } = new UITextStorage();
+
+        public event EventHandler Changed;
+    }
+
+    public class UIImage : NSObject
+    {
+        public UIImage()
+        {
+        }
+
+        public UIImage(CGImage cgImage)
+        {
+            CGImage = cgImage;
+        }
+
+        public CGImage CGImage { get; }
+        public CGSize Size { get; set; }
+
+        public static UIImage FromBundle(string name)
+        {
+            return new UIImage();
+        }
+    }
+
+    public class UIImageView : UIView
+    {
+        public UIImageView()
+        {
+        }
+
+        public UIImageView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIImageView(UIImage image)
+        {
+            Image = image;
+        }
+
+        public UIImage Image { get; set; }
+    }
+
+    public class UIActivityIndicatorView : UIView
+    {
+        public UIActivityIndicatorView()
+        {
+        }
+
+        public UIActivityIndicatorView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIActivityIndicatorViewStyle ActivityIndicatorViewStyle { get; set; }
+        public bool IsAnimating { get; private set; }
+        public UIColor Color { get; set; }
+
+        public void StartAnimating()
+        {
+            IsAnimating = true;
+        }
+
+        public void StopAnimating()
+        {
+            IsAnimating = false;
+        }
+    }
+
+    public class UIDatePicker : UIControl
+    {
+        public UIDatePicker()
+        {
+        }
+
+        public UIDatePicker(IntPtr handle) : base(handle)
+        {
+        }
+
+        public NSDate Date { get; set; } = new NSDate();
+        public NSDate MinimumDate { get; set; }
+        public NSDate MaximumDate { get; set; }
+        public NSLocale Locale { get; set; }
+        public NSTimeZone TimeZone { get; set; }
+        public UIDatePickerMode Mode { get; set; }
+        public UIDatePickerStyle PreferredDatePickerStyle { get; set; }
+
+        public void SetDate(NSDate date, bool animated)
+        {
+            Date = date;
+        }
+    }
+
+    public class UIProgressView : UIView
+    {
+        public UIProgressView()
+        {
+        }
+
+        public UIProgressView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public float Progress { get; set; }
+        public UIColor ProgressTintColor { get; set; }
+    }
+
+    public class UISwitch : UIControl
+    {
+        public UISwitch()
+        {
+        }
+
+        public UISwitch(IntPtr handle) : base(handle)
+        {
+        }
+
+        public bool On { get; set; }
+
+        public void SetState(bool newState, bool animated)
+        {
+            On = newState;
+        }
+    }
+
+    public class UISlider : UIControl
+    {
+        public float Value { get; set; }
+    }
+
+    public class UIStepper : UIControl
+    {
+        public double Value { get; set; }
+    }
+
+    public class UIPageControl : UIControl
+    {
+        public nint Pages { get; set; }
+    }
+
+    public class UISearchBar : UIView
+    {
+        public UISearchBar()
+        {
+        }
+
+        public UISearchBar(IntPtr handle) : base(handle)
+        {
+        }
+
+        public string Text { get; set; }
+        public IUISearchBarDelegate Delegate { get; set; }
+
+        public event EventHandler<UISearchBarTextChangedEventArgs> TextChanged;
+    }
+
+    public class UISearchBarTextChangedEventArgs : EventArgs
+    {
+        public string SearchText { get; set; }
+    }
+
+    public interface IUISearchBarDelegate
+    {
+    }
+
+    public class UISearchBarDelegate : NSObject, IUISearchBarDelegate
+    {
+        public virtual void TextChanged(UISearchBar searchBar, string searchText)
+        {
+        }
+    }
+
+    public class UIToolbar : UIView
+    {
+        public UIToolbar()
+        {
+        }
+
+        public UIToolbar(CGRect frame) : base(frame)
+        {
+        }
+
+        public UIBarStyle BarStyle { get; set; }
+        public bool Translucent { get; set; }
+        public UIBarButtonItem[] Items { get; set; }
+
+        public void SizeToFit()
+        {
+        }
+
+        public void SetItems(UIBarButtonItem[] items, bool animated)
+        {
+            Items = items;
+        }
+    }
+
+    public class UIWebView : UIView
+    {
+        public UIWebView()
+        {
+        }
+
+        public UIWebView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public UIScrollView ScrollView { get; } = new UIScrollView();
+
+        public void LoadRequest(NSUrlRequest request)
+        {
+        }
+
+        public string EvaluateJavascript(string script)
+        {
+            return "";
+        }
+    }
+
+    public class UIBarItem : NSObject
+    {
+        public string Title { get; set; }
+        public UIImage Image { get; set; }
+        public bool Enabled { get; set; } = true;
+        public nint Tag { get; set; }
+    }
+
+    public class UIBarButtonItem : UIBarItem
+    {
+        public UIBarButtonItem()
+        {
+        }
+
+        public UIBarButtonItem(IntPtr handle) : base()
+        {
+        }
+
+        public UIBarButtonItem(string title, UIBarButtonItemStyle style, EventHandler handler)
+        {
+            Title = title;
+            Style = style;
+            if (handler != null)
+            {
+                Clicked += handler;
+            }
+        }
+
+        public UIBarButtonItem(UIImage image, UIBarButtonItemStyle style, EventHandler handler)
+        {
+            Image = image;
+            Style = style;
+            if (handler != null)
+            {
+                Clicked += handler;
+            }
+        }
+
+        public UIBarButtonItem(UIBarButtonSystemItem systemItem, EventHandler handler)
+        {
+            if (handler != null)
+            {
+                Clicked += handler;
+            }
+        }
+
+        public UIBarButtonItem(UIBarButtonSystemItem systemItem)
+        {
+        }
+
+        public UIBarButtonItem(UIView customView)
+        {
+            CustomView = customView;
+        }
+
+        public UIBarButtonItemStyle Style { get; set; }
+        public UIColor TintColor { get; set; }
+        public UIView CustomView { get; set; }
+
+        public event EventHandler Clicked;
+    }
+
+    public class UITabBarItem : UIBarItem
+    {
+        public UITabBarItem()
+        {
+        }
+
+        public UITabBarItem(string title, UIImage image, UIImage selectedImage)
+        {
+            Title = title;
+            Image = image;
+            SelectedImage = selectedImage;
+        }
+
+        public string BadgeValue { get; set; }
+        public UIImage SelectedImage { get; set; }
+    }
+
+    public class UINavigationItem : NSObject
+    {
+        public string Title { get; set; }
+        public UIView TitleView { get; set; }
+        public bool HidesBackButton { get; set; }
+        public UIBarButtonItem LeftBarButtonItem { get; set; }
+        public UIBarButtonItem RightBarButtonItem { get; set; }
+        public UIBarButtonItem[] LeftBarButtonItems { get; set; }
+        public UIBarButtonItem[] RightBarButtonItems { get; set; }
+        public UIBarButtonItem BackBarButtonItem { get; set; }
+
+        public void SetLeftBarButtonItem(UIBarButtonItem item, bool animated)
+        {
+            LeftBarButtonItem = item;
+        }
+
+        public void SetRightBarButtonItem(UIBarButtonItem item, bool animated)
+        {
+            RightBarButtonItem = item;
+        }
+
+        public void SetHidesBackButton(bool hides, bool animated)
+        {
+            HidesBackButton = hides;
+        }
+    }
+
+    public class UIStringAttributes
+    {
+        public UIColor ForegroundColor { get; set; }
+        public UIFont Font { get; set; }
+    }
+
+    public class UIBarAppearance : NSObject
+    {
+        public UIColor BackgroundColor { get; set; }
+        public UIImage ShadowImage { get; set; }
+        public UIColor ShadowColor { get; set; }
+
+        public void ConfigureWithOpaqueBackground()
+        {
+        }
+
+        public void ConfigureWithDefaultBackground()
+        {
+        }
+
+        public void ConfigureWithTransparentBackground()
+        {
+        }
+    }
+
+    public class UINavigationBarAppearance : UIBarAppearance
+    {
+        public UIStringAttributes TitleTextAttributes { get; set; }
+    }
+
+    public class UITabBarAppearance : UIBarAppearance
+    {
+    }
+
+    public class UINavigationBar : UIView
+    {
+        public UINavigationBar()
+        {
+        }
+
+        public bool Translucent { get; set; }
+        public UIColor BarTintColor { get; set; }
+        public UIBarStyle BarStyle { get; set; }
+        public UIStringAttributes TitleTextAttributes { get; set; }
+        public UIImage ShadowImage { get; set; }
+        public UINavigationBarAppearance StandardAppearance { get; set; }
+        public UINavigationBarAppearance ScrollEdgeAppearance { get; set; }
+
+        public static UINavigationBarAppearance Appearance { get; } = new UINavigationBarAppearance();
+
+        public static UINavigationBarAppearance AppearanceWhenContainedIn(params Type[] containers)
+        {
+            return new UINavigationBarAppearance();
+        }
+
+        public class UINavigationBarAppearance : UIAppearance
+        {
+            public UIColor BarTintColor { get; set; }
+            public UIColor TintColor { get; set; }
+            public UIStringAttributes TitleTextAttributes { get; set; }
+            public UIImage ShadowImage { get; set; }
+            public UIKit.UINavigationBarAppearance StandardAppearance { get; set; }
+            public UIKit.UINavigationBarAppearance ScrollEdgeAppearance { get; set; }
+        }
+    }
+
+    public class UIAppearance : NSObject
+    {
+    }
+
+    public class UITabBar : UIView
+    {
+        public UITabBarItem[] Items { get; set; } = new UITabBarItem[0];
+        public UIColor BarTintColor { get; set; }
+        public UIColor UnselectedItemTintColor { get; set; }
+        public bool Translucent { get; set; }
+
+        public static UITabBarAppearance Appearance { get; } = new UITabBarAppearance();
+
+        public class UITabBarAppearance : UIAppearance
+        {
+            public UIKit.UITabBarAppearance StandardAppearance { get; set; }
+            public UIKit.UITabBarAppearance ScrollEdgeAppearance { get; set; }
+        }
+    }
+
+    public class UIColor : NSObject
+    {
+        public UIColor()
+        {
+        }
+
+        public UIColor(nfloat red, nfloat green, nfloat blue, nfloat alpha)
+        {
+            _red = red;
+            _green = green;
+            _blue = blue;
+            _alpha = alpha;
+        }
+
+        private readonly nfloat _red, _green, _blue, _alpha;
+
+        public void GetRGBA(out nfloat red, out nfloat green, out nfloat blue, out nfloat alpha)
+        {
+            red = _red;
+            green = _green;
+            blue = _blue;
+            alpha = _alpha;
+        }
+
+        public CGColor CGColor => new CGColor();
+
+        public static UIColor Clear => new UIColor(0, 0, 0, 0);
+        public static UIColor White => new UIColor(1, 1, 1, 1);
+        public static UIColor Black => new UIColor(0, 0, 0, 1);
+        public static UIColor Red => new UIColor(1, 0, 0, 1);
+        public static UIColor Gray => new UIColor(0.5f, 0.5f, 0.5f, 1);
+        public static UIColor LightGray => new UIColor(2 / 3f, 2 / 3f, 2 / 3f, 1);
+
+        public static UIColor FromRGB(nfloat red, nfloat green, nfloat blue)
+        {
+            return new UIColor(red, green, blue, 1);
+        }
+
+        public static UIColor FromRGB(int red, int green, int blue)
+        {
+            return new UIColor(red / 255f, green / 255f, blue / 255f, 1);
+        }
+
+        public static UIColor FromRGBA(nfloat red, nfloat green, nfloat blue, nfloat alpha)
+        {
+            return new UIColor(red, green, blue, alpha);
+        }
+
+        public static UIColor FromRGBA(int red, int green, int blue, int alpha)
+        {
+            return new UIColor(red / 255f, green / 255f, blue / 255f, alpha / 255f);
+        }
+
+        public static UIColor FromDisplayP3(nfloat red, nfloat green, nfloat blue, nfloat alpha)
+        {
+            return new UIColor(red, green, blue, alpha);
+        }
+
+        public UIColor ColorWithAlpha(nfloat alpha)
+        {
+            return new UIColor(_red, _green, _blue, alpha);
+        }
+
+        public void SetFill()
+        {
+        }
+    }
+
+    public class UIFont : NSObject
+    {
+        public nfloat PointSize { get; set; }
+
+        public static UIFont SystemFontOfSize(nfloat size)
+        {
+            return new UIFont { PointSize = size };
+        }
+
+        public static UIFont SystemFontOfSize(nfloat size, UIFontWeight weight)
+        {
+            return new UIFont { PointSize = size };
+        }
+
+        public static UIFont BoldSystemFontOfSize(nfloat size)
+        {
+            return new UIFont { PointSize = size };
+        }
+
+        public static UIFont FromName(string name, nfloat size)
+        {
+            return new UIFont { PointSize = size };
+        }
+    }
+
+    public class UIScreen : NSObject
+    {
+        public static UIScreen MainScreen { get; } = new UIScreen();
+
+        public CGRect Bounds { get; set; } = new CGRect(0, 0, 375, 667);
+        public nfloat Brightness { get; set; } = 1;
+        public nfloat Scale { get; set; } = 2;
+    }
+
+    public class UIDevice : NSObject
+    {
+        public static UIDevice CurrentDevice { get; } = new UIDevice();
+
+        public string SystemVersion { get; set; } = "16.0";
+        public string Model { get; set; } = "iPhone";
+        public string Name { get; set; } = "iPhone";
+        public NSUuid IdentifierForVendor { get; } = new NSUuid();
+        public UIDeviceOrientation Orientation { get; set; }
+
+        public bool CheckSystemVersion(int major, int minor)
+        {
+            return new Version(SystemVersion.Contains('.') ? SystemVersion : SystemVersion + ".0") >= new Version(major, minor);
+        }
+
+        public void SetValueForKey(NSObject value, NSString key)
+        {
+        }
+    }
+
+    public enum UIDeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+
+    public class NSUuid : NSObject
+    {
+        private readonly Guid _value = Guid.NewGuid();
+
+        public override string ToString()
+        {
+            return _value.ToString().ToUpperInvariant();
+        }
+
+        public string AsString()
+        {
+            return ToString();
+        }
+    }
+
+    public interface IUIApplicationDelegate
+    {
+    }
+
+    public class UIApplicationDelegate : UIResponder, IUIApplicationDelegate
+    {
+        public virtual UIWindow Window { get; set; }
+
+        public virtual bool FinishedLaunching(UIApplication application, NSDictionary launchOptions)
+        {
+            return true;
+        }
+
+        public virtual void RegisteredForRemoteNotifications(UIApplication application, NSData deviceToken)
+        {
+        }
+
+        public virtual void FailedToRegisterForRemoteNotifications(UIApplication application, NSError error)
+        {
+        }
+
+        public virtual void DidReceiveRemoteNotification(UIApplication application, NSDictionary userInfo, Action<UIBackgroundFetchResult> completionHandler)
+        {
+        }
+
+        public virtual void ReceiveMemoryWarning(UIApplication application)
+        {
+        }
+
+        public virtual void OnResignActivation(UIApplication application)
+        {
+        }
+
+        public virtual void DidEnterBackground(UIApplication application)
+        {
+        }
+
+        public virtual void WillEnterForeground(UIApplication application)
+        {
+        }
+
+        public virtual void OnActivated(UIApplication application)
+        {
+        }
+
+        public virtual void WillTerminate(UIApplication application)
+        {
+        }
+
+        public virtual bool OpenUrl(UIApplication app, NSUrl url, NSDictionary options)
+        {
+            return false;
+        }
+
+        public virtual bool ContinueUserActivity(UIApplication application, NSUserActivity userActivity, UIApplicationRestorationHandler completionHandler)
+        {
+            return false;
+        }
+    }
+
+    public delegate void UIApplicationRestorationHandler(NSObject[] uiResponderRestorableObjects);
+
+    public class UIUserNotificationSettings : NSObject
+    {
+        public static UIUserNotificationSettings GetSettingsForTypes(UIUserNotificationType types, NSSet categories)
+        {
+            return new UIUserNotificationSettings();
+        }
+    }
+
+    public class UIApplication : UIResponder
+    {
+        public static readonly NSString DidBecomeActiveNotification = new NSString("UIApplicationDidBecomeActiveNotification");
+        public static readonly NSString WillEnterForegroundNotification = new NSString("UIApplicationWillEnterForegroundNotification");
+        public static readonly NSString DidEnterBackgroundNotification = new NSString("UIApplicationDidEnterBackgroundNotification");
+
+        public static UIApplication SharedApplication { get; } = new UIApplication();
+
+        public UIWindow KeyWindow { get; set; } = new UIWindow();
+        public UIWindow[] Windows => new[] { KeyWindow };
+        public bool IdleTimerDisabled { get; set; }
+        public CGRect StatusBarFrame { get; set; } = new CGRect(0, 0, 375, 20);
+        public IUIApplicationDelegate Delegate { get; set; }
+        public nint ApplicationIconBadgeNumber { get; set; }
+
+        public static void Main(string[] args, string principalClassName, string delegateClassName)
+        {
+        }
+
+        public bool OpenUrl(NSUrl url)
+        {
+            return false;
+        }
+
+        public void OpenUrl(NSUrl url, NSDictionary options, Action<bool> completion)
+        {
+            completion?.Invoke(false);
+        }
+
+        public bool CanOpenUrl(NSUrl url)
+        {
+            return false;
+        }
+
+        public void RegisterUserNotificationSettings(UIUserNotificationSettings notificationSettings)
+        {
+        }
+
+        public void RegisterForRemoteNotifications()
+        {
+        }
+    }
+
+    public class UIStoryboard : NSObject
+    {
+        public static UIStoryboard FromName(string name, NSBundle storyboardBundleOrNil)
+        {
+            return new UIStoryboard();
+        }
+
+        public UIViewController InstantiateViewController(string identifier)
+        {
+            return null;
+        }
+
+        public UIViewController InstantiateInitialViewController()
+        {
+            return null;
+        }
+    }
+
+    public class UIGestureRecognizer : NSObject
+    {
+        public bool CancelsTouchesInView { get; set; } = true;
+        public bool Enabled { get; set; } = true;
+        public UIView View { get; set; }
+    }
+
+    public class UITapGestureRecognizer : UIGestureRecognizer
+    {
+        public UITapGestureRecognizer()
+        {
+        }
+
+        public UITapGestureRecognizer(Action action)
+        {
+        }
+
+        public UITapGestureRecognizer(Action<UITapGestureRecognizer> action)
+        {
+        }
+
+        public nint NumberOfTapsRequired { get; set; }
+    }
+
+    public class UIPresentationController : NSObject
+    {
+        public UIView SourceView { get; set; }
+    }
+
+    public class UIPopoverPresentationController : UIPresentationController
+    {
+        public CGRect SourceRect { get; set; }
+        public UIBarButtonItem BarButtonItem { get; set; }
+    }
+}
