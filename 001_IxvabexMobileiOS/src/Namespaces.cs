@@ -1,7 +1,6 @@
 // Namespaces the iOS files import that hold nothing any more; declared so the imports resolve.
 namespace Ixvabex.Mobile.iOS.Utilities { }
 namespace Ixvabex.Mobile.iOS.Helpers { }
-namespace Ixvabex.Mobile.iOS.Common { }
 namespace Ixvabex.Mobile.iOS.Layout { }
 namespace Ixvabex.Mobile.iOS.Delegates { }
 namespace Ixvabex.Mobile.iOS.Exceptions { }

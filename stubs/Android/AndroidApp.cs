@@ -54,12 +54,6 @@ namespace Android.Content.Res
         public bool GetBoolean(int id) => false;
 
         public int GetIdentifier(string name, string defType, string defPackage) => 0;
-
-        public Configuration Configuration { get; } = new Configuration();
-    }
-
-    public class Configuration : Java.Lang.Object
-    {
     }
 }
 
@@ -89,7 +83,25 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => this;
 
-        public virtual Java.Lang.Object GetSystemService(string name) => null;
+        /// <summary>
+        /// A plain service object for the names the app asks for; null for any other.
+        /// </summary>
+        public virtual Java.Lang.Object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case AudioService:
+                    return new Android.Media.AudioManager();
+                case InputMethodService:
+                    return new Android.Views.InputMethods.InputMethodManager();
+                case NotificationService:
+                    return new Android.App.NotificationManager();
+                case SensorService:
+                    return new Android.Hardware.SensorManager();
+                default:
+                    return null;
+            }
+        }
 
         public virtual void StartActivity(Intent intent)
         {
@@ -140,20 +152,15 @@ namespace Android.Content
 
         public Intent(Context packageContext, Type type)
         {
-            ComponentType = type;
         }
 
         public string Action { get; set; }
-
-        public Type ComponentType { get; }
 
         public Android.Net.Uri Data { get; set; }
 
         public string Type { get; set; }
 
         public ActivityFlags Flags { get; set; }
-
-        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
 
         public Intent AddCategory(string category) => this;
 
@@ -188,17 +195,9 @@ namespace Android.Content
             return this;
         }
 
-        public Intent PutExtra(string name, string value)
-        {
-            Extras[name] = value;
-            return this;
-        }
+        public Intent PutExtra(string name, string value) => this;
 
-        public Intent PutExtra(string name, Java.Lang.Object value)
-        {
-            Extras[name] = value;
-            return this;
-        }
+        public Intent PutExtra(string name, Java.Lang.Object value) => this;
 
         public static Intent CreateChooser(Intent target, string title) => target;
     }
@@ -209,11 +208,9 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
-        public bool AlwaysRetainTaskState { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public bool Exported { get; set; }
         public string Icon { get; set; }
-        public string Label { get; set; }
         public Android.Content.PM.LaunchMode LaunchMode { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
@@ -224,16 +221,12 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Icon { get; set; }
-        public string Label { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
         public bool Exported { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -247,7 +240,6 @@ namespace Android.App
         public string[] Actions { get; }
         public bool AutoVerify { get; set; }
         public string[] Categories { get; set; }
-        public string DataHost { get; set; }
         public string[] DataHosts { get; set; }
         public string DataPathPrefix { get; set; }
         public string DataScheme { get; set; }
@@ -287,8 +279,6 @@ namespace Android.App
 
         public Android.Views.View CurrentFocus { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {
         }
@@ -302,10 +292,6 @@ namespace Android.App
         }
 
         protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
         {
         }
 
@@ -324,7 +310,6 @@ namespace Android.App
 
         public virtual void Finish()
         {
-            IsFinishing = true;
         }
 
         public virtual void SetContentView(int layoutResID)
@@ -437,11 +422,6 @@ namespace Android.OS
         public static long ElapsedRealtimeNanos() => System.Diagnostics.Stopwatch.GetTimestamp() * (1000000000L / System.Diagnostics.Stopwatch.Frequency);
     }
 
-    public class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-    }
-
     public class Message : Java.Lang.Object
     {
         public int What { get; set; }
@@ -449,14 +429,6 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public Handler()
-        {
-        }
-
-        public Handler(Looper looper)
-        {
-        }
-
         public virtual void HandleMessage(Message msg)
         {
         }
@@ -464,18 +436,6 @@ namespace Android.OS
         public bool SendEmptyMessage(int what)
         {
             HandleMessage(new Message { What = what });
-            return true;
-        }
-
-        public bool Post(Action action)
-        {
-            action();
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            action();
             return true;
         }
     }

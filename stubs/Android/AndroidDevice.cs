@@ -120,12 +120,7 @@ namespace Android.Media
 
 namespace Android.Util
 {
-    public static class Log
+    internal static class NamespaceMarker
     {
-        public static int Debug(string tag, string msg)
-        {
-            Console.WriteLine($"{tag}: {msg}");
-            return 0;
-        }
     }
 }

@@ -95,17 +95,11 @@ namespace Android.Views
 
         public int Height { get; set; }
 
-        public int Width { get; set; }
-
-        public int PaddingLeft { get; private set; }
-
         public int PaddingTop { get; private set; }
 
         public int PaddingRight { get; private set; }
 
         public int PaddingBottom { get; private set; }
-
-        public ViewGroup Parent { get; set; }
 
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
 
@@ -117,15 +111,7 @@ namespace Android.Views
 
         public class TouchEventArgs : EventArgs
         {
-            public TouchEventArgs(bool handled, MotionEvent e)
-            {
-                Handled = handled;
-                Event = e;
-            }
-
             public bool Handled { get; set; }
-
-            public MotionEvent Event { get; }
         }
 
         public virtual View FindViewById(int id) => null;
@@ -134,7 +120,6 @@ namespace Android.Views
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
-            PaddingLeft = left;
             PaddingTop = top;
             PaddingRight = right;
             PaddingBottom = bottom;
@@ -154,11 +139,7 @@ namespace Android.Views
 
         public bool RequestFocus() => true;
 
-        public bool Post(Action action)
-        {
-            action();
-            return true;
-        }
+        public Android.Graphics.Drawables.Drawable Background { get; set; }
 
         public void SetBackgroundColor(Android.Graphics.Color color)
         {
@@ -168,36 +149,11 @@ namespace Android.Views
         {
         }
 
-        public void SetBackgroundResource(int resid)
-        {
-        }
-
-        public bool PerformClick()
-        {
-            Click?.Invoke(this, EventArgs.Empty);
-            return true;
-        }
-
         public Android.OS.IBinder WindowToken => null;
-    }
-
-    public class MotionEvent : Java.Lang.Object
-    {
-        public MotionEventActions Action { get; set; }
-    }
-
-    public enum MotionEventActions
-    {
-        Down = 0,
-        Up = 1,
-        Move = 2,
-        Cancel = 3
     }
 
     public class ViewGroup : View
     {
-        private readonly List<View> _children = new List<View>();
-
         public ViewGroup()
         {
         }
@@ -206,19 +162,10 @@ namespace Android.Views
         {
         }
 
-        public int ChildCount => _children.Count;
+        public int ChildCount => 0;
 
-        public View GetChildAt(int index) => index < _children.Count ? _children[index] : null;
+        public View GetChildAt(int index) => null;
 
-        public void AddView(View child)
-        {
-            _children.Add(child);
-        }
-
-        public void RemoveAllViews()
-        {
-            _children.Clear();
-        }
     }
 
     public class LayoutInflater : Java.Lang.Object
@@ -352,25 +299,12 @@ namespace Android.Widget
         public void SetTextColor(Android.Graphics.Color color)
         {
         }
-
-        public void SetText(string text, BufferType type)
-        {
-            Text = text;
-        }
-
-        public enum BufferType
-        {
-            Normal = 0,
-            Spannable = 1,
-            Editable = 2
-        }
     }
+
+
 
     public class EditText : TextView
     {
-        public void SetSelection(int index)
-        {
-        }
     }
 
     public class Button : TextView
@@ -386,17 +320,9 @@ namespace Android.Widget
     {
     }
 
-    public class CheckBox : CompoundButton
-    {
-    }
-
     public class ImageView : Android.Views.View
     {
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable)
-        {
-        }
-
-        public void SetImageResource(int resId)
         {
         }
     }
@@ -421,10 +347,6 @@ namespace Android.Widget
     }
 
     public class RelativeLayout : Android.Views.ViewGroup
-    {
-    }
-
-    public class ScrollView : FrameLayout
     {
     }
 
@@ -459,10 +381,6 @@ namespace Android.Widget
         {
         }
     }
-
-    public class Toast : Java.Lang.Object
-    {
-    }
 }
 
 namespace Android.Webkit
@@ -485,10 +403,6 @@ namespace Android.Webkit
 
         public bool UseWideViewPort { get; set; }
 
-        public bool DomStorageEnabled { get; set; }
-
-        public bool AllowFileAccess { get; set; }
-
         public int TextZoom { get; set; } = 100;
     }
 
@@ -497,13 +411,6 @@ namespace Android.Webkit
         public virtual void OnPageFinished(WebView view, string url)
         {
         }
-
-        public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
-    }
-
-    public interface IWebResourceRequest
-    {
-        Android.Net.Uri Url { get; }
     }
 
     public class WebView : Android.Views.ViewGroup
@@ -551,10 +458,6 @@ namespace Android.Webkit
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
         }
-
-        public void Reload()
-        {
-        }
     }
 }
 
@@ -562,17 +465,16 @@ namespace Android.Graphics
 {
     public struct Color
     {
+        private readonly int _argb;
+
         public Color(int argb)
         {
-            ToArgb = argb;
+            _argb = argb;
         }
 
-        public int ToArgb { get; }
-
-        public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
+        public static Color Red => new Color(unchecked((int)0xFFFF0000));
         public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color Transparent => new Color(0);
+        public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
 
         public static Color ParseColor(string colorString)
         {

@@ -16,8 +16,6 @@ namespace AndroidX.Fragment.App
 
         public Android.Content.Res.Resources Resources => Activity?.Resources ?? new Android.Content.Res.Resources();
 
-        public bool IsAdded => Activity != null;
-
         public virtual void OnAttach(Context context)
         {
         }
@@ -44,15 +42,7 @@ namespace AndroidX.Fragment.App
         {
         }
 
-        public virtual void OnStop()
-        {
-        }
-
         public virtual void OnDestroyView()
-        {
-        }
-
-        public virtual void OnDestroy()
         {
         }
 
@@ -76,20 +66,12 @@ namespace AndroidX.Fragment.App
 
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => this;
 
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => this;
-
-        public FragmentTransaction AddToBackStack(string name) => this;
-
-        public int Commit() => 0;
-
         public int CommitAllowingStateLoss() => 0;
     }
 
     public class FragmentManager : Java.Lang.Object
     {
         public FragmentTransaction BeginTransaction() => new FragmentTransaction();
-
-        public bool ExecutePendingTransactions() => true;
     }
 
     public class FragmentActivity : Android.App.Activity
@@ -109,7 +91,7 @@ namespace AndroidX.AppCompat.App
 
 namespace AndroidX.AppCompat.Widget
 {
-    public class Toolbar : ViewGroup
+    internal static class NamespaceMarker
     {
     }
 }
@@ -205,21 +187,13 @@ namespace AndroidX.RecyclerView.Widget
 {
     public class RecyclerView : ViewGroup
     {
-        public Adapter GetAdapter() => null;
-
         public abstract class Adapter : Java.Lang.Object
         {
-            public virtual int ItemCount => 0;
-
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
             public virtual int GetItemViewType(int position) => 0;
-
-            public void NotifyDataSetChanged()
-            {
-            }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -316,10 +290,6 @@ namespace Firebase.Messaging
     public class FirebaseMessagingService : Android.App.Service
     {
         public virtual void OnMessageReceived(RemoteMessage message)
-        {
-        }
-
-        public virtual void OnNewToken(string token)
         {
         }
     }

@@ -137,10 +137,6 @@ namespace Java.Lang
         }
     }
 
-    public interface IRunnable
-    {
-        void Run();
-    }
 }
 
 namespace Java.Lang.Reflect
@@ -164,24 +160,11 @@ namespace Java.IO
             Path = path;
         }
 
-        public File(File parent, string child)
-        {
-            Path = System.IO.Path.Combine(parent.Path, child);
-        }
-
         public string Path { get; }
 
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 
         public string Name => System.IO.Path.GetFileName(Path);
-
-        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
-
-        public bool Mkdirs()
-        {
-            System.IO.Directory.CreateDirectory(Path);
-            return true;
-        }
 
         public override string ToString() => Path;
     }

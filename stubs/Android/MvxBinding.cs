@@ -145,25 +145,13 @@ namespace MvvmCross.Binding.BindingContext
             ConverterName = converterName;
             return this;
         }
-
-        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode) => this;
-
-        public MvxFluentBindingDescription<TTarget, TSource> OneWay() => this;
-
-        public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => this;
     }
 }
 
 namespace MvvmCross.Platforms.Android.Binding
 {
-    /// <summary>
-    /// The names of the custom Android binding targets.
-    /// </summary>
-    public static class MvxAndroidPropertyBinding
+    internal static class NamespaceMarker
     {
-        public static string BindHidden(this View view) => "Hidden";
-
-        public static string BindVisible(this View view) => "Visible";
     }
 }
 
@@ -215,6 +203,21 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
 
     public static class MvxAndroidBindingContextHelpers
     {
+        /// <summary>
+        /// The name of the custom "hidden" binding target.
+        /// </summary>
+        public static string BindHidden(this View view) => "Hidden";
+
+        /// <summary>
+        /// For files that import only the Android binding namespace; where both are imported the
+        /// MvvmCross.Binding.BindingContext one is the better match.
+        /// </summary>
+        public static MvxFluentBindingDescriptionSet<TOwningTarget, TSource> CreateBindingSet<TOwningTarget, TSource>(this IMvxAndroidBindingContextOwner bindingContextOwner)
+            where TOwningTarget : class, IMvxBindingContextOwner
+        {
+            return new MvxFluentBindingDescriptionSet<TOwningTarget, TSource>((TOwningTarget)bindingContextOwner);
+        }
+
         public static View BindingInflate(this IMvxAndroidBindingContextOwner owner, int resourceId, ViewGroup viewGroup)
         {
             return ((IMvxAndroidBindingContext)owner.BindingContext).BindingInflate(resourceId, viewGroup, false);

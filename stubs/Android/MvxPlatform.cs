@@ -216,7 +216,9 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         {
             var ioc = MvxIoCProvider.Initialize();
             ioc.RegisterSingleton<IMvxAndroidCurrentTopActivity>(new MvxAndroidCurrentTopActivity());
-            ioc.RegisterSingleton<MvvmCross.Logging.IMvxLog>(new MvvmCross.Logging.LogProviders.ConsoleLogProvider().GetLogFor("Mvx"));
+            var logProvider = new MvvmCross.Logging.LogProviders.ConsoleLogProvider();
+            ioc.RegisterSingleton<MvvmCross.Logging.IMvxLogProvider>(logProvider);
+            ioc.RegisterSingleton<MvvmCross.Logging.IMvxLog>(logProvider.GetLogFor("Mvx"));
             IMvxViewModelLoader loader = new MvxDefaultViewModelLoader();
             ioc.RegisterSingleton(loader);
             ioc.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(loader));
@@ -434,8 +436,6 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         protected IMvxAndroidBindingContext BindingContext { get; }
 
         public System.Collections.IEnumerable ItemsSource { get; set; }
-
-        public override int ItemCount => ItemsSource?.Cast<object>().Count() ?? 0;
 
         public object GetItem(int position) => ItemsSource?.Cast<object>().ElementAtOrDefault(position);
 

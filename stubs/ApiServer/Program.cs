@@ -48,6 +48,12 @@ namespace Ixvabex.ApiServer
         {
             var seedAt = Array.IndexOf(args, "--seed");
             var seed = seedAt >= 0 && seedAt + 1 < args.Length ? args[seedAt + 1] : Path.Combine(AppContext.BaseDirectory, "seed.json");
+            // --state FILE: the data is loaded from FILE when it exists and written back there on
+            // shutdown, so sign-ins and records outlive a restart.
+            var stateAt = Array.IndexOf(args, "--state");
+            var state = stateAt >= 0 && stateAt + 1 < args.Length ? args[stateAt + 1] : null;
+            if (state != null && File.Exists(state))
+                seed = state;
             S.Load(seed);
             Console.WriteLine($"ApiServer: loaded {seed}");
 
@@ -70,6 +76,8 @@ namespace Ixvabex.ApiServer
                 S.Delete(r);
                 return Json("OK");
             });
+            if (state != null)
+                _app.Lifetime.ApplicationStopping.Register(() => { lock (S.Lock) S.Save(state); });
             _app.Run();
         }
 

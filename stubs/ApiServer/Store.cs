@@ -56,6 +56,14 @@ namespace Ixvabex.ApiServer
             }
         }
 
+        public void Save(string path)
+        {
+            var data = new JObject { ["settings"] = Settings };
+            foreach (var collection in _collections)
+                data[collection.Key] = new JArray(collection.Value.Where(r => !IsDeleted(r)).Select(Clean));
+            File.WriteAllText(path, data.ToString());
+        }
+
         public List<JObject> All(string collection)
         {
             if (!_collections.TryGetValue(collection, out var list))
@@ -89,6 +97,17 @@ namespace Ixvabex.ApiServer
                 record["id"] = NextId(collection);
             else if (_nextIds.TryGetValue(collection, out var next) && next <= (int)record["id"])
                 _nextIds[collection] = (int)record["id"] + 1;
+            // Fields the app reads that the server derives: a profile's display name and its
+            // organizations, a test's organization from its profile.
+            if (collection == "profiles")
+            {
+                if (!HasValue(record["name"]))
+                    record["name"] = ((string)record["first_name"] + " " + (string)record["last_name"]).Trim();
+                if (!HasValue(record["organization_ids"]) && HasValue(record["organization_id"]))
+                    record["organization_ids"] = new JArray((int)record["organization_id"]);
+            }
+            if (collection == "tests" && !HasValue(record["organization_id"]))
+                record["organization_id"] = Find("profiles", (int?)record["profile_id"] ?? 0)?["organization_id"];
             All(collection).Add(record);
             Touch(record);
             record["_created"] = record["_change"];

@@ -100,7 +100,9 @@ namespace Ixvabex.Host
             }
             var type = viewModel.GetType();
             Console.WriteLine($"{type.Name}:");
-            var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0).OrderBy(p => p.Name).ToList();
+            var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0 && p.DeclaringType.Assembly != typeof(MvxViewModel).Assembly)
+                .Select(p => p.Name).Distinct().OrderBy(n => n).Select(n => FindProperty(viewModel, n)).ToList();
             foreach (var property in properties.Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
             {
                 string value;
@@ -112,15 +114,25 @@ namespace Ixvabex.Host
                 {
                     value = $"<{(ex.InnerException ?? ex).GetType().Name}>";
                 }
-                Console.WriteLine($"  {property.Name}{(property.CanWrite && property.SetMethod.IsPublic ? "" : " (read-only)")} = {value}");
+                Console.WriteLine($"  {property.Name}{(property.CanWrite ? "" : " (read-only)")} = {value}");
             }
             var commands = properties.Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType)).Select(p => p.Name + ArgumentOf(p.GetValue(viewModel)));
             Console.WriteLine("  commands: " + string.Join(", ", commands));
             var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .Where(m => !m.IsSpecialName && m.DeclaringType.Assembly.GetName().Name.StartsWith("Ixvabex.Mobile"))
+                .Where(m => !m.IsSpecialName && m.GetBaseDefinition().DeclaringType.Assembly.GetName().Name.StartsWith("Ixvabex.Mobile"))
                 .Select(m => $"{m.Name}({string.Join(", ", m.GetParameters().Select(p => p.ParameterType.Name))})").Distinct();
             Console.WriteLine("  methods: " + string.Join(", ", methods));
         }
+
+        // The most derived public property of that name (view models re-declare some of their base's).
+        private static PropertyInfo FindProperty(object target, string name)
+        {
+            return target?.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(p => Depth(p.DeclaringType)).FirstOrDefault();
+        }
+
+        private static int Depth(Type type) => type == null ? 0 : 1 + Depth(type.BaseType);
 
         private static string Show(object value)
         {
@@ -153,8 +165,9 @@ namespace Ixvabex.Host
 
         private static void Set(object viewModel, string name, string value)
         {
-            var property = viewModel?.GetType().GetProperty(name ?? "", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-            if (property == null || !property.CanWrite || !property.SetMethod.IsPublic)
+            var property = FindProperty(viewModel, name);
+            // Bindings set private setters too, so any setter will do.
+            if (property == null || !property.CanWrite)
             {
                 Console.WriteLine($"no settable property {name}");
                 return;
@@ -165,7 +178,7 @@ namespace Ixvabex.Host
 
         private static async Task Run(object viewModel, string name, string argument)
         {
-            var property = viewModel?.GetType().GetProperty(name ?? "", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            var property = FindProperty(viewModel, name);
             if (property == null || !(property.GetValue(viewModel) is ICommand command))
             {
                 Console.WriteLine($"no command {name}");
@@ -208,7 +221,7 @@ namespace Ixvabex.Host
                 if (result is Task task)
                 {
                     await Await(task);
-                    result = task.GetType().IsGenericType ? task.GetType().GetProperty("Result").GetValue(task) : null;
+                    result = method.ReturnType.IsGenericType ? task.GetType().GetProperty("Result").GetValue(task) : null;
                 }
                 if (result != null)
                 {

@@ -55,13 +55,15 @@ namespace Ixvabex.Host
             // While the tab screen runs ShowInitialViewModelsCommand, plain navigations become its tabs.
             if (_collectingTabs && values.Count == 0)
             {
+                int index;
                 lock (_lock)
                 {
                     Tabs.Add(viewModel);
+                    index = Tabs.Count - 1;
                 }
-                Console.WriteLine($"== tab {Tabs.Count - 1}: {viewModel.GetType().Name}");
+                Console.WriteLine($"== tab {index}: {viewModel.GetType().Name}");
                 viewModel.ViewCreated();
-                if (SelectedTab < 0)
+                if (index == 0)
                 {
                     SelectTab(0);
                 }

@@ -38,6 +38,12 @@ namespace CoreGraphics
             Size = new CGSize(width, height);
         }
 
+        public CGRect(double x, double y, double width, double height)
+        {
+            Location = new CGPoint((nfloat)x, (nfloat)y);
+            Size = new CGSize((nfloat)width, (nfloat)height);
+        }
+
         public CGRect(CGPoint location, CGSize size)
         {
             Location = location;
@@ -51,32 +57,6 @@ namespace CoreGraphics
         public nfloat Y => Location.Y;
         public nfloat Width => Size.Width;
         public nfloat Height => Size.Height;
-        public nfloat Left => X;
-        public nfloat Top => Y;
-        public nfloat Right => X + Width;
-        public nfloat Bottom => Y + Height;
-        public nfloat GetMidX() => X + Width / 2;
-        public nfloat GetMidY() => Y + Height / 2;
-        public nfloat GetMaxX() => X + Width;
-        public nfloat GetMaxY() => Y + Height;
-    }
-
-    public struct CGAffineTransform
-    {
-        public static CGAffineTransform MakeIdentity()
-        {
-            return new CGAffineTransform();
-        }
-
-        public static CGAffineTransform MakeRotation(nfloat angle)
-        {
-            return new CGAffineTransform();
-        }
-
-        public static CGAffineTransform MakeScale(nfloat sx, nfloat sy)
-        {
-            return new CGAffineTransform();
-        }
     }
 
     public class CGColor : NSObject
@@ -99,21 +79,9 @@ namespace CoreAnimation
         public nfloat BorderWidth { get; set; }
         public CGColor BorderColor { get; set; }
         public CGColor BackgroundColor { get; set; }
-        public CGColor ShadowColor { get; set; }
-        public CGSize ShadowOffset { get; set; }
-        public float ShadowOpacity { get; set; }
-        public nfloat ShadowRadius { get; set; }
         public bool MasksToBounds { get; set; }
 
         public void InsertSublayer(CALayer layer, int index)
-        {
-        }
-
-        public void AddSublayer(CALayer layer)
-        {
-        }
-
-        public void RemoveFromSuperLayer()
         {
         }
     }
@@ -122,8 +90,6 @@ namespace CoreAnimation
     {
         public CGColor[] Colors { get; set; }
         public NSNumber[] Locations { get; set; }
-        public CGPoint StartPoint { get; set; }
-        public CGPoint EndPoint { get; set; }
     }
 
     public class CADisplayLink : NSObject
@@ -135,15 +101,8 @@ namespace CoreAnimation
 
         public nint PreferredFramesPerSecond { get; set; }
         public double Timestamp { get; set; }
-        public double TargetTimestamp { get; set; }
-        public double Duration { get; set; }
-        public bool Paused { get; set; }
 
         public void AddToRunLoop(NSRunLoop runloop, NSRunLoopMode mode)
-        {
-        }
-
-        public void RemoveFromRunLoop(NSRunLoop runloop, NSRunLoopMode mode)
         {
         }
 

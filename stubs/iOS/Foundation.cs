@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.iOS Foundation (not served here): plain types and members the iOS views call; no behaviour.
 using System;
 using System.Collections.Generic;
+using UIKit;
 
 namespace Foundation
 {
@@ -85,18 +86,11 @@ namespace Foundation
 
         public IntPtr Handle { get; protected set; }
 
-        public virtual string Description => ToString();
-
         public virtual void AwakeFromNib()
         {
         }
 
         public void InvokeOnMainThread(Action action)
-        {
-            action?.Invoke();
-        }
-
-        public void BeginInvokeOnMainThread(Action action)
         {
             action?.Invoke();
         }
@@ -141,10 +135,7 @@ namespace Foundation
     {
         public NSNumber(double value)
         {
-            DoubleValue = value;
         }
-
-        public double DoubleValue { get; }
 
         public static implicit operator NSNumber(int value)
         {
@@ -187,8 +178,6 @@ namespace Foundation
     public class NSError : NSObject
     {
         public NSDictionary UserInfo { get; set; }
-        public string LocalizedDescription { get; set; }
-        public nint Code { get; set; }
     }
 
     public class NSUrl : NSObject
@@ -233,13 +222,8 @@ namespace Foundation
 
     public class NSIndexPath : NSObject
     {
-        public nint Row { get; set; }
-        public nint Section { get; set; }
-
-        public static NSIndexPath FromRowSection(nint row, nint section)
-        {
-            return new NSIndexPath { Row = row, Section = section };
-        }
+        public int Row { get; set; }
+        public int Section { get; set; }
     }
 
     public class NSNotification : NSObject
@@ -271,8 +255,6 @@ namespace Foundation
     {
         public static NSBundle MainBundle { get; } = new NSBundle();
 
-        public string BundlePath => AppContext.BaseDirectory;
-
         public NSUrl GetUrlForResource(string name, string fileExtension)
         {
             return NSUrl.FromFilename(PathForResource(name, fileExtension));
@@ -280,7 +262,7 @@ namespace Foundation
 
         public string PathForResource(string name, string ofType)
         {
-            return System.IO.Path.Combine(BundlePath, name + "." + ofType);
+            return System.IO.Path.Combine(AppContext.BaseDirectory, name + "." + ofType);
         }
     }
 
@@ -297,8 +279,6 @@ namespace Foundation
         {
             _value = value;
         }
-
-        public static NSDate Now => new NSDate();
 
         public static NSDate DistantFuture => new NSDate(new DateTime(4001, 1, 1, 0, 0, 0, DateTimeKind.Utc));
 
@@ -322,10 +302,7 @@ namespace Foundation
     {
         public NSLocale(string identifier)
         {
-            Identifier = identifier;
         }
-
-        public string Identifier { get; }
     }
 
     public class NSTimeZone : NSObject
@@ -354,7 +331,6 @@ namespace Foundation
     public class NSOperationQueue : NSObject
     {
         public static NSOperationQueue CurrentQueue { get; } = new NSOperationQueue();
-        public static NSOperationQueue MainQueue { get; } = new NSOperationQueue();
     }
 
     public enum NSRunLoopMode
@@ -366,7 +342,6 @@ namespace Foundation
     public class NSRunLoop : NSObject
     {
         public static NSRunLoop Main { get; } = new NSRunLoop();
-        public static NSRunLoop Current { get; } = new NSRunLoop();
     }
 
     public class NSProcessInfo : NSObject
@@ -381,11 +356,28 @@ namespace Foundation
         public NSUrl WebPageUrl { get; set; }
     }
 
+    public struct NSRange
+    {
+        public NSRange(nint location, nint length)
+        {
+            Location = location;
+            Length = length;
+        }
+
+        public nint Location;
+        public nint Length;
+    }
+
     public class NSAttributedString : NSObject
     {
         public NSAttributedString(string value)
         {
             Value = value;
+        }
+
+        public NSAttributedString(string str, UIFont font = null, UIColor foregroundColor = null, UIColor backgroundColor = null)
+        {
+            Value = str;
         }
 
         public string Value { get; }
@@ -399,6 +391,10 @@ namespace Foundation
     public class NSMutableAttributedString : NSAttributedString
     {
         public NSMutableAttributedString() : base("")
+        {
+        }
+
+        public NSMutableAttributedString(NSAttributedString other) : base(other?.Value)
         {
         }
     }

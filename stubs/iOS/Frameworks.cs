@@ -53,15 +53,11 @@ namespace CoreMotion
     public class CMAttitude : NSObject
     {
         public CMQuaternion Quaternion { get; set; }
-        public double Pitch { get; set; }
-        public double Roll { get; set; }
-        public double Yaw { get; set; }
     }
 
     public class CMDeviceMotion : CMLogItem
     {
         public CMAcceleration UserAcceleration { get; set; }
-        public CMAcceleration Gravity { get; set; }
         public CMRotationRate RotationRate { get; set; }
         public CMAttitude Attitude { get; set; } = new CMAttitude();
         public CMCalibratedMagneticField MagneticField { get; set; }
@@ -76,41 +72,29 @@ namespace CoreMotion
         public double AccelerometerUpdateInterval { get; set; }
         public double GyroUpdateInterval { get; set; }
         public double DeviceMotionUpdateInterval { get; set; }
-        public bool AccelerometerAvailable => false;
-        public bool GyroAvailable => false;
-        public bool DeviceMotionAvailable => false;
-        public bool AccelerometerActive { get; private set; }
-        public bool GyroActive { get; private set; }
-        public bool DeviceMotionActive { get; private set; }
 
         public void StartAccelerometerUpdates(NSOperationQueue queue, CMAccelerometerHandler handler)
         {
-            AccelerometerActive = true;
         }
 
         public void StartGyroUpdates(NSOperationQueue queue, CMGyroHandler handler)
         {
-            GyroActive = true;
         }
 
         public void StartDeviceMotionUpdates(CMAttitudeReferenceFrame referenceFrame, NSOperationQueue queue, CMDeviceMotionHandler handler)
         {
-            DeviceMotionActive = true;
         }
 
         public void StopAccelerometerUpdates()
         {
-            AccelerometerActive = false;
         }
 
         public void StopGyroUpdates()
         {
-            GyroActive = false;
         }
 
         public void StopDeviceMotionUpdates()
         {
-            DeviceMotionActive = false;
         }
     }
 }
@@ -132,11 +116,6 @@ namespace AVFoundation
         {
             return null;
         }
-
-        public NSError SetActive(bool beActive)
-        {
-            return null;
-        }
     }
 
     public class AVAudioPlayer : NSObject
@@ -145,8 +124,6 @@ namespace AVFoundation
         {
             return new AVAudioPlayer();
         }
-
-        public float Volume { get; set; } = 1;
 
         public bool PrepareToPlay()
         {
@@ -157,10 +134,6 @@ namespace AVFoundation
         {
             return true;
         }
-
-        public void Stop()
-        {
-        }
     }
 
     public class AVPlayer : NSObject
@@ -170,10 +143,6 @@ namespace AVFoundation
         }
 
         public void Play()
-        {
-        }
-
-        public void Pause()
         {
         }
     }
@@ -197,15 +166,9 @@ namespace UserNotifications
     [Flags]
     public enum UNNotificationPresentationOptions : ulong { None = 0, Badge = 1, Sound = 2, Alert = 4 }
 
-    public interface IUNUserNotificationCenterDelegate
-    {
-    }
-
     public class UNUserNotificationCenter : NSObject
     {
         public static UNUserNotificationCenter Current { get; } = new UNUserNotificationCenter();
-
-        public IUNUserNotificationCenterDelegate Delegate { get; set; }
 
         public void RequestAuthorization(UNAuthorizationOptions options, Action<bool, NSError> completionHandler)
         {
@@ -231,7 +194,6 @@ namespace Firebase.CloudMessaging
         public static Messaging SharedInstance { get; } = new Messaging();
 
         public bool ShouldEstablishDirectChannel { get; set; }
-        public string FcmToken { get; set; }
     }
 }
 
@@ -259,12 +221,6 @@ namespace CoreFoundation
 {
     public class DispatchQueue : NSObject
     {
-        public static DispatchQueue MainQueue { get; } = new DispatchQueue();
-
-        public void DispatchAsync(Action action)
-        {
-            action?.Invoke();
-        }
     }
 }
 

@@ -10,6 +10,7 @@ using Foundation;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.IoC;
+using MvvmCross.Navigation;
 using MvvmCross.Platforms.Ios.Presenters;
 using MvvmCross.Platforms.Ios.Presenters.Attributes;
 using MvvmCross.Platforms.Ios.Views;
@@ -22,7 +23,6 @@ namespace MvvmCross.Platforms.Ios.Views
 {
     public interface IMvxIosView : IMvxView, IMvxBindingContextOwner
     {
-        MvxViewModelRequest Request { get; set; }
     }
 
     public class MvxViewController : UIViewController, IMvxIosView
@@ -40,7 +40,6 @@ namespace MvvmCross.Platforms.Ios.Views
         }
 
         public IMvxViewModel ViewModel { get; set; }
-        public MvxViewModelRequest Request { get; set; }
         public IMvxBindingContext BindingContext { get; set; } = new MvxBindingContext();
 
         public object DataContext
@@ -85,8 +84,11 @@ namespace MvvmCross.Platforms.Ios.Views
         {
         }
 
+        public MvxTableViewController(string nibName, NSBundle bundle) : base(nibName, bundle)
+        {
+        }
+
         public IMvxViewModel ViewModel { get; set; }
-        public MvxViewModelRequest Request { get; set; }
         public IMvxBindingContext BindingContext { get; set; } = new MvxBindingContext();
 
         public object DataContext
@@ -110,6 +112,10 @@ namespace MvvmCross.Platforms.Ios.Views
         {
         }
 
+        public MvxTableViewController(string nibName, NSBundle bundle) : base(nibName, bundle)
+        {
+        }
+
         public new TViewModel ViewModel
         {
             get { return (TViewModel)base.ViewModel; }
@@ -128,7 +134,6 @@ namespace MvvmCross.Platforms.Ios.Views
         }
 
         public IMvxViewModel ViewModel { get; set; }
-        public MvxViewModelRequest Request { get; set; }
         public IMvxBindingContext BindingContext { get; set; } = new MvxBindingContext();
 
         public object DataContext
@@ -194,10 +199,6 @@ namespace MvvmCross.Platforms.Ios.Binding.Views
         {
         }
 
-        public MvxTableViewCell(string bindingText, IntPtr handle) : base(handle)
-        {
-        }
-
         public IMvxBindingContext BindingContext { get; set; } = new MvxBindingContext();
 
         public object DataContext
@@ -218,8 +219,6 @@ namespace MvvmCross.Platforms.Ios.Binding.Views
 
         public ICommand SelectionChangedCommand { get; set; }
 
-        public object SelectedItem { get; set; }
-
         public virtual void ReloadTableData()
         {
             TableView?.ReloadData();
@@ -232,7 +231,6 @@ namespace MvvmCross.Platforms.Ios.Binding.Views
         public override void RowSelected(UITableView tableView, NSIndexPath indexPath)
         {
             var item = GetItemAt(indexPath);
-            SelectedItem = item;
             if (SelectionChangedCommand != null && SelectionChangedCommand.CanExecute(item))
             {
                 SelectionChangedCommand.Execute(item);
@@ -279,21 +277,6 @@ namespace MvvmCross.Platforms.Ios.Binding.Views
             return ItemsSource?.Cast<object>().Count() ?? 0;
         }
     }
-
-    public class MvxSimpleTableViewSource : MvxTableViewSource
-    {
-        public MvxSimpleTableViewSource(UITableView tableView, string nibName, string cellIdentifier = null, NSBundle bundle = null) : base(tableView)
-        {
-            CellIdentifier = cellIdentifier ?? nibName;
-        }
-
-        protected string CellIdentifier { get; }
-
-        protected override UITableViewCell GetOrCreateCellFor(UITableView tableView, NSIndexPath indexPath, object item)
-        {
-            return tableView.DequeueReusableCell(CellIdentifier);
-        }
-    }
 }
 
 namespace MvvmCross.Platforms.Ios.Binding.Views.Gestures
@@ -308,16 +291,6 @@ namespace MvvmCross.Platforms.Ios.Binding
         {
             return "Title";
         }
-
-        public static string BindHidden(this UIView view)
-        {
-            return "Hidden";
-        }
-
-        public static string BindText(this UILabel label)
-        {
-            return "Text";
-        }
     }
 }
 
@@ -328,8 +301,6 @@ namespace MvvmCross.Platforms.Ios.Presenters.Attributes
     public class MvxRootPresentationAttribute : MvxBasePresentationAttribute
     {
         public bool WrapInNavigationController { get; set; }
-        public bool AnimationOptions { get; set; }
-        public double AnimationDuration { get; set; }
     }
 
     public class MvxChildPresentationAttribute : MvxBasePresentationAttribute
@@ -349,9 +320,6 @@ namespace MvvmCross.Platforms.Ios.Presenters.Attributes
         public bool WrapInNavigationController { get; set; }
         public string TabName { get; set; }
         public string TabIconName { get; set; }
-        public string TabSelectedIconName { get; set; }
-        public int TabIndex { get; set; }
-        public string TabAccessibilityIdentifier { get; set; }
     }
 }
 
@@ -374,8 +342,6 @@ namespace MvvmCross.Platforms.Ios.Presenters
         protected IUIApplicationDelegate ApplicationDelegate { get; }
         protected UIWindow Window { get; }
         public List<UIViewController> ModalViewControllers { get; set; } = new List<UIViewController>();
-        public UINavigationController MasterNavigationController { get; protected set; }
-        public MvxTabBarViewController TabBarViewController { get; protected set; }
 
         public virtual Task<bool> Show(MvxViewModelRequest request)
         {
@@ -421,8 +387,9 @@ namespace MvvmCross.Presenters.PresentationHints
 namespace MvvmCross.Platforms.Ios.Core
 {
     /// <summary>
-    /// Joins the platform to the app: the IoC, logging, the presenter and the app, in the order the
-    /// real Setup takes them. Views and view models are not scanned here.
+    /// Joins the platform to the app: the IoC, logging, the presenter, navigation and the app, in the
+    /// order the real Setup takes them; the app delegate then runs the app start. Views and view
+    /// models are not scanned here.
     /// </summary>
     public abstract class MvxIosSetup
     {
@@ -451,6 +418,8 @@ namespace MvvmCross.Platforms.Ios.Core
             var presenter = CreateViewPresenter();
             ioc.RegisterSingleton<IMvxIosViewPresenter>(presenter);
             ioc.RegisterSingleton<IMvxViewPresenter>(presenter);
+            ioc.RegisterSingleton<IMvxViewModelLoader>(new MvxDefaultViewModelLoader());
+            ioc.RegisterSingleton<IMvxNavigationService>(() => new MvxNavigationService(ioc.Resolve<IMvxViewModelLoader>()));
             var app = CreateApp();
             ioc.RegisterSingleton<IMvxApplication>(app);
             app.Initialize();
@@ -514,8 +483,17 @@ namespace MvvmCross.Platforms.Ios.Core
             var setup = CreateSetup();
             setup.PlatformInitialize(this, Window);
             setup.Initialize();
+            RunAppStart(launchOptions);
             Window.MakeKeyAndVisible();
             return true;
+        }
+
+        protected virtual void RunAppStart(object hint = null)
+        {
+            if (Mvx.IoCProvider.TryResolve<IMvxAppStart>(out var start))
+            {
+                start.Start(hint);
+            }
         }
 
         protected abstract MvxIosSetup CreateSetup();

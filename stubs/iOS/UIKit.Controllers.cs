@@ -29,24 +29,16 @@ namespace UIKit
             set { _view = value; }
         }
 
-        public bool IsViewLoaded => _view != null;
         public virtual string Title { get; set; }
         public UINavigationItem NavigationItem { get; } = new UINavigationItem();
         public UINavigationController NavigationController { get; set; }
         public UITabBarController TabBarController { get; set; }
         public UITabBarItem TabBarItem { get; set; } = new UITabBarItem();
-        public UIViewController ParentViewController { get; set; }
         public UIViewController PresentedViewController { get; set; }
-        public UIViewController PresentingViewController { get; set; }
-        public UIViewController[] ChildViewControllers => new UIViewController[0];
         public UIModalPresentationStyle ModalPresentationStyle { get; set; }
-        public bool ModalInPresentation { get; set; }
-        public UIPresentationController PresentationController { get; } = new UIPresentationController();
         public UIPopoverPresentationController PopoverPresentationController { get; } = new UIPopoverPresentationController();
         public UIStoryboard Storyboard { get; set; }
         public bool HidesBottomBarWhenPushed { get; set; }
-        public bool IsBeingDismissed { get; set; }
-        public bool IsMovingFromParentViewController { get; set; }
         public virtual UIInterfaceOrientation InterfaceOrientation => UIInterfaceOrientation.Portrait;
         public virtual bool DisablesAutomaticKeyboardDismissal => false;
         public CGSize PreferredContentSize { get; set; }
@@ -79,19 +71,7 @@ namespace UIKit
         {
         }
 
-        public virtual void ViewDidLayoutSubviews()
-        {
-        }
-
-        public virtual void DidReceiveMemoryWarning()
-        {
-        }
-
         public virtual void DidMoveToParentViewController(UIViewController parent)
-        {
-        }
-
-        public virtual void WillMoveToParentViewController(UIViewController parent)
         {
         }
 
@@ -131,35 +111,12 @@ namespace UIKit
         public virtual void PresentViewController(UIViewController viewControllerToPresent, bool animated, Action completionHandler)
         {
             PresentedViewController = viewControllerToPresent;
-            viewControllerToPresent.PresentingViewController = this;
             completionHandler?.Invoke();
-        }
-
-        public Task PresentViewControllerAsync(UIViewController viewControllerToPresent, bool animated)
-        {
-            PresentViewController(viewControllerToPresent, animated, null);
-            return Task.CompletedTask;
         }
 
         public virtual void DismissViewController(bool animated, Action completionHandler)
         {
             completionHandler?.Invoke();
-        }
-
-        public Task DismissViewControllerAsync(bool animated)
-        {
-            DismissViewController(animated, null);
-            return Task.CompletedTask;
-        }
-
-        public void AddChildViewController(UIViewController childController)
-        {
-            childController.ParentViewController = this;
-        }
-
-        public void RemoveFromParentViewController()
-        {
-            ParentViewController = null;
         }
 
         public static void AttemptRotationToDeviceOrientation()
@@ -185,7 +142,6 @@ namespace UIKit
         }
 
         public UINavigationBar NavigationBar { get; } = new UINavigationBar();
-        public UIToolbar Toolbar { get; } = new UIToolbar();
         public bool NavigationBarHidden { get; set; }
 
         public UIViewController[] ViewControllers
@@ -205,31 +161,6 @@ namespace UIKit
         {
             viewController.NavigationController = this;
             _stack.Add(viewController);
-        }
-
-        public virtual UIViewController PopViewController(bool animated)
-        {
-            var top = TopViewController;
-            if (top != null)
-            {
-                _stack.RemoveAt(_stack.Count - 1);
-            }
-            return top;
-        }
-
-        public UIViewController[] PopToRootViewController(bool animated)
-        {
-            var popped = _stack.GetRange(1, Math.Max(0, _stack.Count - 1)).ToArray();
-            if (_stack.Count > 1)
-            {
-                _stack.RemoveRange(1, _stack.Count - 1);
-            }
-            return popped;
-        }
-
-        public UIViewController[] PopToViewController(UIViewController viewController, bool animated)
-        {
-            return new UIViewController[0];
         }
 
         public void SetViewControllers(UIViewController[] controllers, bool animated)
@@ -256,7 +187,6 @@ namespace UIKit
         public UITabBar TabBar { get; } = new UITabBar();
         public UIViewController[] ViewControllers { get; set; }
         public UIViewController SelectedViewController { get; set; }
-        public nint SelectedIndex { get; set; }
 
         public void SetViewControllers(UIViewController[] viewControllers, bool animated)
         {
@@ -264,24 +194,8 @@ namespace UIKit
         }
     }
 
-    public class UIAlertAction : NSObject
-    {
-        public static UIAlertAction Create(string title, UIAlertActionStyle style, Action<UIAlertAction> handler)
-        {
-            return new UIAlertAction();
-        }
-    }
-
     public class UIAlertController : UIViewController
     {
-        public static UIAlertController Create(string title, string message, UIAlertControllerStyle preferredStyle)
-        {
-            return new UIAlertController { Title = title };
-        }
-
-        public void AddAction(UIAlertAction action)
-        {
-        }
     }
 
     public class UIActivityViewController : UIViewController
@@ -330,20 +244,9 @@ namespace UIKit
 
         public NSUrl Url { get; set; }
         public string Name { get; set; }
-        public string Uti { get; set; }
         public UIDocumentInteractionControllerDelegate Delegate { get; set; }
 
         public bool PresentPreview(bool animated)
-        {
-            return false;
-        }
-
-        public bool PresentOpenInMenu(CGRect rect, UIView inView, bool animated)
-        {
-            return false;
-        }
-
-        public bool PresentOptionsMenu(CGRect rect, UIView inView, bool animated)
         {
             return false;
         }
@@ -383,10 +286,6 @@ namespace UIKit
         }
 
         public virtual void RowSelected(UITableView tableView, NSIndexPath indexPath)
-        {
-        }
-
-        public virtual void RowDeselected(UITableView tableView, NSIndexPath indexPath)
         {
         }
 
@@ -443,23 +342,24 @@ namespace UIKit
 
         public UITableView(CGRect frame, UITableViewStyle style) : base(frame)
         {
-            Style = style;
         }
 
-        public UITableViewStyle Style { get; }
         public UITableViewSource Source { get; set; }
-        public IUITableViewDataSource DataSource { get; set; }
         public IUITableViewDelegate Delegate { get; set; }
         public UIView TableHeaderView { get; set; }
-        public UIView TableFooterView { get; set; }
-        public UIView BackgroundView { get; set; }
-        public nfloat RowHeight { get; set; } = 44;
-        public nfloat EstimatedRowHeight { get; set; }
-        public UIColor SeparatorColor { get; set; }
-        public bool AllowsSelection { get; set; } = true;
         public NSIndexPath IndexPathForSelectedRow { get; set; }
 
+        public UITableViewCell[] VisibleCells => new UITableViewCell[0];
+
         public void ReloadData()
+        {
+        }
+
+        public void BeginUpdates()
+        {
+        }
+
+        public void EndUpdates()
         {
         }
 
@@ -486,22 +386,6 @@ namespace UIKit
         {
             return null;
         }
-
-        public void RegisterClassForCellReuse(Type cellType, string reuseIdentifier)
-        {
-        }
-
-        public void RegisterNibForCellReuse(UINib nib, string reuseIdentifier)
-        {
-        }
-    }
-
-    public class UINib : NSObject
-    {
-        public static UINib FromName(string name, NSBundle bundle)
-        {
-            return new UINib();
-        }
     }
 
     public class UITableViewCell : UIView
@@ -514,24 +398,10 @@ namespace UIKit
         {
         }
 
-        public UITableViewCell(UITableViewCellStyle style, string reuseIdentifier)
-        {
-            ReuseIdentifier = new NSString(reuseIdentifier);
-        }
 
-        public NSString ReuseIdentifier { get; }
         public UILabel TextLabel { get; } = new UILabel();
-        public UILabel DetailTextLabel { get; } = new UILabel();
         public UIImageView ImageView { get; } = new UIImageView();
-        public UIView ContentView { get; } = new UIView();
         public UITableViewCellAccessory Accessory { get; set; }
-        public UITableViewCellSelectionStyle SelectionStyle { get; set; }
-        public UIView SelectedBackgroundView { get; set; }
-        public UIView AccessoryView { get; set; }
-
-        public virtual void PrepareForReuse()
-        {
-        }
     }
 
     public class UITableViewController : UIViewController
@@ -545,6 +415,10 @@ namespace UIKit
         }
 
         public UITableViewController(UITableViewStyle withStyle)
+        {
+        }
+
+        public UITableViewController(string nibName, NSBundle bundle) : base(nibName, bundle)
         {
         }
 

@@ -21,15 +21,11 @@ namespace UIKit
     public enum UIScrollViewContentInsetAdjustmentBehavior { Automatic, ScrollableAxes, Never, Always }
     public enum UIStatusBarStyle { Default, LightContent, BlackOpaque, DarkContent }
     public enum UITableViewCellAccessory { None, DisclosureIndicator, DetailDisclosureButton, Checkmark }
-    public enum UITableViewCellStyle { Default, Value1, Value2, Subtitle }
     public enum UITableViewStyle { Plain, Grouped }
-    public enum UITableViewCellSelectionStyle { None, Blue, Gray, Default }
     public enum UITextAlignment { Left, Center, Right, Justified, Natural }
     public enum UITextAutocapitalizationType { None, Words, Sentences, AllCharacters }
     [Flags] public enum UIUserNotificationType : ulong { None = 0, Badge = 1, Sound = 2, Alert = 4 }
     [Flags] public enum UIViewAnimationOptions : ulong { CurveEaseInOut = 0, CurveLinear = 3 << 16 }
     [Flags] public enum UIViewAutoresizing : ulong { None = 0, FlexibleLeftMargin = 1, FlexibleWidth = 2, FlexibleRightMargin = 4, FlexibleTopMargin = 8, FlexibleHeight = 16, FlexibleBottomMargin = 32 }
     public enum UIWebViewNavigationType { LinkClicked, FormSubmitted, BackForward, Reload, FormResubmitted, Other }
-    public enum UIAlertControllerStyle { ActionSheet, Alert }
-    public enum UIAlertActionStyle { Default, Cancel, Destructive }
 }

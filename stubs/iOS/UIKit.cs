@@ -26,8 +26,6 @@ namespace UIKit
         {
             return true;
         }
-
-        public virtual bool IsFirstResponder => false;
     }
 
     public struct UIEdgeInsets
@@ -78,9 +76,12 @@ namespace UIKit
         public UIView Superview { get; private set; }
         public UIView[] Subviews => _subviews.ToArray();
         public nint Tag { get; set; }
-        public CGAffineTransform Transform { get; set; }
         public UIWindow Window { get; set; }
         public bool TranslatesAutoresizingMaskIntoConstraints { get; set; }
+        public NSLayoutXAxisAnchor LeadingAnchor { get; } = new NSLayoutXAxisAnchor();
+        public NSLayoutXAxisAnchor TrailingAnchor { get; } = new NSLayoutXAxisAnchor();
+        public NSLayoutYAxisAnchor TopAnchor { get; } = new NSLayoutYAxisAnchor();
+        public NSLayoutYAxisAnchor BottomAnchor { get; } = new NSLayoutYAxisAnchor();
 
         public virtual void AddSubview(UIView view)
         {
@@ -116,18 +117,6 @@ namespace UIKit
         {
         }
 
-        public void LayoutIfNeeded()
-        {
-        }
-
-        public void SetNeedsDisplay()
-        {
-        }
-
-        public virtual void LayoutSubviews()
-        {
-        }
-
         public void AddGestureRecognizer(UIGestureRecognizer gestureRecognizer)
         {
         }
@@ -148,6 +137,33 @@ namespace UIKit
             animation?.Invoke();
             completion?.Invoke();
         }
+    }
+
+    public class NSLayoutConstraint : NSObject
+    {
+        public bool Active { get; set; }
+        public nfloat Constant { get; set; }
+    }
+
+    public class NSLayoutAnchor<AnchorType> : NSObject
+    {
+        public NSLayoutConstraint ConstraintEqualTo(NSLayoutAnchor<AnchorType> anchor)
+        {
+            return new NSLayoutConstraint();
+        }
+
+        public NSLayoutConstraint ConstraintEqualTo(NSLayoutAnchor<AnchorType> anchor, nfloat constant)
+        {
+            return new NSLayoutConstraint { Constant = constant };
+        }
+    }
+
+    public class NSLayoutXAxisAnchor : NSLayoutAnchor<NSLayoutXAxisAnchor>
+    {
+    }
+
+    public class NSLayoutYAxisAnchor : NSLayoutAnchor<NSLayoutYAxisAnchor>
+    {
     }
 
     public class UIWindow : UIView
@@ -182,25 +198,14 @@ namespace UIKit
         }
 
         public bool Enabled { get; set; } = true;
-        public bool Selected { get; set; }
-        public bool Highlighted { get; set; }
 
         public event EventHandler TouchUpInside;
         public event EventHandler TouchDown;
         public event EventHandler ValueChanged;
         public event EventHandler EditingChanged;
-        public event EventHandler EditingDidBegin;
         public event EventHandler EditingDidEnd;
 
         public void AddTarget(EventHandler notification, UIControlEvent events)
-        {
-        }
-
-        public void RemoveTarget(EventHandler notification, UIControlEvent events)
-        {
-        }
-
-        public void SendActionForControlEvents(UIControlEvent events)
         {
         }
     }
@@ -223,7 +228,6 @@ namespace UIKit
 
         public UILabel TitleLabel { get; } = new UILabel();
         public UIImageView ImageView { get; } = new UIImageView();
-        public string CurrentTitle => Title(UIControlState.Normal);
         public UIEdgeInsets ContentEdgeInsets { get; set; }
 
         public string Title(UIControlState state)
@@ -240,17 +244,12 @@ namespace UIKit
         {
         }
 
-        public void SetImage(UIImage image, UIControlState forState)
+        public void SetTitleShadowColor(UIColor color, UIControlState forState)
         {
         }
 
         public void SetBackgroundImage(UIImage image, UIControlState forState)
         {
-        }
-
-        public UIImage ImageForState(UIControlState state)
-        {
-            return null;
         }
     }
 
@@ -273,9 +272,8 @@ namespace UIKit
         public UIFont Font { get; set; }
         public UIColor TextColor { get; set; }
         public UIColor HighlightedTextColor { get; set; }
+        public CGSize ShadowOffset { get; set; }
         public UITextAlignment TextAlignment { get; set; }
-        public nint Lines { get; set; }
-        public bool AdjustsFontSizeToFitWidth { get; set; }
 
         public void SizeToFit()
         {
@@ -297,19 +295,29 @@ namespace UIKit
         }
 
         public string Text { get; set; }
-        public string Placeholder { get; set; }
-        public NSAttributedString AttributedPlaceholder { get; set; }
         public UIFont Font { get; set; }
         public UIColor TextColor { get; set; }
         public UITextAlignment TextAlignment { get; set; }
-        public bool SecureTextEntry { get; set; }
         public UIKeyboardType KeyboardType { get; set; }
         public UIReturnKeyType ReturnKeyType { get; set; }
         public UITextAutocapitalizationType AutocapitalizationType { get; set; }
         public UIView InputView { get; set; }
         public UIView InputAccessoryView { get; set; }
-        public Func<UITextField, bool> ShouldReturn { get; set; }
+        public UITextFieldCondition ShouldReturn { get; set; }
+        public UITextFieldChange ShouldChangeCharacters { get; set; }
+
+        public static class Notifications
+        {
+            public static NSObject ObserveTextFieldTextDidChange(EventHandler<NSNotificationEventArgs> handler)
+            {
+                return new NSObject();
+            }
+        }
     }
+
+    public delegate bool UITextFieldCondition(UITextField textField);
+
+    public delegate bool UITextFieldChange(UITextField textField, NSRange range, string replacementString);
 
     public interface IUITextFieldDelegate
     {
@@ -356,9 +364,12 @@ namespace UIKit
         public bool Bounces { get; set; }
         public bool ScrollEnabled { get; set; } = true;
         public UIEdgeInsets ContentInset { get; set; }
-        public CGSize ContentSize { get; set; }
-        public CGPoint ContentOffset { get; set; }
         public UIScrollViewContentInsetAdjustmentBehavior ContentInsetAdjustmentBehavior { get; set; }
+        public bool ShowsHorizontalScrollIndicator { get; set; } = true;
+        public bool ShowsVerticalScrollIndicator { get; set; } = true;
+        public nfloat DecelerationRate { get; set; }
+
+        public static nfloat DecelerationRateNormal => 0.998f;
     }
 
     public class UITextStorage : NSObject
@@ -379,7 +390,6 @@ namespace UIKit
         public string Text { get; set; }
         public UIFont Font { get; set; }
         public UIColor TextColor { get; set; }
-        public bool Editable { get; set; }
         public UITextStorage TextStorage { get; } = new UITextStorage();
 
         public event EventHandler Changed;
@@ -434,17 +444,14 @@ namespace UIKit
         }
 
         public UIActivityIndicatorViewStyle ActivityIndicatorViewStyle { get; set; }
-        public bool IsAnimating { get; private set; }
         public UIColor Color { get; set; }
 
         public void StartAnimating()
         {
-            IsAnimating = true;
         }
 
         public void StopAnimating()
         {
-            IsAnimating = false;
         }
     }
 
@@ -465,11 +472,6 @@ namespace UIKit
         public NSTimeZone TimeZone { get; set; }
         public UIDatePickerMode Mode { get; set; }
         public UIDatePickerStyle PreferredDatePickerStyle { get; set; }
-
-        public void SetDate(NSDate date, bool animated)
-        {
-            Date = date;
-        }
     }
 
     public class UIProgressView : UIView
@@ -483,7 +485,6 @@ namespace UIKit
         }
 
         public float Progress { get; set; }
-        public UIColor ProgressTintColor { get; set; }
     }
 
     public class UISwitch : UIControl
@@ -497,11 +498,6 @@ namespace UIKit
         }
 
         public bool On { get; set; }
-
-        public void SetState(bool newState, bool animated)
-        {
-            On = newState;
-        }
     }
 
     public class UISlider : UIControl
@@ -537,7 +533,6 @@ namespace UIKit
 
     public class UISearchBarTextChangedEventArgs : EventArgs
     {
-        public string SearchText { get; set; }
     }
 
     public interface IUISearchBarDelegate
@@ -586,15 +581,20 @@ namespace UIKit
         }
 
         public UIScrollView ScrollView { get; } = new UIScrollView();
+        public bool MediaPlaybackRequiresUserAction { get; set; }
+        public IUIWebViewDelegate Delegate { get; set; }
+
+        public event EventHandler LoadFinished;
+        public event EventHandler<UIWebErrorArgs> LoadError;
 
         public void LoadRequest(NSUrlRequest request)
         {
         }
+    }
 
-        public string EvaluateJavascript(string script)
-        {
-            return "";
-        }
+    public class UIWebErrorArgs : EventArgs
+    {
+        public NSError Error { get; set; }
     }
 
     public class UIBarItem : NSObject
@@ -611,24 +611,9 @@ namespace UIKit
         {
         }
 
-        public UIBarButtonItem(IntPtr handle) : base()
-        {
-        }
-
         public UIBarButtonItem(string title, UIBarButtonItemStyle style, EventHandler handler)
         {
             Title = title;
-            Style = style;
-            if (handler != null)
-            {
-                Clicked += handler;
-            }
-        }
-
-        public UIBarButtonItem(UIImage image, UIBarButtonItemStyle style, EventHandler handler)
-        {
-            Image = image;
-            Style = style;
             if (handler != null)
             {
                 Clicked += handler;
@@ -647,59 +632,38 @@ namespace UIKit
         {
         }
 
-        public UIBarButtonItem(UIView customView)
-        {
-            CustomView = customView;
-        }
-
-        public UIBarButtonItemStyle Style { get; set; }
         public UIColor TintColor { get; set; }
-        public UIView CustomView { get; set; }
 
         public event EventHandler Clicked;
     }
 
     public class UITabBarItem : UIBarItem
     {
-        public UITabBarItem()
-        {
-        }
-
-        public UITabBarItem(string title, UIImage image, UIImage selectedImage)
-        {
-            Title = title;
-            Image = image;
-            SelectedImage = selectedImage;
-        }
-
         public string BadgeValue { get; set; }
-        public UIImage SelectedImage { get; set; }
     }
 
     public class UINavigationItem : NSObject
     {
         public string Title { get; set; }
-        public UIView TitleView { get; set; }
         public bool HidesBackButton { get; set; }
         public UIBarButtonItem LeftBarButtonItem { get; set; }
         public UIBarButtonItem RightBarButtonItem { get; set; }
         public UIBarButtonItem[] LeftBarButtonItems { get; set; }
         public UIBarButtonItem[] RightBarButtonItems { get; set; }
-        public UIBarButtonItem BackBarButtonItem { get; set; }
-
-        public void SetLeftBarButtonItem(UIBarButtonItem item, bool animated)
-        {
-            LeftBarButtonItem = item;
-        }
 
         public void SetRightBarButtonItem(UIBarButtonItem item, bool animated)
         {
             RightBarButtonItem = item;
         }
 
-        public void SetHidesBackButton(bool hides, bool animated)
+        public void SetLeftBarButtonItems(UIBarButtonItem[] items, bool animated)
         {
-            HidesBackButton = hides;
+            LeftBarButtonItems = items;
+        }
+
+        public void SetRightBarButtonItems(UIBarButtonItem[] items, bool animated)
+        {
+            RightBarButtonItems = items;
         }
     }
 
@@ -713,17 +677,8 @@ namespace UIKit
     {
         public UIColor BackgroundColor { get; set; }
         public UIImage ShadowImage { get; set; }
-        public UIColor ShadowColor { get; set; }
 
         public void ConfigureWithOpaqueBackground()
-        {
-        }
-
-        public void ConfigureWithDefaultBackground()
-        {
-        }
-
-        public void ConfigureWithTransparentBackground()
         {
         }
     }
@@ -745,7 +700,6 @@ namespace UIKit
 
         public bool Translucent { get; set; }
         public UIColor BarTintColor { get; set; }
-        public UIBarStyle BarStyle { get; set; }
         public UIStringAttributes TitleTextAttributes { get; set; }
         public UIImage ShadowImage { get; set; }
         public UINavigationBarAppearance StandardAppearance { get; set; }
@@ -777,7 +731,6 @@ namespace UIKit
     {
         public UITabBarItem[] Items { get; set; } = new UITabBarItem[0];
         public UIColor BarTintColor { get; set; }
-        public UIColor UnselectedItemTintColor { get; set; }
         public bool Translucent { get; set; }
 
         public static UITabBarAppearance Appearance { get; } = new UITabBarAppearance();
@@ -797,20 +750,6 @@ namespace UIKit
 
         public UIColor(nfloat red, nfloat green, nfloat blue, nfloat alpha)
         {
-            _red = red;
-            _green = green;
-            _blue = blue;
-            _alpha = alpha;
-        }
-
-        private readonly nfloat _red, _green, _blue, _alpha;
-
-        public void GetRGBA(out nfloat red, out nfloat green, out nfloat blue, out nfloat alpha)
-        {
-            red = _red;
-            green = _green;
-            blue = _blue;
-            alpha = _alpha;
         }
 
         public CGColor CGColor => new CGColor();
@@ -819,8 +758,6 @@ namespace UIKit
         public static UIColor White => new UIColor(1, 1, 1, 1);
         public static UIColor Black => new UIColor(0, 0, 0, 1);
         public static UIColor Red => new UIColor(1, 0, 0, 1);
-        public static UIColor Gray => new UIColor(0.5f, 0.5f, 0.5f, 1);
-        public static UIColor LightGray => new UIColor(2 / 3f, 2 / 3f, 2 / 3f, 1);
 
         public static UIColor FromRGB(nfloat red, nfloat green, nfloat blue)
         {
@@ -847,11 +784,6 @@ namespace UIKit
             return new UIColor(red, green, blue, alpha);
         }
 
-        public UIColor ColorWithAlpha(nfloat alpha)
-        {
-            return new UIColor(_red, _green, _blue, alpha);
-        }
-
         public void SetFill()
         {
         }
@@ -859,26 +791,20 @@ namespace UIKit
 
     public class UIFont : NSObject
     {
-        public nfloat PointSize { get; set; }
 
         public static UIFont SystemFontOfSize(nfloat size)
         {
-            return new UIFont { PointSize = size };
+            return new UIFont();
         }
 
         public static UIFont SystemFontOfSize(nfloat size, UIFontWeight weight)
         {
-            return new UIFont { PointSize = size };
+            return new UIFont();
         }
 
         public static UIFont BoldSystemFontOfSize(nfloat size)
         {
-            return new UIFont { PointSize = size };
-        }
-
-        public static UIFont FromName(string name, nfloat size)
-        {
-            return new UIFont { PointSize = size };
+            return new UIFont();
         }
     }
 
@@ -888,7 +814,6 @@ namespace UIKit
 
         public CGRect Bounds { get; set; } = new CGRect(0, 0, 375, 667);
         public nfloat Brightness { get; set; } = 1;
-        public nfloat Scale { get; set; } = 2;
     }
 
     public class UIDevice : NSObject
@@ -896,10 +821,8 @@ namespace UIKit
         public static UIDevice CurrentDevice { get; } = new UIDevice();
 
         public string SystemVersion { get; set; } = "16.0";
-        public string Model { get; set; } = "iPhone";
         public string Name { get; set; } = "iPhone";
         public NSUuid IdentifierForVendor { get; } = new NSUuid();
-        public UIDeviceOrientation Orientation { get; set; }
 
         public bool CheckSystemVersion(int major, int minor)
         {
@@ -911,8 +834,6 @@ namespace UIKit
         }
     }
 
-    public enum UIDeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-
     public class NSUuid : NSObject
     {
         private readonly Guid _value = Guid.NewGuid();
@@ -920,11 +841,6 @@ namespace UIKit
         public override string ToString()
         {
             return _value.ToString().ToUpperInvariant();
-        }
-
-        public string AsString()
-        {
-            return ToString();
         }
     }
 
@@ -965,15 +881,7 @@ namespace UIKit
         {
         }
 
-        public virtual void WillEnterForeground(UIApplication application)
-        {
-        }
-
         public virtual void OnActivated(UIApplication application)
-        {
-        }
-
-        public virtual void WillTerminate(UIApplication application)
         {
         }
 
@@ -1001,17 +909,13 @@ namespace UIKit
     public class UIApplication : UIResponder
     {
         public static readonly NSString DidBecomeActiveNotification = new NSString("UIApplicationDidBecomeActiveNotification");
-        public static readonly NSString WillEnterForegroundNotification = new NSString("UIApplicationWillEnterForegroundNotification");
-        public static readonly NSString DidEnterBackgroundNotification = new NSString("UIApplicationDidEnterBackgroundNotification");
 
         public static UIApplication SharedApplication { get; } = new UIApplication();
 
         public UIWindow KeyWindow { get; set; } = new UIWindow();
-        public UIWindow[] Windows => new[] { KeyWindow };
         public bool IdleTimerDisabled { get; set; }
         public CGRect StatusBarFrame { get; set; } = new CGRect(0, 0, 375, 20);
         public IUIApplicationDelegate Delegate { get; set; }
-        public nint ApplicationIconBadgeNumber { get; set; }
 
         public static void Main(string[] args, string principalClassName, string delegateClassName)
         {
@@ -1035,10 +939,6 @@ namespace UIKit
         public void RegisterUserNotificationSettings(UIUserNotificationSettings notificationSettings)
         {
         }
-
-        public void RegisterForRemoteNotifications()
-        {
-        }
     }
 
     public class UIStoryboard : NSObject
@@ -1052,35 +952,18 @@ namespace UIKit
         {
             return null;
         }
-
-        public UIViewController InstantiateInitialViewController()
-        {
-            return null;
-        }
     }
 
     public class UIGestureRecognizer : NSObject
     {
         public bool CancelsTouchesInView { get; set; } = true;
-        public bool Enabled { get; set; } = true;
-        public UIView View { get; set; }
     }
 
     public class UITapGestureRecognizer : UIGestureRecognizer
     {
-        public UITapGestureRecognizer()
-        {
-        }
-
         public UITapGestureRecognizer(Action action)
         {
         }
-
-        public UITapGestureRecognizer(Action<UITapGestureRecognizer> action)
-        {
-        }
-
-        public nint NumberOfTapsRequired { get; set; }
     }
 
     public class UIPresentationController : NSObject
@@ -1090,7 +973,8 @@ namespace UIKit
 
     public class UIPopoverPresentationController : UIPresentationController
     {
+        public UIColor BackgroundColor { get; set; }
+        public NSObject WeakDelegate { get; set; }
         public CGRect SourceRect { get; set; }
-        public UIBarButtonItem BarButtonItem { get; set; }
     }
 }

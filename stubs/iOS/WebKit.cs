@@ -37,19 +37,11 @@ namespace WebKit
         }
     }
 
-    public class WKPreferences : NSObject
-    {
-        public bool JavaScriptEnabled { get; set; } = true;
-        public bool JavaScriptCanOpenWindowsAutomatically { get; set; }
-    }
-
     public class WKWebViewConfiguration : NSObject
     {
         public WKUserContentController UserContentController { get; set; } = new WKUserContentController();
-        public WKPreferences Preferences { get; set; } = new WKPreferences();
         public WKDataDetectorTypes DataDetectorTypes { get; set; }
         public bool SuppressesIncrementalRendering { get; set; }
-        public bool AllowsInlineMediaPlayback { get; set; }
     }
 
     public interface IWKNavigationDelegate
@@ -82,19 +74,12 @@ namespace WebKit
         public IWKNavigationDelegate NavigationDelegate { get; set; }
         public UIScrollView ScrollView { get; } = new UIScrollView();
         public string Title { get; set; }
-        public NSUrl Url { get; set; }
-        public bool IsLoading { get; set; }
         public bool Opaque { get; set; }
+        public NSUrl Url { get; set; }
 
         public WKNavigation LoadRequest(NSUrlRequest request)
         {
             Url = request.Url;
-            return new WKNavigation();
-        }
-
-        public WKNavigation LoadFileUrl(NSUrl url, NSUrl readAccessToUrl)
-        {
-            Url = url;
             return new WKNavigation();
         }
 

@@ -4,7 +4,7 @@ using MvvmCross.Platforms.Ios.Presenters.Attributes;
 using MvvmCross.Platforms.Ios.Views;
 using MvvmCross.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.Core.Constants;
+using static Ixvabex.Mobile.Core.Constants;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.iOS.Extensions;

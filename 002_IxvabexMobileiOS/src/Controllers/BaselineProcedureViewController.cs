@@ -9,7 +9,7 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Commands;
 using MvvmCross.Platforms.Ios.Presenters.Attributes;
 using Ixvabex.Mobile.iOS.Controllers.Base;
-using Ixvabex.Mobile.Core.Constants;
+using static Ixvabex.Mobile.Core.Constants;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.ViewModels;
 using Ixvabex.Mobile.iOS.Implementations;

@@ -38,8 +38,8 @@ namespace Ixvabex.Mobile.iOS.Controllers
 
             // Cue and stimulus text are set only once at load and are not refreshed if Stimulus
             // changes later.
-            CueLabel.Text = ViewModel.Stimulus.CueDisplay;
-            StimulusLabel.Text = ViewModel.Stimulus.WordDisplay;
+            CueLabel.Text = ViewModel.Stimulus.Cue;
+            StimulusLabel.Text = ViewModel.Stimulus.Word;
 
             switch (ViewModel.Stimulus.Color)
             {

@@ -141,17 +141,17 @@ namespace Ixvabex.Mobile.iOS.Controllers
             var attributedText = new NSMutableAttributedString();
             if (ViewModel.Stimulus.Cue.ToUpper() == "WORD")
             {
-                attributedText = new NSMutableAttributedString(new NSAttributedString(ViewModel.Stimulus.CueDisplay, font: UIFont.BoldSystemFontOfSize(30)));
+                attributedText = new NSMutableAttributedString(new NSAttributedString(ViewModel.Stimulus.Cue, font: UIFont.BoldSystemFontOfSize(30)));
             }
             else
             {
-                attributedText = new NSMutableAttributedString(new NSAttributedString(ViewModel.Stimulus.CueDisplay, font: UIFont.BoldSystemFontOfSize(30)));
+                attributedText = new NSMutableAttributedString(new NSAttributedString(ViewModel.Stimulus.Cue, font: UIFont.BoldSystemFontOfSize(30)));
             }
 
             CueLabel.AttributedText = attributedText;
             CueLabel.TextColor = UIColor.White;
 
-            StimulusLabel.Text = ViewModel.Stimulus.WordDisplay;
+            StimulusLabel.Text = ViewModel.Stimulus.Word;
             // This palette differs from the non-touch test and adds Yellow. A colour with no case
             // keeps the previous trial's colour.
             switch (ViewModel.Stimulus.Color)

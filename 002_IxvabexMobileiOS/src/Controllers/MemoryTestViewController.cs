@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Ixvabex.Mobile.Core.ViewModels;
-using Ixvabex.Mobile.iOS.Common;
 using Ixvabex.Mobile.iOS.Controllers.Base;
 using Foundation;
 using UIKit;

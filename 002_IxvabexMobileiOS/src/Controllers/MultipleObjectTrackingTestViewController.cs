@@ -186,24 +186,24 @@ namespace Ixvabex.Mobile.iOS.Controllers
             switch(ViewModel.SpeedLevel)
             {
                 case 1:
-                    positions = ViewModel.GetRandomCoordinates(speed: 1, numberOfChanges: 4, numberOfObjects: 8, objectSize: 48,
-                                   bounceAreaMax: Convert.ToInt32(width) - 24, bounceAreaMin: 24,
-                                   bounceAreaTopCap: Convert.ToInt32(height) - 24);
+                    positions = ViewModel.GetRandomCoordinates(minNumberOfMovements: 4, maxNumberOfMovements: 5, numberOfCircles: 8,
+                                   minX: 24, maxX: Convert.ToInt32(width) - 24,
+                                   minY: 24, maxY: Convert.ToInt32(height) - 24);
                     break;
                 case 2:
-                    positions = ViewModel.GetRandomCoordinates(speed: 1, numberOfChanges: 4, numberOfObjects: 8, objectSize: 48,
-                                   bounceAreaMax: Convert.ToInt32(width) - 24, bounceAreaMin: 24,
-                                   bounceAreaTopCap: Convert.ToInt32(height) - 24);
+                    positions = ViewModel.GetRandomCoordinates(minNumberOfMovements: 4, maxNumberOfMovements: 5, numberOfCircles: 8,
+                                   minX: 24, maxX: Convert.ToInt32(width) - 24,
+                                   minY: 24, maxY: Convert.ToInt32(height) - 24);
                     break;
                 case 3:
-                    positions = ViewModel.GetRandomCoordinates(speed: 1, numberOfChanges: 4, numberOfObjects: 8, objectSize: 48,
-                                   bounceAreaMax: Convert.ToInt32(width) - 24, bounceAreaMin: 24,
-                                   bounceAreaTopCap: Convert.ToInt32(height) - 24);
+                    positions = ViewModel.GetRandomCoordinates(minNumberOfMovements: 4, maxNumberOfMovements: 5, numberOfCircles: 8,
+                                   minX: 24, maxX: Convert.ToInt32(width) - 24,
+                                   minY: 24, maxY: Convert.ToInt32(height) - 24);
                     break;
                 default:
-                    positions = ViewModel.GetRandomCoordinates(speed: 1, numberOfChanges: 4, numberOfObjects: 8, objectSize: 48,
-                                                   bounceAreaMax: Convert.ToInt32(width) - 24, bounceAreaMin: 24,
-                                                   bounceAreaTopCap: Convert.ToInt32(height) - 24);
+                    positions = ViewModel.GetRandomCoordinates(minNumberOfMovements: 4, maxNumberOfMovements: 5, numberOfCircles: 8,
+                                                   minX: 24, maxX: Convert.ToInt32(width) - 24,
+                                                   minY: 24, maxY: Convert.ToInt32(height) - 24);
                     break;
             }
 

@@ -179,7 +179,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             {
                 case nameof(NumberCountingTestViewModel.IsShowingInstructions):
 
-                    if (ViewModel.TestState == TestViewModel.TestStateEnum.CanStart)
+                    if (ViewModel.TestState == TestViewModel.TestStateEnum.CountingDown)
                     {
                         switch (ViewModel.NumberCountingType)
                         {
@@ -213,7 +213,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                 case nameof(NumberCountingTestViewModel.IsCountingDown):
 
 
-                    if (ViewModel.TestState == TestViewModel.TestStateEnum.CanStart)
+                    if (ViewModel.TestState == TestViewModel.TestStateEnum.CountingDown)
                     {
                         switch (ViewModel.NumberCountingType)
                         {

@@ -9,7 +9,7 @@ using MvvmCross.Platforms.Ios.Views;
 using Newtonsoft.Json;
 using Ixvabex.Common.Libraries.Extensions;
 using Ixvabex.Mobile.Core;
-using Ixvabex.Mobile.Core.Constants;
+using static Ixvabex.Mobile.Core.Constants;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.Models;
@@ -153,7 +153,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             {
                 if (ViewModel.HasVueInstructions)
                 {
-                    if (ViewModel.TestState == TestViewModel.TestStateEnum.Measuring)
+                    if (ViewModel.TestState == TestViewModel.TestStateEnum.TestStarted)
                     {
                         WebView.Hidden = true;
                     }
@@ -272,7 +272,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // Hide WebView if we're measuring
             if (e.PropertyName == nameof(ViewModel.TestState))
             {
-                if (ViewModel.TestState == TestViewModel.TestStateEnum.Measuring)
+                if (ViewModel.TestState == TestViewModel.TestStateEnum.TestStarted)
                 {
                     WebView.Hidden = true;
                     if (InstructionsWebView != null)
@@ -280,7 +280,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                         this.View.BringSubviewToFront(CancelTestBtn);
                     }
                 }
-                else if (ViewModel.TestState == TestViewModel.TestStateEnum.Reviewing)
+                else if (ViewModel.TestState == TestViewModel.TestStateEnum.TestComplete)
                 {
                     if (InstructionsWebView != null)
                     {

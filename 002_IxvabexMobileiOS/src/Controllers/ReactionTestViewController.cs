@@ -153,9 +153,9 @@ namespace Ixvabex.Mobile.iOS.Controllers
                         
                         InstructionsWebView.Hidden = false;
 
-                        // Visual localization shows the inactive view behind the instructions and
+                        // Inspection time shows the inactive view behind the instructions and
                         // restarts the frame count used by DisplayFired.
-                        if (ViewModel.Test == Common.Libraries.Enums.Tests.VisualLocalization)
+                        if (ViewModel.Test.IsInspectionTime())
                         {
                             InactiveView.Hidden = false;
                             FramesSinceInactiveViewHidden = 0;

@@ -46,9 +46,9 @@ namespace Ixvabex.Mobile.iOS.Controllers
 
             var set = this.CreateBindingSet<ReactionTestViewController_New, ReactionTestViewModel_New>();
 
-            // Visual localization manages inactive view and action image visibility itself, so
+            // Inspection time manages inactive view and action image visibility itself, so
             // they are not bound for that test.
-            if (ViewModel.Test != Common.Libraries.Enums.Tests.VisualLocalization)
+            if (!ViewModel.Test.IsInspectionTime())
             {
                 set.Bind(InactiveView).For(p => p.Hidden).To(vm => vm.IsInactiveViewShown)
                     .WithConversion("BoolNegation");
@@ -118,7 +118,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
 
                         // Restarting the frame counter makes DisplayFired wait two more refreshes
                         // after the inactive view is hidden again.
-                        if (ViewModel.Test == Common.Libraries.Enums.Tests.VisualLocalization)
+                        if (ViewModel.Test.IsInspectionTime())
                         {
                             InactiveView.Hidden = false;
                             FramesSinceInactiveViewHidden = 0;

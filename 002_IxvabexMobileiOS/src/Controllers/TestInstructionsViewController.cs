@@ -112,7 +112,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // This is checked apart from the okay and cancel branch, so the page can request the
             // stimulus sound on its own.
             if (command == "playTestSound")
-                ViewModel.PlaySound(SoundType.ShowingStimulus);
+                ViewModel.PlaySound(SoundType.PositiveEffectSound);
 
             base.DidReceiveScriptMessage(userContentController, message);
         }

@@ -23,7 +23,10 @@ using Ixvabex.Mobile.iOS.Controllers.Base;
 using Ixvabex.Mobile.iOS.Controllers.Test;
 using Ixvabex.Mobile.iOS.Extensions;
 using Ixvabex.Mobile.iOS.Implementations;
-using Ixvabex.Mobile.iOS.Sports.Controllers;
+using MvvmCross.Views;
+using Ixvabex.Mobile.Core;
+using Ixvabex.Mobile.Core.ViewModels.Abstract;
+using Ixvabex.Common.Libraries.Extensions;
 using Ixvabex.Mobile.iOS.Views;
 using UIKit;
 
@@ -522,7 +525,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                 ViewModel.CancelTestCommand.Execute();
 
             if (messageString == "playTestSound")
-                ViewModel.PlaySound(SoundType.Bell);
+                ViewModel.PlaySound(SoundType.Initial);
 
             if (messageString == "resetTimeout")
                 ViewModel.ResetTestTimer();
@@ -653,7 +656,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                 {
                     MainTabBarController tabVC = (MainTabBarController)UIApplication.SharedApplication.KeyWindow.RootViewController;
 
-                    if (tabVC?.VisibleUIViewController is ProfileViewController || tabVC?.VisibleUIViewController is BaselineProcedureViewController)
+                    if (tabVC?.VisibleUIViewController is IMvxView { ViewModel: AbstractProfileViewModel } || tabVC?.VisibleUIViewController is BaselineProcedureViewController)
                     {
                         tabVC?.VisibleUIViewController.ViewWillAppear(true);
                         tabVC?.VisibleUIViewController.ViewDidAppear(true);
@@ -676,7 +679,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                 else if (UIApplication.SharedApplication.KeyWindow.RootViewController is BaseNavController)
                 {
                     BaseNavController baseNav = (BaseNavController)UIApplication.SharedApplication.KeyWindow.RootViewController;
-                    if (baseNav?.VisibleViewController is ProfileViewController || baseNav?.VisibleViewController is BaselineProcedureViewController)
+                    if (baseNav?.VisibleViewController is IMvxView { ViewModel: AbstractProfileViewModel } || baseNav?.VisibleViewController is BaselineProcedureViewController)
                     {
                         baseNav?.VisibleViewController.ViewWillAppear(true);
                         baseNav?.VisibleViewController.ViewDidAppear(true);

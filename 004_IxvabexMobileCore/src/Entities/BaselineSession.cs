@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Ixvabex.Mobile.Core.Entities
 {
@@ -23,6 +24,12 @@ namespace Ixvabex.Mobile.Core.Entities
         public DateTime StartsOn { get; set; }
 
         public DateTime EndsOn { get; set; }
+
+        [JsonIgnore]
+        public string CodeDisplay => Code;
+
+        [JsonIgnore]
+        public string ExpiresDisplay => "Expires " + EndsOn.ToLocalTime().ToString("MM/dd/yyyy");
 
         public int? OrganizationId { get; set; }
 

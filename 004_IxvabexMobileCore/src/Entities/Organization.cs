@@ -116,6 +116,10 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public bool IsPasscodeEnabled { get; set; }
 
+        public bool IsMetric { get; set; }
+
+        public bool EnableCovid19Screening { get; set; }
+
         public bool IsSkipTestEnabled { get; set; }
 
         public bool IsAtHomeTestingEnabled { get; set; }
@@ -131,6 +135,8 @@ namespace Ixvabex.Mobile.Core.Entities
         public bool EnableNewTestViewVisualizations { get; set; }
 
         public bool EnablePatientAccountCreation { get; set; }
+
+        public bool EnableSportsProfileProperties { get; set; } = true;
 
         public bool FlagTestOnCovidTemperatureSkip { get; set; }
 

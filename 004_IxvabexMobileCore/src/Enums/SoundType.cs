@@ -9,6 +9,9 @@ namespace Ixvabex.Mobile.Core.Enums
         CountdownEnd = 1,
         TestPing = 2,
         TestFinished = 3,
-        Tink = 4
+        Tink = 4,
+        Initial = 5,
+        PositiveEffectSound = 6,
+        Metronome = 7
     }
 }

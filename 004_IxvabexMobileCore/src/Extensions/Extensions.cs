@@ -86,7 +86,7 @@ namespace Ixvabex.Mobile.Core.Extensions
         /// Matches raw type ids instead of the enum, so these numbers must stay in step with the
         /// enum overload above.
         /// </summary>
-        public static bool IsAssessment(int? type)
+        public static bool IsAssessment(this int? type)
         {
             if (type == null)
                 return false;

@@ -14,5 +14,8 @@ namespace Ixvabex.Mobile.Core.Models
         public int? AccountTypeId { get; set; }
         public bool IsSafetyCoach { get; set; }
         public bool EnableSportsProfileProperties { get; set; }
+        public bool IsIxvabexVisaEnabled { get; set; }
+        public bool EnablePatientAccountCreation { get; set; }
+        public string LanguageCode { get; set; }
     }
 }

@@ -30,6 +30,20 @@ namespace Ixvabex.Mobile.Core.ViewModels
 
         public string Title { get; } = "";
 
+        public string CancelButtonLabel
+        {
+            get
+            {
+                if (App?.CurrentLanguageCode == "ES")
+                    return "Cancelar";
+
+                if (App?.CurrentLanguageCode == "FR")
+                    return "Annuler";
+
+                return "Cancel";
+            }
+        }
+
         private bool IsFirstEverTest { get; set; } = true;
 
         private bool IncludePractice { get; set; }

@@ -19,6 +19,8 @@ namespace Ixvabex.Mobile.Core.ViewModels
         public string DelayedRecallString { get; set; } = "";
         public bool CurrentWorkingMemoryPassed { get; set; } = false;
         public string UserSequence { get; set; } = "";
+        public string BeginTestText => "Begin Test";
+        public string SubmitText => "Submit";
         /// <summary>
         /// Time the user has to finish repeating the sequence; each correct tap restarts this
         /// window.

@@ -126,6 +126,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
         public bool IsShowingInstructions => TestState == TestStateEnum.ShowInstructions;
         protected bool IsTestComplete => TestState == TestStateEnum.TestComplete;
         public bool IsCountingDown => TestState == TestStateEnum.CountingDown;
+        public string PlaceDeviceAgainstChestText => "Place the device against your chest";
         public bool IsTesting => TestState == TestStateEnum.TestStarted;
 
         //For the memory test we want the test to remain visible during instructions

@@ -53,16 +53,16 @@ namespace Ixvabex.Mobile.Droid.Fragments
             switch (vm.Stimulus.Color)
             {
                 // A colour with no case here keeps the layout's default text colour.
-                case Common.Libraries.TestData.CuedStroopColor.BlackInk:
+                case Common.Libraries.TestData.CuedStroopColor.Black:
                     StimulusLabel.SetTextColor(Android.Graphics.Color.ParseColor("#000000"));
                     break;
-                case Common.Libraries.TestData.CuedStroopColor.GreenInk:
+                case Common.Libraries.TestData.CuedStroopColor.Green:
                     StimulusLabel.SetTextColor(Android.Graphics.Color.ParseColor("#A3E489"));
                     break;
-                case Common.Libraries.TestData.CuedStroopColor.RedInk:
+                case Common.Libraries.TestData.CuedStroopColor.Red:
                     StimulusLabel.SetTextColor(Android.Graphics.Color.ParseColor("#FF7A7A"));
                     break;
-                case Common.Libraries.TestData.CuedStroopColor.BlueInk:
+                case Common.Libraries.TestData.CuedStroopColor.Blue:
                     StimulusLabel.SetTextColor(Android.Graphics.Color.ParseColor("#87C9FF"));
                     break;
             }

@@ -58,11 +58,11 @@ namespace Ixvabex.Mobile.Droid.Fragments
 
             // Without a video URL the button is removed from the layout rather than left without a
             // handler.
-            if ((ViewModel as TestViewModel).Url != null)
+            if (ViewModel.Url != null)
             {
                 seeVideo.Click += async (object sender, EventArgs ea) =>
                 {
-                    (ViewModel as TestViewModel).AndroidSeeVideoCommand.Execute();
+                    ViewModel.AndroidSeeVideoCommand.Execute();
                 };
             }
             else

@@ -135,7 +135,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
                 }
 
 
-                if (ViewModel.TestState == TestViewModel.TestStateEnum.Active)
+                if (ViewModel.TestState == TestViewModel.TestStateEnum.TestStarted)
                 {
                     WebView.Visibility = ViewStates.Gone;
                 }
@@ -265,7 +265,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
 
             if (e.PropertyName == "TestState")
             {
-                if (ViewModel.TestState == TestViewModel.TestStateEnum.Active)
+                if (ViewModel.TestState == TestViewModel.TestStateEnum.TestStarted)
                 {
                     WebView.Visibility = ViewStates.Gone;
                     if (TestInstructionsWebView != null)
@@ -279,7 +279,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
                         }
                     }
                 }
-                else if(ViewModel.TestState == TestViewModel.TestStateEnum.Completed)
+                else if(ViewModel.TestState == TestViewModel.TestStateEnum.TestComplete)
                 {
                     if (TestInstructionsWebView != null)
                     {

@@ -5,7 +5,7 @@ using MvvmCross.ViewModels;
 using MvvmCross.Binding.BindingContext;
 using Ixvabex.Mobile.iOS.Implementations;
 using Ixvabex.Mobile.iOS.Extensions;
-using Ixvabex.Mobile.iOS.Sports.Controllers;
+using MvvmCross.Views;
 using UIKit;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using Foundation;
@@ -336,7 +336,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Abstract
                 // failure is swallowed by the catch.
                 if (UIApplication.SharedApplication.KeyWindow.RootViewController is MainTabBarController mainTabBarController)
                 {
-                    if (mainTabBarController?.VisibleUIViewController is ProfileViewController ||
+                    if (mainTabBarController?.VisibleUIViewController is IMvxView { ViewModel: AbstractProfileViewModel } ||
                         mainTabBarController?.VisibleUIViewController is BaselineProcedureViewController)
                     {
                         mainTabBarController?.VisibleUIViewController.ViewWillAppear(true);
@@ -357,7 +357,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Abstract
                 }
                 else if (UIApplication.SharedApplication.KeyWindow.RootViewController is BaseNavController navCont)
                 {
-                    if (navCont?.VisibleViewController is ProfileViewController ||
+                    if (navCont?.VisibleViewController is IMvxView { ViewModel: AbstractProfileViewModel } ||
                         navCont?.VisibleViewController is BaselineProcedureViewController)
                     {
                         navCont?.VisibleViewController.ViewWillAppear(true);

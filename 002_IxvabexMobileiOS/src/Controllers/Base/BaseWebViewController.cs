@@ -397,7 +397,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
         /// Makes at most one retry. The second failure escapes from inside the catch, so the else
         /// branch can never be reached.
         /// </summary>
-        protected void LoadWebView(Func<Implementations.IxvabexWKWebView> webViewFunc, Action onLoadAction, bool isNavHidden)
+        protected void LoadWebView(Func<Implementations.IxvabexWKWebView> webViewFunc, Action onLoadAction, bool isNavHidden = false)
         {
             var retryAmount = 0;
             try

@@ -31,7 +31,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
 
         public async void ExportTestPdf(DownloadPdfReportRequest request)
         {
-            ViewModel.ExportTestPdf(request, showAction: (path) => {
+            ViewModel.ExportTestPdf(request, downloadSuccessAction: (path) => {
                 var url = NSUrl.FromFilename(path);
                 var contr = UIDocumentInteractionController.FromUrl(url);
                 contr.Delegate = new MyInteractionDelegate(this);

@@ -7,7 +7,6 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Ios.Presenters.Attributes;
 using MvvmCross.Presenters;
 using MvvmCross.Presenters.Attributes;
-using MvvmCross.Presenters.PresentationHints;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Ixvabex.Mobile.Core;
@@ -218,7 +217,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers {
         {
             // The view model writes the PDF and returns a local file path; iOS then shows a
             // document preview of it over this controller.
-            ViewModel.ExportTestPdf(request, showAction: (path) => {
+            ViewModel.ExportTestPdf(request, downloadSuccessAction: (path) => {
                 var url = NSUrl.FromFilename(path);
                 var contr = UIDocumentInteractionController.FromUrl(url);
                 contr.Delegate = new MyInteractionDelegate(this);

@@ -95,7 +95,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
                 // Resolves the holder from the IoC container only if no instance is set yet; a
                 // failed resolve leaves it null.
                 if (webViewHolder == null)
-                    webViewHolder = MvvmCross.Mvx.IoCProvider.Resolve<Implementations.WebViewHolder>();
+                    webViewHolder = MvvmCross.Mvx.IoCProvider.Resolve<iOS.Implementations.WebViewHolder>();
             }
             catch (Exception) { }
             // UpdateData is passed as the callback and is also called straight away, so the page

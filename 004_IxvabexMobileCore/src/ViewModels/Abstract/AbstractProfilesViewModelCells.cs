@@ -40,5 +40,6 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
         public DateTime? LastTestDate { get; set; }
         public string LastScreeningText { get; set; }
         public bool HasOpenEvent { get; set; }
+        public bool HasOpenAssignedCode { get; set; }
     }
 }
