@@ -130,6 +130,11 @@ namespace Ixvabex.Mobile.Core.Services
             return await ExecuteRequestAsync<Account>(uri, method, request);
         }
 
+        public async Task<Result<LoginMethodResponse>> CheckEmailAsync(string email)
+        {
+            return await ExecuteRequestAsync<LoginMethodResponse>("account/checkemail", HttpMethod.Post, new CheckEmailAddressRequest { Email = email });
+        }
+
         public async Task<Result<Account>> UpdatePassword(UpdatePasswordRequest request)
         {
             var response = await ExecuteRequestAsync<Account>("/account/updatepassword", HttpMethod.Post, request);

@@ -171,6 +171,8 @@ namespace Ixvabex.Mobile.Core.Services
         /// </summary>
         public string CurrentLanguageCode { get; set; } = "EN";
 
+        public bool HasLoadedTestUserOrgData { get; set; }
+
         public BaselineSession CurrentBaselineSession { get; set; }
 
         public IEnumerable<RegulationMeasure> CurrentMeasures

@@ -1,6 +1,8 @@
 using MvvmCross.Commands;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Managers;
+using Ixvabex.Mobile.Core.Models;
+using Ixvabex.Mobile.Core.Services;
 using Ixvabex.Mobile.Core.ViewModels.Base;
 using Xamarin.Essentials;
 using System;
@@ -146,6 +148,67 @@ namespace Ixvabex.Mobile.Core.ViewModels
             await Task.Delay(500);
             Email = String.Empty;
             Password = String.Empty;
+        }
+
+        private bool _isPasswordShowing;
+        private IMvxAsyncCommand _loginPressedCommand;
+        private IMvxCommand _changeEmailCommand;
+
+        /// <summary>
+        /// Sign-in is email first: the password field shows only once the server has said the
+        /// email signs in with a password.
+        /// </summary>
+        public bool IsPasswordShowing
+        {
+            get => _isPasswordShowing;
+            private set => SetProperty(ref _isPasswordShowing, value);
+        }
+
+        public IMvxAsyncCommand LoginPressedCommand => _loginPressedCommand ??= new MvxAsyncCommand(LoginPressedAsync);
+
+        public IMvxCommand ChangeEmailCommand => _changeEmailCommand ??= new MvxCommand(() =>
+        {
+            Password = String.Empty;
+            IsPasswordShowing = false;
+        });
+
+        public async void LoginPressed()
+        {
+            await LoginPressedCommand.ExecuteAsync();
+        }
+
+        /// <summary>
+        /// With the password showing this signs in. Otherwise it asks the server how the email signs
+        /// in: single sign-on without a password option goes to the SAML screen, anything else
+        /// shows the password field.
+        /// </summary>
+        private async Task LoginPressedAsync()
+        {
+            if (IsPasswordShowing)
+            {
+                await AuthenticateAsync();
+                return;
+            }
+            if (String.IsNullOrEmpty(Email))
+            {
+                ShowErrorAlert("Please enter an email address.", "Error");
+                return;
+            }
+            ShowLoading("Checking Email...");
+            var result = await new ApiService(true).CheckEmailAsync(Email);
+            HideLoading();
+
+            if (result.IsFailure || result.Value == null)
+            {
+                return;
+            }
+
+            if (result.Value.AuthenticationSourceTypeId == (int)AuthenticationSourceType.SamlSso && !result.Value.AllowIxvabexUsernamePassword)
+            {
+                await Navigation.Navigate<SamlLoginViewModel, string>(Email);
+                return;
+            }
+            IsPasswordShowing = true;
         }
 
         private async Task ForgotPassword()

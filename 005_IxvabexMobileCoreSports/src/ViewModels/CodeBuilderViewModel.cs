@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Extensions;
 using Ixvabex.Mobile.Core.ViewModels.Abstract;
@@ -14,6 +15,12 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
     /// </summary>
     public class CodeBuilderViewModel : AbstractCodeBuilderViewModel
     {
+        /// <summary>
+        /// The accounts of the current organization, offered by the page for code notifications.
+        /// </summary>
+        public string UsersJson => JsonConvert.SerializeObject(App.GetRealmInstance().All<AccountOrganization>().ToList()
+            .Where(x => x.OrganizationId == App.CurrentOrgId).Select(x => new { x.AccountId, x.Name }));
+
         #region Methods
 
         /// <summary>

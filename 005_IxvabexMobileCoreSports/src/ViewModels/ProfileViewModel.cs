@@ -24,6 +24,12 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 {
     public class ProfileViewModel : AbstractProfileViewModel
     {
+        /// <summary>
+        /// The accounts linked to this profile, as the profile page lists them.
+        /// </summary>
+        public string AccountProfilesJson => JsonConvert.SerializeObject(App.GetRealmInstance().All<AccountProfile>().Where(x => x.ProfileId == ProfileId).ToList()
+            .Select(x => new { x.Id, x.AccountId, x.ProfileId, x.Account?.Email }));
+
         private bool _hasMultipleDemandTypes;
         public bool HasMultipleDemandTypes
         {

@@ -19,6 +19,29 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
     public class SessionDetailViewModel : AbstractSessionDetailViewModel
     {
         public string Title { get; } = "Code";
+
+        /// <summary>
+        /// The accounts of the current organization, offered by the page for code notifications.
+        /// </summary>
+        public string UsersJson => JsonConvert.SerializeObject(App.GetRealmInstance().All<AccountOrganization>().ToList()
+            .Where(x => x.OrganizationId == App.CurrentOrgId).Select(x => new { x.AccountId, x.Name }));
+
+        private IMvxCommand _editNotificationsCommand;
+
+        /// <summary>
+        /// Only raises its own name, which the view answers by opening the page's notifications dialog.
+        /// </summary>
+        public IMvxCommand EditNotificationsCommand => _editNotificationsCommand ??= new MvxCommand(() => RaisePropertyChanged(nameof(EditNotificationsCommand)));
+
+        /// <summary>
+        /// Saves one account's notification choice for this code.
+        /// </summary>
+        public async Task UpdateBaselineSessionAccountNotification(BaselineSessionAccountNotificationModel model)
+        {
+            model.BaselineSessionId = Session.SessionId;
+            await new ApiService(true).CreateOrUpdateBaselineSessionAccountNotifications(Session.SessionId.Value,
+                new List<BaselineSessionAccountNotification> { model.ToApiModel() });
+        }
         protected SportsTestingService _testingService { get; }
         public IMvxCommand ShowActionsCommand { get; }
 
