@@ -5,6 +5,11 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
+    // Thrown by a feature the device lacks; nothing here throws it.
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+    }
+
     public static class MainThread
     {
         // There is no UI thread here: the action runs at once on the caller's thread.

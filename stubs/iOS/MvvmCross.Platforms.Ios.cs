@@ -10,6 +10,8 @@ using Foundation;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.IoC;
+using MvvmCross.Logging;
+using MvvmCross.Logging.LogProviders;
 using MvvmCross.Navigation;
 using MvvmCross.Platforms.Ios.Presenters;
 using MvvmCross.Platforms.Ios.Presenters.Attributes;
@@ -405,6 +407,9 @@ namespace MvvmCross.Platforms.Ios.Core
         public virtual void Initialize()
         {
             var ioc = InitializeIoC();
+            var mvxLogProvider = new ConsoleLogProvider();
+            ioc.RegisterSingleton<IMvxLogProvider>(mvxLogProvider);
+            ioc.RegisterSingleton<IMvxLog>(mvxLogProvider.GetLogFor("Mvx"));
             var logFactory = CreateLogFactory();
             if (logFactory != null)
             {

@@ -3,6 +3,7 @@ using Ixvabex.Mobile.Core.Entities.Interfaces;
 using Ixvabex.Mobile.Core.Enums;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 
@@ -31,11 +32,12 @@ namespace Ixvabex.Mobile.Core.Entities
         public int Position { get; set; }
 
         /// <summary>
-        /// The profiles in this group (the inverse of Profile.Groups); not stored.
+        /// The profiles in this group (those whose GroupIds name it), read from the group's realm;
+        /// not stored.
         /// </summary>
         [Ignored]
         [JsonIgnore]
-        public IList<Profile> Profiles { get; } = new List<Profile>();
+        public IList<Profile> Profiles => Realm?.All<Profile>().ToList().Where(p => p.GroupIds.Contains(Id)).ToList() ?? new List<Profile>();
 
         public string SupervisorId { get; set; }
 

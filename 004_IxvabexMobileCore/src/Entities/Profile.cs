@@ -45,7 +45,20 @@ namespace Ixvabex.Mobile.Core.Entities
 
         public int? OrganizationId { get; set; }
 
-        public List<int> OrganizationIds { get; set; } = new List<int>();
+        /// <summary>
+        /// OrganizationIds as JSON text: CloneToNonRealmObject copies only simple values, and the
+        /// dashboard filters detached copies by their organizations.
+        /// </summary>
+        [JsonIgnore]
+        public string OrganizationIdsJson { get; set; }
+
+        [Ignored]
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        public List<int> OrganizationIds
+        {
+            get => OrganizationIdsJson == null ? new List<int>() : JsonConvert.DeserializeObject<List<int>>(OrganizationIdsJson);
+            set => OrganizationIdsJson = value == null ? null : JsonConvert.SerializeObject(value);
+        }
 
         public int? ProtocolId { get; set; }
 

@@ -168,7 +168,8 @@ namespace Ixvabex.Mobile.Core.Services
                     continue;
                 }
 
-                if (string.IsNullOrEmpty(entity.ClientId))
+                // The stored row keeps its key: a received entity gets a fresh default ClientId.
+                if (existing.Any() || string.IsNullOrEmpty(entity.ClientId))
                     entity.ClientId = existing.FirstOrDefault()?.ClientId ?? Guid.NewGuid().ToString();
                 realm.Add(entity, update: true);
             }
