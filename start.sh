@@ -14,7 +14,7 @@ export IXVABEX_API_BASE_URL="http://127.0.0.1:$PORT"
 mkdir -p "$IXVABEX_DATA_DIR"
 
 for project in stubs/ApiServer/ApiServer.csproj stubs/Host/Host.csproj; do
-    dotnet build "$project" --artifacts-path "$BUILD_DIR" -v q -nologo -clp:ErrorsOnly >&2 || { echo "build failed: $project" >&2; exit 1; }
+    dotnet build "$project" --artifacts-path "$BUILD_DIR" -v q -nologo -clp:"ErrorsOnly;NoSummary" >&2 || { echo "build failed: $project" >&2; exit 1; }
 done
 
 dotnet "$BUILD_DIR/bin/ApiServer/debug/ApiServer.dll" --urls "$IXVABEX_API_BASE_URL" --state "$IXVABEX_DATA_DIR/server-state.json" > "$IXVABEX_DATA_DIR/server.log" 2>&1 &

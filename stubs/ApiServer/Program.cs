@@ -310,7 +310,7 @@ namespace Ixvabex.ApiServer
                     ["email_address"] = c.Obj["email"],
                     ["authentication_source_type_id"] = account?["authentication_source_type_id"] ?? 1,
                     ["saml_partner_name"] = account?["saml_partner_name"],
-                    ["allow_ixvabex_username_password"] = true
+                    ["allow_ixvabex_username_password"] = account?["allow_ixvabex_username_password"] ?? true
                 });
             });
         }

@@ -122,11 +122,11 @@ namespace Ixvabex.ApiServer
             Touch(record);
         }
 
-        /// <summary>Copy without the server-only fields, as the app gets it.</summary>
+        /// <summary>Copy without the server-only fields and the device's own needs_sync flag, as the app gets it.</summary>
         public static JObject Clean(JObject record)
         {
             var copy = (JObject)record.DeepClone();
-            foreach (var p in copy.Properties().Where(p => p.Name.StartsWith("_")).ToList())
+            foreach (var p in copy.Properties().Where(p => p.Name.StartsWith("_") || p.Name == "needs_sync").ToList())
                 p.Remove();
             return copy;
         }

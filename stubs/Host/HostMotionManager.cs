@@ -1,6 +1,7 @@
 // Stands in for the phone's platform layer: the motion sensors, replaying readings from the CSV file
 // that the IXVABEX_MOTION_FILE setting names. Each line is "time_ms,x,y,z" or
-// "time_ms,x,y,z,qw,qx,qy,qz"; lines that do not start with a number are skipped. x, y, z feed
+// "time_ms,x,y,z,qw,qx,qy,qz[,accuracy]" (accuracy 0-3, SensorAccuracy; unset without it); lines
+// that do not start with a number are skipped. x, y, z feed
 // every started stream (acceleration, rotation rate, linear acceleration); the quaternion stream
 // gets the lines that carry one. Each reading is raised at its time after the first start.
 using System;
@@ -121,7 +122,7 @@ namespace Ixvabex.Host
             }
             if (_quaternion && v.Count >= 8)
             {
-                QuaternionChanged?.Invoke(this, new QuaternionData { QW = v[4], QX = v[5], QY = v[6], QZ = v[7], OccurredOn = now, SensorTimestampMs = v[0] });
+                QuaternionChanged?.Invoke(this, new QuaternionData { QW = v[4], QX = v[5], QY = v[6], QZ = v[7], Accuracy = v.Count >= 9 ? (SensorAccuracy)(int)v[8] : default, OccurredOn = now, SensorTimestampMs = v[0] });
             }
         }
     }

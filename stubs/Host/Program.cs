@@ -11,6 +11,9 @@ namespace Ixvabex.Host
         {
             SynchronizationContext.SetSynchronizationContext(new HostSynchronizationContext());
             HostSetup.Initialize();
+            // As the phone activates the app after launching it (iOS AppDelegate.OnActivated):
+            // sync, alerts and settings start, and the PIN lock shows when it is on.
+            MvvmCross.Mvx.IoCProvider.Resolve<Ixvabex.Mobile.Core.Services.AppService>().Resume();
             Console.WriteLine(HostCommands.Help);
             while (true)
             {

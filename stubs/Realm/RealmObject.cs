@@ -16,6 +16,10 @@ namespace Realms
         /// <summary>False once a managed object has been removed from its realm.</summary>
         public bool IsValid => !Removed;
 
+        /// <summary>The realm the object is stored in; null while it is not managed.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public Realm Realm => Store == null ? null : new Realm(Store, null);
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged(string propertyName)

@@ -82,6 +82,8 @@ namespace Ixvabex.Tests.Jobs
             Environment.SetEnvironmentVariable("IXVABEX_DATA_DIR", dataDir);
             Environment.SetEnvironmentVariable("IXVABEX_API_BASE_URL", listening.Task.Result);
             var session = new AppSession(server, listening.Task.Result, dataDir);
+            // As the host program: what an async void handler throws is printed, not fatal.
+            SynchronizationContext.SetSynchronizationContext(new HostSynchronizationContext());
             HostSetup.Initialize(new StringReader(dialogAnswers));
             return session;
         }
