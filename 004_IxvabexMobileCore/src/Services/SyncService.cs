@@ -228,11 +228,14 @@ namespace Ixvabex.Mobile.Core.Services
 
             foreach (var test in realm.All<ProfileTest>().Where(i => i.Id == 0).ToList())
             {
-                var result = test.BaselineSessionId.GetValueOrDefault() != 0
-                    ? await api.TryRunThreeTimes(() => api.SaveBaselineSessionProfileTestAsync(test.BaselineSessionId.Value, test))
-                    : await api.TryRunThreeTimes(() => api.CreateAsync(test));
+                if (test.BaselineSessionId.GetValueOrDefault() == 0)
+                {
+                    Track(await App.SaveTestToApi(test));
+                    continue;
+                }
+                var result = await api.TryRunThreeTimes(() => api.SaveBaselineSessionProfileTestAsync(test.BaselineSessionId.Value, test));
                 Track(result);
-                if (result != null) await Data.SetEntityId(test.ClientId, result);
+                await Data.SetEntityId(test.ClientId, result);
             }
 
             foreach (var test in realm.All<ProfileTest>().Where(i => i.Id != 0).ToList())
@@ -247,7 +250,7 @@ namespace Ixvabex.Mobile.Core.Services
                             ? await api.TryRunThreeTimes(() => api.BaselineSessionAppendTestResultAsync(sessionId, test.Id, testResult, omitData))
                             : await api.TryRunThreeTimes(() => api.AppendTestResultAsync(test.ProfileId, test.Id, testResult, omitData));
                         Track(result);
-                        if (result == null || result.IsFailure) continue;
+                        if (result.IsFailure) continue;
                         await Data.SetEntityId(testResult.ClientId, result);
                     }
 
@@ -278,7 +281,7 @@ namespace Ixvabex.Mobile.Core.Services
                     else
                         continue;
                     Track(result);
-                    if (result != null) await Data.RemoveUpSyncReason(test.ClientId, result, reason);
+                    await Data.RemoveUpSyncReason(test.ClientId, result, reason);
                 }
             }
 
@@ -288,7 +291,7 @@ namespace Ixvabex.Mobile.Core.Services
                 {
                     var result = await api.TryRunThreeTimes(() => api.CreateAsync(profileEvent));
                     Track(result);
-                    if (result == null || result.IsFailure) continue;
+                    if (result.IsFailure) continue;
                     await Data.SetEntityId(profileEvent.ClientId, result);
                     await Data.SetNeedsSync(profileEvent.ClientId, result);
                 }
@@ -296,7 +299,7 @@ namespace Ixvabex.Mobile.Core.Services
                 {
                     var result = await api.TryRunThreeTimes(() => api.UpdateAsync(profileEvent));
                     Track(result);
-                    if (result != null) await Data.SetNeedsSync(profileEvent.ClientId, result);
+                    await Data.SetNeedsSync(profileEvent.ClientId, result);
                 }
             }
 
@@ -352,11 +355,7 @@ namespace Ixvabex.Mobile.Core.Services
                     var protocols = realm.All<OrganizationProtocol>().ToArray();
                     var groups = realm.All<Group>().ToArray();
                     foreach (var profile in syncInfo.Profiles.Where(i => i.SyncOperation != SyncOperation.Delete))
-                    {
-                        var existing = realm.All<Profile>().ToList().FirstOrDefault(i => i.Id == profile.Id);
-                        if (existing != null) profile.ClientId = existing.ClientId;
                         DataService.PopulateProfile(protocols, groups, profile);
-                    }
                     ProcessSyncEntities(syncInfo.Profiles, realm);
 
                     ProcessSyncEntities(syncInfo.Tests, realm);

@@ -121,6 +121,23 @@ namespace Ixvabex.Tests.Jobs
                 command.Execute(parameter);
         }
 
+        /// <summary>What the device stand-ins print (share sheet, alerts) while the action runs.</summary>
+        public static async Task<string> ConsoleOf(Func<Task> action)
+        {
+            var old = Console.Out;
+            var writer = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(writer));
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return writer.ToString();
+        }
+
         /// <summary>What the server holds in a collection (its debug endpoint).</summary>
         public async Task<JArray> ServerStore(string collection) =>
             JArray.Parse(await Http.GetStringAsync("debug/store/" + collection));

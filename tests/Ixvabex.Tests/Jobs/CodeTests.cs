@@ -48,22 +48,6 @@ namespace Ixvabex.Tests.Jobs
             return builder;
         }
 
-        private static async Task<string> ConsoleOf(Func<Task> action)
-        {
-            var old = Console.Out;
-            var writer = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(writer));
-            try
-            {
-                await action();
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return writer.ToString();
-        }
-
         [Fact]
         public async Task TheCodesTabListsTheOrganizationsCodesFromTheServer()
         {
@@ -103,7 +87,7 @@ namespace Ixvabex.Tests.Jobs
             await session.SignInAsync();
             var builder = await GroupCodeBuilderAsync(session, 0);
 
-            var printed = await ConsoleOf(() => builder.SaveCode());
+            var printed = await AppSession.ConsoleOf(() => builder.SaveCode());
 
             Assert.Contains("Please select a Group", printed);
             Assert.Same(builder, session.Presenter.Current);
@@ -149,7 +133,7 @@ namespace Ixvabex.Tests.Jobs
             await AppSession.Run(detail.ShowActionsCommand);
             var share = await session.WaitFor<ShareCodeViewModel>();
 
-            var printed = await ConsoleOf(() => AppSession.Run(share.ShareCodeLinkCommand));
+            var printed = await AppSession.ConsoleOf(() => AppSession.Run(share.ShareCodeLinkCommand));
 
             Assert.Matches(@"\[Share\] Share Ixvabex Code: https://\S+/gotoapp/takebaseline\?baselineCode=TEAM01", printed);
         }

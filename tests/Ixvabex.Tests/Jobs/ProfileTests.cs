@@ -25,23 +25,6 @@ namespace Ixvabex.Tests.Jobs
             return profile;
         }
 
-        // What the device stand-ins print (share sheet, alerts) while the action runs.
-        private static async Task<string> ConsoleOf(Func<Task> action)
-        {
-            var old = Console.Out;
-            var writer = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(writer));
-            try
-            {
-                await action();
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return writer.ToString();
-        }
-
         [Fact]
         public async Task DashboardShowsTheSyncedStatsAndRecentTests()
         {
@@ -196,7 +179,7 @@ namespace Ixvabex.Tests.Jobs
             Assert.All(links, l => Assert.Equal(2, (int)l["profile_id"]));
             Assert.Contains(links, l => (string)l["link"] == share.ProfileAccessLinkUrl);
             Assert.Contains(links, l => (string)l["link"] == (string)JObject.Parse(share.Json)["profileAccessLinkUrl"]);
-            var printed = await ConsoleOf(() => AppSession.Run(share.ShareProfileLinkCommand));
+            var printed = await AppSession.ConsoleOf(() => AppSession.Run(share.ShareProfileLinkCommand));
             Assert.Contains("[Share] Share Ixvabex Profile: " + share.ProfileAccessLinkUrl, printed);
         }
     }
