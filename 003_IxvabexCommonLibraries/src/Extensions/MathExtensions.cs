@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Ixvabex.Common.Libraries.Extensions
 {
-    public static partial class MathExtensions
+    public static class MathExtensions
     {
         public static double StdDev(this IEnumerable<int> values)
         {
