@@ -1,4 +1,4 @@
-// Stand-in for the MvvmCross Android platform (MvvmCross.Platforms.Android, MvvmCross.Droid.Support.*; not served here): views, setup, application, presenter and presentation attributes, plain.
+// Stand-in for the MvvmCross Android platform (MvvmCross.Platforms.Android, MvvmCross.Droid.Support.*; not served here): views, setup, application, presenter and presentation attributes, plain, with the setup, the splash screen's app start and the presenter's view lookup joined.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -126,7 +126,8 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
     }
 
     /// <summary>
-    /// Runs the application's setup if nothing has yet.
+    /// Runs the application's setup if nothing has yet, and once it is initialized runs the app
+    /// start on resume (if nothing has started it), as the platform's splash screen does.
     /// </summary>
     public class MvxSplashScreenAppCompatActivity : MvxAppCompatActivity
     {
@@ -141,6 +142,15 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         {
             MvxAndroidSetupSingleton.EnsureInitialized();
             base.OnCreate(bundle);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (MvxAndroidSetupSingleton.IsInitialized && Mvx.IoCProvider.TryResolve(out IMvxAppStart startup) && !startup.IsStarted)
+            {
+                startup.Start();
+            }
         }
     }
 
@@ -172,6 +182,8 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         private static Func<IMvxSetup> _factory;
         private static IMvxSetup _setup;
 
+        public static bool IsInitialized => _setup != null;
+
         public static void Register(Func<IMvxSetup> factory)
         {
             _factory = factory;
@@ -194,8 +206,8 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
     }
 
     /// <summary>
-    /// Builds the IoC, the navigation service, the application (Initialize) and the presenter,
-    /// registered as IMvxViewPresenter.
+    /// Builds the IoC, the navigation service, the application (Initialize), the view lookup from
+    /// GetViewAssemblies and the presenter, registered as IMvxViewPresenter.
     /// </summary>
     public abstract class MvxAppCompatSetup<TApplication> : IMvxSetup where TApplication : class, IMvxApplication, new()
     {
@@ -206,7 +218,9 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             InitializeIoC();
             var application = new TApplication();
             Mvx.IoCProvider.RegisterSingleton<IMvxApplication>(application);
+            Console.WriteLine($"Setup: {application.GetType().FullName}.Initialize");
             application.Initialize();
+            Mvx.IoCProvider.RegisterSingleton<IMvxViewsContainer>(new MvxViewsContainer(GetViewAssemblies()));
             var presenter = CreateViewPresenter();
             Mvx.IoCProvider.RegisterSingleton<IMvxAndroidViewPresenter>(presenter);
             Mvx.IoCProvider.RegisterSingleton<IMvxViewPresenter>(presenter);
@@ -230,9 +244,15 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             return new MvxAppCompatViewPresenter(AndroidViewAssemblies);
         }
 
+        /// <summary>
+        /// The Setup's assembly and the Android libraries it references (those built on Mono.Android),
+        /// which an Android app has loaded from its package at start.
+        /// </summary>
         public virtual IEnumerable<Assembly> GetViewAssemblies()
         {
-            return new[] { GetType().Assembly };
+            var assembly = GetType().Assembly;
+            return new[] { assembly }.Concat(assembly.GetReferencedAssemblies().Select(Assembly.Load)
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Activity).Assembly.GetName().Name))).ToArray();
         }
 
         public virtual IEnumerable<Assembly> GetViewModelAssemblies()
@@ -256,8 +276,9 @@ namespace MvvmCross.Platforms.Android.Presenters
     }
 
     /// <summary>
-    /// Finds the view for a view model in the view assemblies and hands it on to ShowActivity or
-    /// ShowFragment by its presentation attribute; those show nothing here.
+    /// Finds the view for a view model with the Setup's view lookup, prints both (a fragment with
+    /// the activity that hosts it) and hands the view on to ShowActivity or ShowFragment by its
+    /// presentation attribute; those show nothing here.
     /// </summary>
     public class MvxAndroidViewPresenter : IMvxAndroidViewPresenter
     {
@@ -268,6 +289,11 @@ namespace MvvmCross.Platforms.Android.Presenters
 
         protected IList<Assembly> AndroidViewAssemblies { get; }
 
+        /// <summary>
+        /// What Show printed, in order, for the host to read.
+        /// </summary>
+        public List<string> Shown { get; } = new List<string>();
+
         protected Activity CurrentActivity => Mvx.IoCProvider.TryResolve(out IMvxAndroidCurrentTopActivity top) ? top.Activity : null;
 
         public virtual Task<bool> Show(MvxViewModelRequest request)
@@ -275,14 +301,24 @@ namespace MvvmCross.Platforms.Android.Presenters
             var viewType = GetViewType(request.ViewModelType);
             if (viewType == null)
             {
+                Print($"{request.ViewModelType.Name} -> no view");
                 return Task.FromResult(false);
             }
             var attribute = GetPresentationAttribute(viewType, request);
             if (attribute is MvxFragmentPresentationAttribute fragmentAttribute)
             {
+                var hostType = fragmentAttribute.ActivityHostViewModelType == null ? null : GetViewType(fragmentAttribute.ActivityHostViewModelType);
+                Print($"{request.ViewModelType.Name} -> {viewType.Name} in {hostType?.Name ?? "no host activity"}");
                 return ShowFragment(viewType, fragmentAttribute, request);
             }
+            Print($"{request.ViewModelType.Name} -> {viewType.Name}");
             return ShowActivity(viewType, attribute as MvxActivityPresentationAttribute, request);
+        }
+
+        private void Print(string line)
+        {
+            Shown.Add(line);
+            Console.WriteLine(line);
         }
 
         public virtual Task<bool> ChangePresentation(MvxPresentationHint hint)
@@ -305,23 +341,9 @@ namespace MvvmCross.Platforms.Android.Presenters
             return Task.FromResult(true);
         }
 
-        /// <summary>
-        /// The concrete view whose base type is generic over the view model type (or one of its bases).
-        /// </summary>
         protected virtual Type GetViewType(Type viewModelType)
         {
-            var views = AndroidViewAssemblies.SelectMany(a => a.GetTypes())
-                .Where(t => !t.IsAbstract && typeof(IMvxView).IsAssignableFrom(t))
-                .ToList();
-            for (var vmType = viewModelType; vmType != null && vmType != typeof(object); vmType = vmType.BaseType)
-            {
-                var view = views.FirstOrDefault(t => ViewModelTypeOf(t) == vmType);
-                if (view != null)
-                {
-                    return view;
-                }
-            }
-            return null;
+            return Mvx.IoCProvider.Resolve<IMvxViewsContainer>().GetViewType(viewModelType);
         }
 
         protected virtual MvxBasePresentationAttribute GetPresentationAttribute(Type viewType, MvxViewModelRequest request)
@@ -336,19 +358,6 @@ namespace MvvmCross.Platforms.Android.Presenters
             }
             return viewType.GetCustomAttributes<MvxBasePresentationAttribute>(true).FirstOrDefault()
                 ?? new MvxActivityPresentationAttribute();
-        }
-
-        private static Type ViewModelTypeOf(Type viewType)
-        {
-            for (var t = viewType; t != null; t = t.BaseType)
-            {
-                if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(MvvmCross.Droid.Support.V4.MvxFragment<>)
-                    || t.GetGenericTypeDefinition() == typeof(MvvmCross.Droid.Support.V7.AppCompat.MvxAppCompatActivity<>)))
-                {
-                    return t.GetGenericArguments()[0];
-                }
-            }
-            return null;
         }
     }
 }

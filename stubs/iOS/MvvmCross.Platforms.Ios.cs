@@ -1,4 +1,4 @@
-// Stand-in for the MvvmCross iOS platform (not served here): view, table, tab-bar and navigation bases, the presenter, Setup and the app delegate; plain, with only Setup's start-up joined.
+// Stand-in for the MvvmCross iOS platform (not served here): view, table, tab-bar and navigation bases, the presenter, Setup and the app delegate; plain, with only Setup's start-up and the presenter's view lookup joined.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -345,9 +345,21 @@ namespace MvvmCross.Platforms.Ios.Presenters
         protected UIWindow Window { get; }
         public List<UIViewController> ModalViewControllers { get; set; } = new List<UIViewController>();
 
+        /// <summary>
+        /// What Show printed, in order, for the host to read.
+        /// </summary>
+        public List<string> Shown { get; } = new List<string>();
+
+        /// <summary>
+        /// Prints the view model and the view that the Setup's view lookup finds for it; no view is
+        /// created here.
+        /// </summary>
         public virtual Task<bool> Show(MvxViewModelRequest request)
         {
-            return Task.FromResult(false);
+            var viewType = Mvx.IoCProvider.Resolve<IMvxViewsContainer>().GetViewType(request.ViewModelType);
+            Shown.Add($"{request.ViewModelType.Name} -> {viewType?.Name ?? "no view"}");
+            Console.WriteLine(Shown.Last());
+            return Task.FromResult(viewType != null);
         }
 
         public virtual Task<bool> ChangePresentation(MvxPresentationHint hint)
@@ -390,8 +402,8 @@ namespace MvvmCross.Platforms.Ios.Core
 {
     /// <summary>
     /// Joins the platform to the app: the IoC, logging, the presenter, navigation and the app, in the
-    /// order the real Setup takes them; the app delegate then runs the app start. Views and view
-    /// models are not scanned here.
+    /// order the real Setup takes them, and the view lookup from GetViewAssemblies; the app delegate
+    /// then runs the app start. View models are not scanned here.
     /// </summary>
     public abstract class MvxIosSetup
     {
@@ -420,6 +432,7 @@ namespace MvvmCross.Platforms.Ios.Core
                     ioc.RegisterSingleton<ILoggerProvider>(logProvider);
                 }
             }
+            ioc.RegisterSingleton<IMvxViewsContainer>(new MvxViewsContainer(GetViewAssemblies()));
             var presenter = CreateViewPresenter();
             ioc.RegisterSingleton<IMvxIosViewPresenter>(presenter);
             ioc.RegisterSingleton<IMvxViewPresenter>(presenter);
@@ -427,6 +440,7 @@ namespace MvvmCross.Platforms.Ios.Core
             ioc.RegisterSingleton<IMvxNavigationService>(() => new MvxNavigationService(ioc.Resolve<IMvxViewModelLoader>()));
             var app = CreateApp();
             ioc.RegisterSingleton<IMvxApplication>(app);
+            Console.WriteLine($"Setup: {app.GetType().FullName}.Initialize");
             app.Initialize();
         }
 

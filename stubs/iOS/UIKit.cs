@@ -1,6 +1,9 @@
-// Stand-in for Xamarin.iOS UIKit (not served here): plain types and members the iOS views call; properties keep what is set, methods do nothing.
+// Stand-in for Xamarin.iOS UIKit (not served here): plain types and members the iOS views call; properties keep what is set, methods do nothing; UIApplication.Main launches the registered app delegate.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using CoreAnimation;
 using CoreGraphics;
 using Foundation;
@@ -917,8 +920,23 @@ namespace UIKit
         public CGRect StatusBarFrame { get; set; } = new CGRect(0, 0, 375, 20);
         public IUIApplicationDelegate Delegate { get; set; }
 
+        /// <summary>
+        /// Does what the phone does with the delegate name: creates the class registered under it
+        /// ([Register], looked up in the caller's assembly, then in every loaded one), launches it
+        /// (FinishedLaunching) and activates it (OnActivated). There is no run loop here: it
+        /// returns once the delegate is active.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Main(string[] args, string principalClassName, string delegateClassName)
         {
+            var delegateType = new[] { Assembly.GetCallingAssembly() }.Concat(AppDomain.CurrentDomain.GetAssemblies())
+                .SelectMany(a => a.GetTypes())
+                .First(t => typeof(UIApplicationDelegate).IsAssignableFrom(t) && t.GetCustomAttribute<RegisterAttribute>(false)?.Name == delegateClassName);
+            Console.WriteLine($"UIApplication.Main: {delegateClassName} -> {delegateType.FullName}");
+            var applicationDelegate = (UIApplicationDelegate)Activator.CreateInstance(delegateType);
+            SharedApplication.Delegate = applicationDelegate;
+            applicationDelegate.FinishedLaunching(SharedApplication, null);
+            applicationDelegate.OnActivated(SharedApplication);
         }
 
         public bool OpenUrl(NSUrl url)
