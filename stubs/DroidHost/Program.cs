@@ -53,7 +53,8 @@ namespace Ixvabex.DroidHost
             }
             finally
             {
-                Directory.Delete(dataDir, true);
+                // The app's timers may still be writing its store as the host ends.
+                try { Directory.Delete(dataDir, true); } catch (IOException) { }
             }
         }
 

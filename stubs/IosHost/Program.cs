@@ -45,7 +45,8 @@ namespace Ixvabex.IosHost
             }
             finally
             {
-                Directory.Delete(dataDir, true);
+                // The app's timers may still be writing its store as the host ends.
+                try { Directory.Delete(dataDir, true); } catch (IOException) { }
             }
         }
     }
