@@ -49,7 +49,8 @@ namespace Ixvabex.ApiServer
             var seedAt = Array.IndexOf(args, "--seed");
             var seed = seedAt >= 0 && seedAt + 1 < args.Length ? args[seedAt + 1] : Path.Combine(AppContext.BaseDirectory, "seed.json");
             // --state FILE: the data is loaded from FILE when it exists and written back there on
-            // shutdown, so sign-ins and records outlive a restart.
+            // shutdown, so sign-ins, records and their change numbers (the apps' sync positions)
+            // outlive a restart.
             var stateAt = Array.IndexOf(args, "--state");
             var state = stateAt >= 0 && stateAt + 1 < args.Length ? args[stateAt + 1] : null;
             if (state != null && File.Exists(state))
@@ -398,7 +399,7 @@ namespace Ixvabex.ApiServer
             const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
             string code;
             do
-                code = new string(Enumerable.Range(0, 6).Select(_ => letters[RandomNumberGenerator.GetInt32(letters.Length)]).ToArray());
+                code = new string(Enumerable.Range(0, 5).Select(_ => letters[RandomNumberGenerator.GetInt32(letters.Length)]).ToArray());
             while (S.All("baseline_sessions").Any(s => Same(s["code"], code)));
             return code;
         }
@@ -523,7 +524,10 @@ namespace Ixvabex.ApiServer
         {
             body.Remove("groups");
             body.Remove("org_protocol");
-            return Json(Store.Clean(Replace(profile, body, "organization_id")));
+            // The app sends no client_id and no name; they are kept or derived as at creation.
+            Replace(profile, body, "organization_id", "client_id");
+            Store.DeriveProfile(profile);
+            return Json(Store.Clean(profile));
         }
 
         private static JObject Profile(Ctx c)

@@ -42,9 +42,16 @@ namespace Ixvabex.ApiServer
                 return JToken.ReadFrom(reader);
         }
 
+        /// <summary>
+        /// Loads a seed or a saved state. A saved state brings back the change counter and each
+        /// record's change numbers, so the apps' sync positions still hold; a record without a
+        /// change number (a seed's, or one added or changed by hand) is numbered after the counter.
+        /// </summary>
         public void Load(string path)
         {
-            foreach (var prop in ((JObject)Parse(File.ReadAllText(path))).Properties())
+            var data = (JObject)Parse(File.ReadAllText(path));
+            _seq = (long?)data["_seq"] ?? 0;
+            foreach (var prop in data.Properties())
             {
                 if (prop.Name.StartsWith("_"))
                     continue;
@@ -58,9 +65,9 @@ namespace Ixvabex.ApiServer
 
         public void Save(string path)
         {
-            var data = new JObject { ["settings"] = Settings };
+            var data = new JObject { ["_seq"] = _seq, ["settings"] = Settings };
             foreach (var collection in _collections)
-                data[collection.Key] = new JArray(collection.Value.Where(r => !IsDeleted(r)).Select(Clean));
+                data[collection.Key] = new JArray(collection.Value);
             File.WriteAllText(path, data.ToString());
         }
 
@@ -100,18 +107,26 @@ namespace Ixvabex.ApiServer
             // Fields the app reads that the server derives: a profile's display name and its
             // organizations, a test's organization from its profile.
             if (collection == "profiles")
-            {
-                if (!HasValue(record["name"]))
-                    record["name"] = ((string)record["first_name"] + " " + (string)record["last_name"]).Trim();
-                if (!HasValue(record["organization_ids"]) && HasValue(record["organization_id"]))
-                    record["organization_ids"] = new JArray((int)record["organization_id"]);
-            }
+                DeriveProfile(record);
             if (collection == "tests" && !HasValue(record["organization_id"]))
                 record["organization_id"] = Find("profiles", (int?)record["profile_id"] ?? 0)?["organization_id"];
             All(collection).Add(record);
-            Touch(record);
-            record["_created"] = record["_change"];
+            if (!HasValue(record["_change"]))
+                Touch(record);
+            record["_created"] ??= record["_change"];
             return record;
+        }
+
+        /// <summary>
+        /// A profile's display name when it has none, and its organizations when the list is missing
+        /// or empty (the app sends an empty one).
+        /// </summary>
+        public static void DeriveProfile(JObject profile)
+        {
+            if (!HasValue(profile["name"]))
+                profile["name"] = ((string)profile["first_name"] + " " + (string)profile["last_name"]).Trim();
+            if (profile["organization_ids"]?.HasValues != true && HasValue(profile["organization_id"]))
+                profile["organization_ids"] = new JArray((int)profile["organization_id"]);
         }
 
         public void Touch(JObject record) => record["_change"] = ++_seq;

@@ -29,7 +29,7 @@ namespace Ixvabex.Tests.Jobs
         private static async Task<SessionDetailViewModel> OpenTeamCodeAsync(AppSession session)
         {
             var codes = await OpenCodesAsync(session);
-            var entry = JArray.Parse(codes.SessionsJson).Single(s => (string)s["code"] == "TEAM01");
+            var entry = JArray.Parse(codes.SessionsJson).Single(s => (string)s["code"] == "TEAM1");
             await codes.ShowSession(entry.ToObject<SessionModel>());
             return await session.WaitFor<SessionDetailViewModel>();
         }
@@ -57,7 +57,7 @@ namespace Ixvabex.Tests.Jobs
             var codes = await OpenCodesAsync(session);
 
             var entry = Assert.Single(JArray.Parse(codes.SessionsJson));
-            Assert.Equal("TEAM01", (string)entry["code"]);
+            Assert.Equal("TEAM1", (string)entry["code"]);
             Assert.Equal("Sports Baseline", (string)entry["protocolName"]);
         }
 
@@ -135,7 +135,7 @@ namespace Ixvabex.Tests.Jobs
 
             var printed = await AppSession.ConsoleOf(() => AppSession.Run(share.ShareCodeLinkCommand));
 
-            Assert.Matches(@"\[Share\] Share Ixvabex Code: https://\S+/gotoapp/takebaseline\?baselineCode=TEAM01", printed);
+            Assert.Matches(@"\[Share\] Share Ixvabex Code: https://\S+/gotoapp/takebaseline\?baselineCode=TEAM1", printed);
         }
 
         [Fact]
@@ -149,7 +149,7 @@ namespace Ixvabex.Tests.Jobs
 
             var list = await session.WaitFor<BaselineSessionsViewModel>();
             await AppSession.Until(() => list.HasData, 15000, "the sessions");
-            Assert.Equal("TEAM01", Assert.Single(list.Sessions).Code);
+            Assert.Equal("TEAM1", Assert.Single(list.Sessions).Code);
             Assert.Equal("Varsity Soccer", list.Sessions[0].Group?.Name);
         }
 

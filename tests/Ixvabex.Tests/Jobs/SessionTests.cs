@@ -75,10 +75,10 @@ namespace Ixvabex.Tests.Jobs
             var login = await session.WaitFor<LoginViewModel>();
             await AppSession.Run(login.TakeBaselineSessionCommand);
             var code = await session.WaitFor<BaselineCodeViewModel>();
-            AppSession.Set(code, "Code", "TEAM01");
+            AppSession.Set(code, "Code", "TEAM1");
 
             await session.WaitFor<NewManageProfileViewModel>();
-            Assert.Equal("TEAM01", session.App.CurrentBaselineSession.Code);
+            Assert.Equal("TEAM1", session.App.CurrentBaselineSession.Code);
             Assert.Equal(1, session.App.CurrentBaselineSession.GroupId);
             Assert.NotEmpty(session.App.GetRealmInstance().All<OrganizationProtocol>().ToList());
         }
@@ -105,7 +105,7 @@ namespace Ixvabex.Tests.Jobs
             await session.SignInAsync();
             await session.Presenter.Tabs.OfType<DashboardViewModel>().First().ShowProfile(2);
             var profile = await session.WaitFor<ProfileViewModel>();
-            await profile.TakeCodeTest("TEAM01");
+            await profile.TakeCodeTest("TEAM1");
 
             var procedure = await session.WaitFor<BaselineProcedureViewModel>();
             Assert.Equal(1, session.App.CurrentBaselineSession.Id);

@@ -34,11 +34,11 @@ namespace Ixvabex.Tests.Jobs
         {
             using var session = await AppSession.StartAsync();
             await session.SignInAsync();
-            session.App.DeepLinkUrl = "https://app.example/gotoapp/takebaseline?baselineCode=TEAM01";
+            session.App.DeepLinkUrl = "https://app.example/gotoapp/takebaseline?baselineCode=TEAM1";
             Assert.True(await session.App.HandleDeepLinkRedirect());
 
             await session.WaitFor<AbstractNewManageProfileViewModel>();
-            Assert.Equal("TEAM01", session.App.CurrentBaselineSession.Code);
+            Assert.Equal("TEAM1", session.App.CurrentBaselineSession.Code);
             Assert.Null(session.App.DeepLinkUrl);
         }
 
