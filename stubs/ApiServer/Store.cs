@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -45,7 +47,8 @@ namespace Ixvabex.ApiServer
         /// <summary>
         /// Loads a seed or a saved state. A saved state brings back the change counter and each
         /// record's change numbers, so the apps' sync positions still hold; a record without a
-        /// change number (a seed's, or one added or changed by hand) is numbered after the counter.
+        /// change number (a seed's, or one added by hand), or one changed by hand since it was saved
+        /// (it no longer matches its saved fingerprint), is numbered after the counter.
         /// </summary>
         public void Load(string path)
         {
@@ -59,7 +62,12 @@ namespace Ixvabex.ApiServer
                     Settings = (JObject)prop.Value;
                 else
                     foreach (JObject record in (JArray)prop.Value)
+                    {
+                        if (record["_saved"] != null && (string)record["_saved"] != Fingerprint(record))
+                            record.Remove("_change");
+                        record.Remove("_saved");
                         Add(prop.Name, record);
+                    }
             }
         }
 
@@ -67,9 +75,18 @@ namespace Ixvabex.ApiServer
         {
             var data = new JObject { ["_seq"] = _seq, ["settings"] = Settings };
             foreach (var collection in _collections)
-                data[collection.Key] = new JArray(collection.Value);
+                data[collection.Key] = new JArray(collection.Value.Select(r =>
+                {
+                    var saved = (JObject)r.DeepClone();
+                    saved["_saved"] = Fingerprint(r);
+                    return saved;
+                }));
             File.WriteAllText(path, data.ToString());
         }
+
+        /// <summary>What the app gets of a record, hashed: a record edited in the saved file no longer matches it.</summary>
+        private static string Fingerprint(JObject record) =>
+            Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Clean(record).ToString(Formatting.None))));
 
         public List<JObject> All(string collection)
         {
