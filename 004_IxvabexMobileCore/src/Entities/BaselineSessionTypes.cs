@@ -19,6 +19,9 @@ namespace Ixvabex.Mobile.Core.Entities
         NewProfileSession = 11,
         GroupSingleTest = 12,
         FakeCodeScreening = 13,
+        FootballMultiMetric = 14,
+        SoccerMultiMetric = 15,
+        PlyometricsInfared = 16,
 
         // Names used when building codes: a team code is a group session, a code without a
         // profile makes a new (dependent) profile; assessments run the whole protocol, screenings

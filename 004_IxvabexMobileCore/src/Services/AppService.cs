@@ -2181,6 +2181,8 @@ Typical wait times are {chosenOrg.MinResponseMins} to {chosenOrg.MaxResponseMins
                 // Center.
                 realm.Write(() =>
                 {
+                    // Each log waiting for upload keeps its own key: one more than the highest.
+                    activity.Id = (realm.All<AccountActivityLog>().OrderByDescending(x => x.Id).FirstOrDefault()?.Id ?? 0) + 1;
                     realm.Add(activity, update: false);
                 });
             }

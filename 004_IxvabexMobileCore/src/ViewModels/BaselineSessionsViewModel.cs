@@ -168,7 +168,8 @@ namespace Ixvabex.Mobile.Core.ViewModels
         {
             var parameters = new CodeBuilderViewModelParameters
             {
-                IsGroupCode = _isMassBaseline
+                IsGroupCode = _isMassBaseline,
+                ProfileId = -1
             };
 
             await Navigation.Navigate<AbstractCodeBuilderViewModel, CodeBuilderViewModelParameters>(parameters, new MvxBundle(new Dictionary<string, string>()

@@ -234,9 +234,19 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 // links the saved profile to the running session.
                 realm.Write(() => App.CurrentBaselineSession.Profile = saveResult.Value);
 
-                // The animated session types (football/soccer multi-metric, plyometrics) exist in no
-                // BaselineSessionTypes copy, so every type uses the default transition.
-                await Navigation.Navigate<BaselineProcedureViewModel>();
+                // These three session types open the procedure with an animated appearance. All
+                // other types use the default transition.
+                switch (App.CurrentBaselineSession.BaselineSessionTypeId)
+                {
+                    case (int)BaselineSessionTypes.FootballMultiMetric:
+                    case (int)BaselineSessionTypes.SoccerMultiMetric:
+                    case (int)BaselineSessionTypes.PlyometricsInfared:
+                        await Navigation.Navigate<BaselineProcedureViewModel>(new MvxBundle(new Dictionary<string, string> { { "TransitionModeKey", "TransitionModeAppearAnimated" } }));
+                        break;
+                    default:
+                        await Navigation.Navigate<BaselineProcedureViewModel>();
+                        break;
+                }
             }
             else if (saveResult.Value?.Id != null && saveResult.Value.Id != 0)
             {

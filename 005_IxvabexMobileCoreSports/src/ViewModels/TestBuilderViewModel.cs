@@ -21,8 +21,8 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
     {
         public override async Task ContinueToTests()
         {
-            // IsSaveClicked blocks repeated taps while a run is in progress. It is never reset in
-            // this method, including on the warning paths.
+            // IsSaveClicked blocks repeated taps while a run is in progress; it is reset on the
+            // paths that leave the builder open.
             if (IsSaveClicked)
             {
                 return;
@@ -48,6 +48,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             else
             {
                 HideLoading();
+                IsSaveClicked = false;
                 await Dialogs.AlertAsync("You must select a Protocol or at least one Measure to continue.", "Warning");
                 return;
             }
@@ -77,6 +78,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                     Dialogs
                 );
                 HideLoading();
+                IsSaveClicked = result.IsProceedingToTest;
                 if (result.IsProceedingToTest)
                 {
                     // The builder closes only when the service reports that the test is going
@@ -87,6 +89,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             else
             {
                 HideLoading();
+                IsSaveClicked = false;
                 await Dialogs.AlertAsync("You must select a Protocol or at least one Measure to continue.", "Warning");
                 return;
             }

@@ -7,6 +7,7 @@ using Ixvabex.Mobile.Core.Entities;
 using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Sports.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels;
+using Ixvabex.Mobile.Core.ViewModels.Abstract;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -76,6 +77,27 @@ namespace Ixvabex.Tests.Jobs
             Assert.Equal(2, (int)created["group_id"]);
             Assert.Equal((int)BaselineSessionTypes.TeamBaselineAssessment, (int)created["baseline_session_type_id"]);
             Assert.Equal(1, (int)created["organization_id"]);
+            await AppSession.Until(() => detail.SessionJson != null, 15000, "the code JSON");
+            Assert.Equal((string)created["code"], (string)JObject.Parse(detail.SessionJson)["code"]);
+        }
+
+        [Fact]
+        public async Task AnAtHomeCodeForAPickedProfileIsCreatedOnTheServerAndOpensItsDetail()
+        {
+            using var session = await AppSession.StartAsync();
+            await session.SignInAsync();
+            await AppSession.Run(((MoreViewModel)session.Presenter.Tabs[3]).ShowAtHomeTestSessionsCommand);
+            await AppSession.Run((await session.WaitFor<BaselineSessionsViewModel>()).CreateSessionCommand);
+            var builder = await session.WaitFor<CodeBuilderViewModel>();
+            await builder.GoToProfilesList();
+            await (await session.WaitFor<ProfilesViewModel>()).HandleProfileSelected(new ProfileListModel { Id = 2 });
+            await session.WaitFor<CodeBuilderViewModel>();
+
+            await builder.SaveCode();
+
+            var detail = await session.WaitFor<SessionDetailViewModel>();
+            var created = (await session.ServerStore("baseline_sessions")).Single(s => (int)s["id"] != 1);
+            Assert.Equal(2, (int)created["profile_id"]);
             await AppSession.Until(() => detail.SessionJson != null, 15000, "the code JSON");
             Assert.Equal((string)created["code"], (string)JObject.Parse(detail.SessionJson)["code"]);
         }

@@ -182,5 +182,22 @@ namespace Ixvabex.Tests.Jobs
             var printed = await AppSession.ConsoleOf(() => AppSession.Run(share.ShareProfileLinkCommand));
             Assert.Contains("[Share] Share Ixvabex Profile: " + share.ProfileAccessLinkUrl, printed);
         }
+
+        [Fact]
+        public async Task EveryProfileViewBeforeASyncReachesTheServer()
+        {
+            using var session = await AppSession.StartAsync();
+            await session.SignInAsync();
+            var before = (await session.ServerStore("account_activity_logs")).Count;
+
+            using (session.App.CreateSyncBlocker())
+            {
+                foreach (var id in new[] { 1, 2, 3, 4 })
+                    await ((DashboardViewModel)session.Presenter.Tabs[0]).ShowProfile(id);
+            }
+            Assert.True((await session.App.PerformSyncAsync()).IsSuccess);
+
+            Assert.Equal(4, (await session.ServerStore("account_activity_logs")).Count - before);
+        }
     }
 }

@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixvabex.Mobile.Core.Entities;
+using Ixvabex.Mobile.Core.Models;
 using Ixvabex.Mobile.Core.Sports.ViewModels;
 using Ixvabex.Mobile.Core.ViewModels;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -53,6 +55,28 @@ namespace Ixvabex.Tests.Jobs
             Assert.Equal(new[] { "Symptoms Only", "Memory", "Inspection Time", "Number Counting", "Cued Stroop Touch", "Feet Together (EO)",
                 "30-Second Chair Stand", "Shoulder Width Squat", "Active Head Rotation" }, procedure.TestSteps.Select(x => x.Description));
             Assert.DoesNotContain(session.Presenter.Stack, vm => vm is TestBuilderViewModel);
+        }
+
+        [Fact]
+        public async Task ContinueWorksAfterTheNoProtocolWarningOnceAProtocolIsPicked()
+        {
+            using var session = await AppSession.StartAsync(editSeed: StandardUser);
+            await session.SignInAsync();
+            await session.Presenter.Tabs.OfType<DashboardViewModel>().First().ShowProfile(1);
+            await AppSession.Run((await session.WaitFor<ProfileViewModel>()).BeginTestingProcessCommand);
+            var builder = await session.WaitFor<TestBuilderViewModel>();
+            await AppSession.Until(() => builder.Json != null, 15000, "the builder JSON");
+            // The builder's page sends its model back: first with no protocol, then with protocol 1.
+            var json = JsonConvert.DeserializeObject<TestAndCodeBuilderJsonModel>(builder.Json);
+            json.TestAndCodeBuilder.Protocol = null;
+            await builder.UpdateTestBuilder(json.TestAndCodeBuilder);
+            Assert.Contains("You must select a Protocol", await AppSession.ConsoleOf(() => builder.ContinueToTests()));
+
+            json.TestAndCodeBuilder.Protocol = json.AvailableProtocols.Single(p => p.OrganizationProtocolId == 1);
+            await builder.UpdateTestBuilder(json.TestAndCodeBuilder);
+            await builder.ContinueToTests();
+
+            await session.WaitFor<BaselineProcedureViewModel>();
         }
 
         [Fact]

@@ -227,7 +227,7 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
             var profileTest = new ProfileTest {
                 Id = CurrentOpenProfileTest.Id,
                 ProfileId = CurrentOpenProfileTest.ProfileId,
-                IsExcluded = !CurrentOpenProfileTest.IsExcluded
+                IsExcluded = shouldExclude
             };
 
             var successfulResponse = true;
