@@ -5,10 +5,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Ixvabex.Mobile.Core.Services;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -18,7 +20,7 @@ namespace Ixvabex.Host
 {
     public static class HostCommands
     {
-        public const string Help = "commands: list | set NAME VALUE | run COMMAND [ARG] | call METHOD [ARGS] | back | tab N|NAME | stack | quit";
+        public const string Help = "commands: list | show NAME | set NAME VALUE | run COMMAND [ARG] | call METHOD [ARGS] | back | tab N|NAME | stack | link URL | pause | resume | quit";
 
         // A command still running after this long is left to finish in the background.
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
@@ -70,8 +72,24 @@ namespace Ixvabex.Host
                             Console.WriteLine($"no tab {name}");
                         }
                         break;
+                    case "show":
+                        Console.WriteLine($"{name} = {Whole(Value(Owner(viewModel, name, out var last), last))}");
+                        break;
                     case "set":
                         Set(viewModel, name, argument);
+                        break;
+                    // As the iOS AppDelegate: OpenUrl / ContinueUserActivity store the link, then
+                    // OnActivated resumes the app, which handles the link (behind the PIN lock when it shows).
+                    case "link":
+                        Mvx.IoCProvider.Resolve<AppService>().DeepLinkUrl = name;
+                        Mvx.IoCProvider.Resolve<AppService>().Resume();
+                        break;
+                    // As the iOS AppDelegate: OnResignActivation pauses the app, OnActivated resumes it.
+                    case "pause":
+                        Mvx.IoCProvider.Resolve<AppService>().Pause();
+                        break;
+                    case "resume":
+                        Mvx.IoCProvider.Resolve<AppService>().Resume();
                         break;
                     case "run":
                         await Run(viewModel, name, argument);
@@ -165,15 +183,48 @@ namespace Ixvabex.Host
 
         private static void Set(object viewModel, string name, string value)
         {
-            var property = FindProperty(viewModel, name);
+            var owner = Owner(viewModel, name, out var last);
+            var property = FindProperty(owner, last);
             // Bindings set private setters too, so any setter will do.
             if (property == null || !property.CanWrite)
             {
                 Console.WriteLine($"no settable property {name}");
                 return;
             }
-            property.SetValue(viewModel, Convert(value, property.PropertyType));
-            Console.WriteLine($"{property.Name} = {Show(property.GetValue(viewModel))}");
+            property.SetValue(owner, Convert(value, property.PropertyType));
+            Console.WriteLine($"{name} = {Show(property.GetValue(owner))}");
+        }
+
+        // The object holding the last step of a path such as "Symptoms[2].Score" (a property, a
+        // list item, a property of it...), as a list row's or a nested view's bindings reach it.
+        private static object Owner(object viewModel, string path, out string last)
+        {
+            var steps = (path ?? "").Split('.');
+            last = steps[^1];
+            return steps.SkipLast(1).Aggregate(viewModel, Value);
+        }
+
+        // One step of a path: a property, with list indexes if any ("Symptoms[2]").
+        private static object Value(object owner, string step)
+        {
+            var match = Regex.Match(step, @"^(\w+)((?:\[\d+\])*)$");
+            var property = FindProperty(owner, match.Groups[1].Value) ?? throw new ArgumentException($"no property {step}");
+            var value = property.GetValue(owner);
+            foreach (Match index in Regex.Matches(match.Groups[2].Value, @"\d+"))
+            {
+                value = ((IEnumerable)value).Cast<object>().ElementAt(int.Parse(index.Value));
+            }
+            return value;
+        }
+
+        // A value whole: text as it is, plain values as text, anything else as indented JSON.
+        private static string Whole(object value)
+        {
+            if (value == null || value is string || value is IConvertible)
+            {
+                return value?.ToString() ?? "null";
+            }
+            return JsonConvert.SerializeObject(value, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
         }
 
         private static async Task Run(object viewModel, string name, string argument)
@@ -208,15 +259,17 @@ namespace Ixvabex.Host
             var methods = viewModel?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase)).ToList() ?? new List<MethodInfo>();
             foreach (var method in methods)
             {
-                var parameters = method.GetParameters();
+                // A callback the view passes (a delegate parameter) is not typed: it prints what it is given.
+                var parameters = method.GetParameters().Where(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)).ToList();
                 // One parameter takes the whole rest of the line (so JSON may hold spaces); more are split on spaces outside quotes.
-                var values = parameters.Length == 1 && argument != null ? new List<string> { argument }
+                var values = parameters.Count == 1 && argument != null ? new List<string> { argument }
                     : Regex.Matches(argument ?? "", "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToList();
-                if (values.Count > parameters.Length || values.Count < parameters.Count(p => !p.HasDefaultValue))
+                if (values.Count > parameters.Count || values.Count < parameters.Count(p => !p.HasDefaultValue))
                 {
                     continue;
                 }
-                var arguments = parameters.Select((p, i) => i < values.Count ? Convert(values[i], p.ParameterType) : p.DefaultValue).ToArray();
+                var arguments = method.GetParameters().Select(p => !parameters.Contains(p) ? Printer(p)
+                    : parameters.IndexOf(p) < values.Count ? Convert(values[parameters.IndexOf(p)], p.ParameterType) : p.DefaultValue).ToArray();
                 var result = method.Invoke(viewModel, arguments);
                 if (result is Task task)
                 {
@@ -229,7 +282,26 @@ namespace Ixvabex.Host
                 }
                 return;
             }
-            Console.WriteLine(methods.Count == 0 ? $"no method {name}" : $"{name} takes {string.Join(" or ", methods.Select(m => m.GetParameters().Length))} arguments");
+            Console.WriteLine(methods.Count == 0 ? $"no method {name}" : $"{name} takes {string.Join(" or ", methods.Select(m => m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType))))} arguments");
+        }
+
+        // A delegate of the parameter's type that prints "name(arguments)" when called.
+        private static Delegate Printer(ParameterInfo parameter)
+        {
+            var invoke = parameter.ParameterType.GetMethod("Invoke");
+            var arguments = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToList();
+            Expression body = Expression.Call(typeof(HostCommands).GetMethod(nameof(Print), BindingFlags.NonPublic | BindingFlags.Static), Expression.Constant(parameter.Name),
+                Expression.NewArrayInit(typeof(object), arguments.Select(a => Expression.Convert(a, typeof(object)))));
+            if (invoke.ReturnType != typeof(void))
+            {
+                body = Expression.Block(body, Expression.Default(invoke.ReturnType));
+            }
+            return Expression.Lambda(parameter.ParameterType, body, arguments).Compile();
+        }
+
+        private static void Print(string name, object[] arguments)
+        {
+            Console.WriteLine($"{name}({string.Join(", ", arguments.Select(Whole))})");
         }
 
         private static async Task Await(Task task)
