@@ -102,6 +102,10 @@ namespace Ixvabex.Host
                         break;
                 }
             }
+            catch (NoPropertyException ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
             catch (Exception ex)
             {
                 Console.WriteLine($"failed: {(ex is TargetInvocationException { InnerException: not null } tie ? tie.InnerException : ex)}");
@@ -208,23 +212,33 @@ namespace Ixvabex.Host
         private static object Value(object owner, string step)
         {
             var match = Regex.Match(step, @"^(\w+)((?:\[\d+\])*)$");
-            var property = FindProperty(owner, match.Groups[1].Value) ?? throw new ArgumentException($"no property {step}");
+            var property = FindProperty(owner, match.Groups[1].Value) ?? throw new NoPropertyException($"no property {step}");
             var value = property.GetValue(owner);
             foreach (Match index in Regex.Matches(match.Groups[2].Value, @"\d+"))
             {
-                value = ((IEnumerable)value).Cast<object>().ElementAt(int.Parse(index.Value));
+                var items = (value as IEnumerable)?.Cast<object>().ToList();
+                value = int.Parse(index.Value) < items?.Count ? items[int.Parse(index.Value)] : throw new NoPropertyException($"no item {step}");
             }
             return value;
         }
 
-        // A value whole: text as it is, plain values as text, anything else as indented JSON.
+        private class NoPropertyException : Exception
+        {
+            public NoPropertyException(string message) : base(message) { }
+        }
+
+        // A value whole: text as it is, plain values as text, anything else as indented JSON (enums by name).
         private static string Whole(object value)
         {
             if (value == null || value is string || value is IConvertible)
             {
                 return value?.ToString() ?? "null";
             }
-            return JsonConvert.SerializeObject(value, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
+            return JsonConvert.SerializeObject(value, Formatting.Indented, new JsonSerializerSettings
+            {
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+                Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() }
+            });
         }
 
         private static async Task Run(object viewModel, string name, string argument)
@@ -268,8 +282,8 @@ namespace Ixvabex.Host
                 {
                     continue;
                 }
-                var arguments = method.GetParameters().Select(p => !parameters.Contains(p) ? Printer(p)
-                    : parameters.IndexOf(p) < values.Count ? Convert(values[parameters.IndexOf(p)], p.ParameterType) : p.DefaultValue).ToArray();
+                var typed = parameters.Select((p, i) => i < values.Count ? Convert(values[i], p.ParameterType) : p.DefaultValue).ToList();
+                var arguments = method.GetParameters().Select(p => parameters.Contains(p) ? typed[parameters.IndexOf(p)] : Printer(p)).ToArray();
                 var result = method.Invoke(viewModel, arguments);
                 if (result is Task task)
                 {
@@ -285,17 +299,13 @@ namespace Ixvabex.Host
             Console.WriteLine(methods.Count == 0 ? $"no method {name}" : $"{name} takes {string.Join(" or ", methods.Select(m => m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType))))} arguments");
         }
 
-        // A delegate of the parameter's type that prints "name(arguments)" when called.
+        // A delegate of the parameter's type (an Action) that prints "name(arguments)" when called.
         private static Delegate Printer(ParameterInfo parameter)
         {
             var invoke = parameter.ParameterType.GetMethod("Invoke");
             var arguments = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToList();
-            Expression body = Expression.Call(typeof(HostCommands).GetMethod(nameof(Print), BindingFlags.NonPublic | BindingFlags.Static), Expression.Constant(parameter.Name),
+            var body = Expression.Call(typeof(HostCommands).GetMethod(nameof(Print), BindingFlags.NonPublic | BindingFlags.Static), Expression.Constant(parameter.Name),
                 Expression.NewArrayInit(typeof(object), arguments.Select(a => Expression.Convert(a, typeof(object)))));
-            if (invoke.ReturnType != typeof(void))
-            {
-                body = Expression.Block(body, Expression.Default(invoke.ReturnType));
-            }
             return Expression.Lambda(parameter.ParameterType, body, arguments).Compile();
         }
 
