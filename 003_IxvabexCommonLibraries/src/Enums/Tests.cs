@@ -146,6 +146,7 @@ namespace Ixvabex.Common.Libraries.Enums
         [Description("Memory (New Algorithm)")]Memory_New = MemoryUpdated,
         [Description("Number Counting 15")]NumberCounting = NumberCounting15,
         [Description("Cued Stroop")]CuedStroopMovement = CuedStroop,
+        [Description("CDC 30-Second Chair Stand")]FunctionalSitToStandV1 = SitToStand,
         /// <summary>
         /// Tests that callers name but that have no number above; they take the next free numbers.
         /// </summary>
@@ -159,7 +160,6 @@ namespace Ixvabex.Common.Libraries.Enums
         FiveTimesSitToStand = 113,
         FourStageBalance = 114,
         FunctionalHopsV1 = 115,
-        FunctionalSitToStandV1 = 116,
         FunctionalSquatPreTx = 117,
         FunctionalSquatPostTx = 118,
         GroupInteraction = 119,

@@ -478,6 +478,7 @@ namespace Ixvabex.Mobile.Core.Services
 				{
 					Name = "Symptoms Only",
 					Description = "Symptoms Only",
+					Id = 9999,
 					RegulationMeasureId = 9999,
 					Tests = { new RegulationMeasureTest() { TestId = 0 } }
 				});

@@ -1114,6 +1114,8 @@ namespace Ixvabex.Mobile.Core.Services
                             fatigueTimes.Add(currentTrialResults.ReactionTime);
                             break;
                         case CuedStroopSimulusType.DrugNeutral:
+                        case CuedStroopSimulusType.DrugDrugNeutralCongruent:
+                        case CuedStroopSimulusType.DrugDrugSemi:
                             if (!csResults.ErrorsDrugNeutral.HasValue)
                                 csResults.ErrorsDrugNeutral = 0;
                             if (isFail)
@@ -1122,6 +1124,7 @@ namespace Ixvabex.Mobile.Core.Services
                             drugTimes.Add(currentTrialResults.ReactionTime);
                             break;
                         case CuedStroopSimulusType.AlcoholNeutral:
+                        case CuedStroopSimulusType.DrinkingSemi:
                             if (!csResults.ErrorsAlcoholNeutral.HasValue)
                                 csResults.ErrorsAlcoholNeutral = 0;
                             if (isFail)
@@ -1131,18 +1134,21 @@ namespace Ixvabex.Mobile.Core.Services
                             break;
 
                         case CuedStroopSimulusType.CongruentWord:
+                        case CuedStroopSimulusType.WordWordSemi:
                             if (isFail)
                                 csResults.ErrorsWordCongruent++;
 
                             wordCongruentData.Add(currentTrialResults.ReactionTime);
                             break;
                         case CuedStroopSimulusType.IncongruentWord:
+                        case CuedStroopSimulusType.WordWordIncongruent:
                             if (isFail)
                                 csResults.ErrorsWordIncongruent++;
 
                             wordIncongruentData.Add(currentTrialResults.ReactionTime);
                             break;
                         case CuedStroopSimulusType.NeutralWord:
+                        case CuedStroopSimulusType.WordWordNeutralCongruent:
                             if (isFail)
                                 csResults.ErrorsWordNeutral++;
 
@@ -1150,18 +1156,21 @@ namespace Ixvabex.Mobile.Core.Services
                             break;
 
                         case CuedStroopSimulusType.CongruentColor:
+                        case CuedStroopSimulusType.ColorColorSemi:
                             if (isFail)
                                 csResults.ErrorsColorCongruent++;
 
                             colorCongruentData.Add(currentTrialResults.ReactionTime);
                             break;
                         case CuedStroopSimulusType.IncongruentColor:
+                        case CuedStroopSimulusType.ColorColorIncongruent:
                             if (isFail)
                                 csResults.ErrorsColorIncongruent++;
 
                             colorIncongruentData.Add(currentTrialResults.ReactionTime);
                             break;
                         case CuedStroopSimulusType.NeutralColor:
+                        case CuedStroopSimulusType.ColorColorNeutralCongruent:
                             if (isFail)
                                 csResults.ErrorsColorNeutral++;
 

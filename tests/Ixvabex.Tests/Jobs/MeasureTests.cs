@@ -26,7 +26,7 @@ namespace Ixvabex.Tests.Jobs
     /// </summary>
     internal static class MeasureRun
     {
-        public static async Task<T> StartAsync<T>(AppSession session, int measureId, bool assessment = false, int protocolId = 2) where T : TestViewModel
+        public static async Task<T> StartAsync<T>(AppSession session, int measureId, bool assessment = false, int protocolId = 2, int thenMeasureId = 0) where T : TestViewModel
         {
             await session.SignInAsync();
             var realm = session.App.GetRealmInstance();
@@ -36,12 +36,19 @@ namespace Ixvabex.Tests.Jobs
                 Protocol = realm.All<OrganizationProtocol>().First(x => x.OrganizationProtocolId == protocolId),
                 IsFullAssessment = assessment
             };
-            var measures = realm.All<RegulationMeasure>().Where(x => x.RegulationMeasureId == measureId).ToList();
+            var measures = realm.All<RegulationMeasure>().ToList().Where(x => x.RegulationMeasureId == measureId || x.RegulationMeasureId == thenMeasureId)
+                .OrderBy(x => x.RegulationMeasureId != measureId).ToList();
             session.App.CurrentMeasures = measures;
             var service = (SportsProtocolService)Mvx.IoCProvider.Resolve<ProtocolService>();
             Assert.True((await service.ProceedToTestsFromTestBuilder(builder, measures, Mvx.IoCProvider.Resolve<IUserDialogs>())).IsProceedingToTest);
             var procedure = await session.WaitFor<BaselineProcedureViewModel>();
             await AppSession.Run(procedure.ShowNextCommand);
+            return await FirstScreenAsync<T>(session);
+        }
+
+        /// <summary>Taps through the instructions (and calibration) up to the measure's first screen.</summary>
+        public static async Task<T> FirstScreenAsync<T>(AppSession session) where T : TestViewModel
+        {
             while (true)
             {
                 await AppSession.Until(() => session.Presenter.Current is TestInstructionsViewModel || session.Presenter.Current is HardwareCalibrationViewModel || session.Presenter.Current is T);
@@ -158,6 +165,21 @@ namespace Ixvabex.Tests.Jobs
         }
 
         [Fact]
+        public async Task AnAssessmentAsksForSymptomsOnce()
+        {
+            using var session = await AppSession.StartAsync();
+            var symptoms = await MeasureRun.StartAsync<SymptomsViewModel>(session, 64, assessment: true, protocolId: 1);
+            symptoms.Symptoms[0].Score = 1;
+            symptoms.SymptomsChangedCommand.Execute(null);
+            await AppSession.Run(symptoms.NextCommand);
+
+            // Memory's practice run follows, through its instructions.
+            await AppSession.Until(() => session.Presenter.Current is TestInstructionsViewModel || session.Presenter.Current is MemoryTestViewModel
+                || session.Presenter.Current is SymptomsViewModel again && again != symptoms, 15000, "the screen after symptoms");
+            Assert.IsNotType<SymptomsViewModel>(session.Presenter.Current);
+        }
+
+        [Fact]
         public async Task ASurveyStoresItsAnswers()
         {
             using var session = await AppSession.StartAsync();
@@ -256,6 +278,33 @@ namespace Ixvabex.Tests.Jobs
         }
 
         [Fact]
+        public async Task CuedStroopTouchScoresTheTappedTrialsAndCountsTheErrors()
+        {
+            using var session = await AppSession.StartAsync();
+            var stroop = await MeasureRun.StartAsync<CuedStroopTouchTestViewModel>(session, 77);
+            Assert.Equal(30, stroop.StimulusSequence.Count);
+            MeasureRun.Start(stroop);
+            for (var i = 0; i < 30; i++)
+            {
+                await AppSession.Until(() => stroop.IsShowingStimulus);
+                var colour = stroop.Stimulus.ColorAnswer;
+                // Three wrong colours.
+                if (i % 10 == 9) colour = colour == CuedStroopColor.Red ? CuedStroopColor.Blue : CuedStroopColor.Red;
+                await AppSession.Run(colour == CuedStroopColor.Red ? stroop.RedButtonCommand : colour == CuedStroopColor.Blue ? stroop.BlueButtonCommand
+                    : colour == CuedStroopColor.Green ? stroop.GreenButtonCommand : stroop.YellowButtonCommand);
+            }
+
+            var result = await MeasureRun.StoredResultAsync(session, 77);
+            var times = JObject.Parse(result.Data)["trials"].Select(t => (double)t["reactionTime"]).ToArray();
+            Assert.Equal(30, times.Length);
+            Assert.Equal(3, (int)JObject.Parse(result.DisplayData)["errors"]);
+            Assert.True(result.Score > 0);
+            Assert.Equal(Mobile.Core.Extensions.CalculationExtensions.GetCuedStroopScore(times, 3), result.Score, 6);
+            Assert.Equal(result.Score, (double)(await MeasureRun.ServerResultAsync(session, result))["score"], 6);
+            await MeasureRun.ResultScreenAsync(session);
+        }
+
+        [Fact]
         public async Task ReactionTimeV1AveragesFiveTrials()
         {
             using var session = await AppSession.StartAsync(editSeed: MeasureRun.WithMeasure(903, 59));
@@ -319,6 +368,26 @@ namespace Ixvabex.Tests.Jobs
             Assert.True(result.Score > 0);
             Assert.NotNull(await MeasureRun.ServerResultAsync(session, result));
             await MeasureRun.ResultScreenAsync(session);
+        }
+
+        [Fact]
+        public async Task ChairStandCountsTheStandsAndGoesOnToTheNextStep()
+        {
+            using var session = await AppSession.StartAsync();
+            // Still for 2 s, then ten rises of 0.5 m and back, 2.5 s each, on the vertical axis.
+            using var motion = MeasureRun.MotionFile(session, Enumerable.Range(1, 3100).Select(i => i / 100.0).Select(s => string.Format(CultureInfo.InvariantCulture,
+                "{0},0,0,{1},1,0,0,0", s * 1000, -1 + (s > 2 && s < 27 ? 0.25 * Math.Pow(2 * Math.PI / 2.5, 2) * Math.Cos(2 * Math.PI / 2.5 * (s - 2)) / 9.81 : 0))));
+            var chair = await MeasureRun.StartAsync<SitToStandTestViewModel>(session, 79, thenMeasureId: 68);
+            MeasureRun.Start(chair);
+
+            var result = await MeasureRun.StoredResultAsync(session, 79, 45000);
+            Assert.Equal(10, (int)JObject.Parse(result.DisplayData)["stand_count"]);
+            Assert.Equal(10, result.Score);
+            Assert.Equal(10, (double)(await MeasureRun.ServerResultAsync(session, result))["score"]);
+            // The finished measure closes its screen; the step list's Next goes on to the squat.
+            await AppSession.Until(() => !session.Presenter.Stack.Contains(chair), 15000, "the chair stand to close");
+            await AppSession.Run(session.Presenter.Stack.OfType<BaselineProcedureViewModel>().Single().ShowNextCommand);
+            await MeasureRun.FirstScreenAsync<FunctionalSquatTestViewModel>(session);
         }
 
         [Fact]
