@@ -371,26 +371,6 @@ namespace Ixvabex.Tests.Jobs
         }
 
         [Fact]
-        public async Task ChairStandCountsTheStandsAndGoesOnToTheNextStep()
-        {
-            using var session = await AppSession.StartAsync();
-            // Still for 2 s, then ten rises of 0.5 m and back, 2.5 s each, on the vertical axis.
-            using var motion = MeasureRun.MotionFile(session, Enumerable.Range(1, 3100).Select(i => i / 100.0).Select(s => string.Format(CultureInfo.InvariantCulture,
-                "{0},0,0,{1},1,0,0,0", s * 1000, -1 + (s > 2 && s < 27 ? 0.25 * Math.Pow(2 * Math.PI / 2.5, 2) * Math.Cos(2 * Math.PI / 2.5 * (s - 2)) / 9.81 : 0))));
-            var chair = await MeasureRun.StartAsync<SitToStandTestViewModel>(session, 79, thenMeasureId: 68);
-            MeasureRun.Start(chair);
-
-            var result = await MeasureRun.StoredResultAsync(session, 79, 45000);
-            Assert.Equal(10, (int)JObject.Parse(result.DisplayData)["stand_count"]);
-            Assert.Equal(10, result.Score);
-            Assert.Equal(10, (double)(await MeasureRun.ServerResultAsync(session, result))["score"]);
-            // The finished measure closes its screen; the step list's Next goes on to the squat.
-            await AppSession.Until(() => !session.Presenter.Stack.Contains(chair), 15000, "the chair stand to close");
-            await AppSession.Run(session.Presenter.Stack.OfType<BaselineProcedureViewModel>().Single().ShowNextCommand);
-            await MeasureRun.FirstScreenAsync<FunctionalSquatTestViewModel>(session);
-        }
-
-        [Fact]
         public async Task SquatRecordsThirtySecondsOfReadings()
         {
             using var session = await AppSession.StartAsync();

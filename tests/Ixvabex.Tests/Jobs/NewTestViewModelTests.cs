@@ -62,16 +62,17 @@ namespace Ixvabex.Tests.Jobs
         }
 
         [Fact]
-        public async Task SitToStandRecordsThirtySecondsAndCountsFromThem()
+        public async Task SitToStandRecordsThirtySecondsCountsFromThemAndGoesOnToTheNextStep()
         {
-            using var session = await AppSession.StartAsync(editSeed: MeasureRun.WithMeasure(901, 116));
+            using var session = await AppSession.StartAsync();
             // Stand and sit every 3 s: the vertical reading swings around 1 g.
             using var motion = MeasureRun.MotionFile(session, Enumerable.Range(1, 3300).Select(i => string.Format(CultureInfo.InvariantCulture,
                 "{0},0,0,{1},1,0,0,0", i * 10, 1 + 0.5 * Math.Sin(i * 10 * 2 * Math.PI / 3000))));
-            var sitToStand = await MeasureRun.StartAsync<SitToStandTestViewModel>(session, 901);
+            // The seed's 30-Second Chair Stand (measure 79), then its squat.
+            var sitToStand = await MeasureRun.StartAsync<SitToStandTestViewModel>(session, 79, thenMeasureId: 68);
             MeasureRun.Start(sitToStand);
 
-            var result = await MeasureRun.StoredResultAsync(session, 116, 45000);
+            var result = await MeasureRun.StoredResultAsync(session, 79, 45000);
             var data = JObject.Parse(result.Data);
             var display = JObject.Parse(result.DisplayData);
             Assert.True(((JArray)data["motionData"]).Count > 2000);
@@ -81,7 +82,10 @@ namespace Ixvabex.Tests.Jobs
             // Profile 1 is 70 in tall.
             Assert.Equal(1.778, (double)display["height_meters"], 3);
             Assert.NotNull(await MeasureRun.ServerResultAsync(session, result));
-            await MeasureRun.ResultScreenAsync(session);
+            // The finished measure closes its screen; the step list's Next goes on to the squat.
+            await AppSession.Until(() => !session.Presenter.Stack.Contains(sitToStand), 15000, "the sit-to-stand to close");
+            await AppSession.Run(session.Presenter.Stack.OfType<BaselineProcedureViewModel>().Single().ShowNextCommand);
+            await MeasureRun.FirstScreenAsync<FunctionalSquatTestViewModel>(session);
         }
 
         [Fact]
