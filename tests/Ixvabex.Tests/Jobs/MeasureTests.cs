@@ -173,10 +173,11 @@ namespace Ixvabex.Tests.Jobs
             symptoms.SymptomsChangedCommand.Execute(null);
             await AppSession.Run(symptoms.NextCommand);
 
-            // Memory's practice run follows, through its instructions.
-            await AppSession.Until(() => session.Presenter.Current is TestInstructionsViewModel || session.Presenter.Current is MemoryTestViewModel
-                || session.Presenter.Current is SymptomsViewModel again && again != symptoms, 15000, "the screen after symptoms");
-            Assert.IsNotType<SymptomsViewModel>(session.Presenter.Current);
+            // Asked once, the symptoms step closes and the step list's Next goes on to Memory.
+            await AppSession.Until(() => !session.Presenter.Stack.Contains(symptoms), 15000, "the symptoms to close");
+            Assert.DoesNotContain(session.Presenter.Stack, vm => vm is SymptomsViewModel);
+            await AppSession.Run(session.Presenter.Stack.OfType<BaselineProcedureViewModel>().Single().ShowNextCommand);
+            await MeasureRun.FirstScreenAsync<MemoryTestViewModel>(session);
         }
 
         [Fact]
