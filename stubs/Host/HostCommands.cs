@@ -217,7 +217,8 @@ namespace Ixvabex.Host
             foreach (Match index in Regex.Matches(match.Groups[2].Value, @"\d+"))
             {
                 var items = (value as IEnumerable)?.Cast<object>().ToList();
-                value = int.Parse(index.Value) < items?.Count ? items[int.Parse(index.Value)] : throw new NoPropertyException($"no item {step}");
+                var at = int.Parse(index.Value);
+                value = at < items?.Count ? items[at] : throw new NoPropertyException($"no item {step}");
             }
             return value;
         }
@@ -274,7 +275,7 @@ namespace Ixvabex.Host
             foreach (var method in methods)
             {
                 // A callback the view passes (a delegate parameter) is not typed: it prints what it is given.
-                var parameters = method.GetParameters().Where(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)).ToList();
+                var parameters = method.GetParameters().Where(p => !IsCallback(p)).ToList();
                 // One parameter takes the whole rest of the line (so JSON may hold spaces); more are split on spaces outside quotes.
                 var values = parameters.Count == 1 && argument != null ? new List<string> { argument }
                     : Regex.Matches(argument ?? "", "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToList();
@@ -283,7 +284,7 @@ namespace Ixvabex.Host
                     continue;
                 }
                 var typed = parameters.Select((p, i) => i < values.Count ? Convert(values[i], p.ParameterType) : p.DefaultValue).ToList();
-                var arguments = method.GetParameters().Select(p => parameters.Contains(p) ? typed[parameters.IndexOf(p)] : Printer(p)).ToArray();
+                var arguments = method.GetParameters().Select(p => IsCallback(p) ? Printer(p) : typed[parameters.IndexOf(p)]).ToArray();
                 var result = method.Invoke(viewModel, arguments);
                 if (result is Task task)
                 {
@@ -296,8 +297,10 @@ namespace Ixvabex.Host
                 }
                 return;
             }
-            Console.WriteLine(methods.Count == 0 ? $"no method {name}" : $"{name} takes {string.Join(" or ", methods.Select(m => m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType))))} arguments");
+            Console.WriteLine(methods.Count == 0 ? $"no method {name}" : $"{name} takes {string.Join(" or ", methods.Select(m => m.GetParameters().Count(p => !IsCallback(p))))} arguments");
         }
+
+        private static bool IsCallback(ParameterInfo parameter) => typeof(Delegate).IsAssignableFrom(parameter.ParameterType);
 
         // A delegate of the parameter's type (an Action) that prints "name(arguments)" when called.
         private static Delegate Printer(ParameterInfo parameter)
