@@ -797,7 +797,7 @@ namespace Ixvabex.Mobile.Core.Services
                 {
                     Test = test,
                     AltValue = cuedStroopScores.AverageReactionTime,
-                    Display = (cuedStroopScores.AverageReactionTime * 1000.0).ToString("###") + " ms",
+                    Display = cuedStroopScores.AverageReactionTime.ToString("###") + " ms",
                     Score = CalculationExtensions.GetCuedStroopScore(cuedStroopScores.NonFatigueEtcIncludedTrialScores, cuedStroopScores.Errors),
                     Data = JsonConvert.SerializeObject(cuedStroopTestData, Utilities.SnakeCaseSerializer),
                     DisplayData = JsonConvert.SerializeObject(cuedStroopScores, Utilities.SnakeCaseSerializer),
@@ -841,7 +841,7 @@ namespace Ixvabex.Mobile.Core.Services
             {
                 Test = test,
                 AltValue = cuedStroopScores.AverageReactionTime,
-                Display = (cuedStroopScores.AverageReactionTime * 1000.0).ToString("###") + " ms",
+                Display = cuedStroopScores.AverageReactionTime.ToString("###") + " ms",
                 Score = CalculationExtensions.GetCuedStroopScore(cuedStroopScores.NonFatigueEtcIncludedTrialScores, cuedStroopScores.Errors),
                 Data = JsonConvert.SerializeObject(new
                 {

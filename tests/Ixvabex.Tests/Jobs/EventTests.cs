@@ -24,8 +24,8 @@ namespace Ixvabex.Tests.Jobs
         [Fact]
         public async Task CreateEventStoresItForSyncAndTheSyncUploadsIt()
         {
-            // Profile actions for the coach: 1 Edit Profile, 2 Download Report, 3 Create Event.
-            using var session = await AppSession.StartAsync("3\n");
+            // Profile actions for the coach: 1 Edit Profile, 2 Share Profile, 3 Download Report, 4 Create Event.
+            using var session = await AppSession.StartAsync("4\n");
             await session.SignInAsync();
             var profile = await OpenProfileAsync(session, 1);
             await AppSession.Run(profile.ShowActionsCommand);

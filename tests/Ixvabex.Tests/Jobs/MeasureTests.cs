@@ -95,15 +95,15 @@ namespace Ixvabex.Tests.Jobs
         public static Task RealRunAsync<T>(AppSession session) where T : TestViewModel =>
             AppSession.Until(() => session.Presenter.Current is T shown && !shown.TestBlueprint.MeasureBlueprint.IsPracticeSequence, 20000, "the real run");
 
-        /// <summary>The server's copy of a stored result, once uploaded.</summary>
-        public static async Task<JObject> ServerResultAsync(AppSession session, ProfileTestResult local)
+        /// <summary>The server's copy of a stored result, once uploaded (and, with <paramref name="scored"/>, once it carries its score).</summary>
+        public static async Task<JObject> ServerResultAsync(AppSession session, ProfileTestResult local, bool scored = false)
         {
             JObject found = null;
             await AppSession.Until(() =>
             {
                 var tests = session.ServerStore("tests").GetAwaiter().GetResult();
                 found = tests.SelectMany(t => t["test_results"] ?? new JArray()).OfType<JObject>().FirstOrDefault(r => (string)r["unique_id"] == local.UniqueId);
-                return found != null;
+                return found != null && (!scored || found["score"] is JValue { Type: not JTokenType.Null });
             }, 15000, "the server's copy of result " + local.UniqueId);
             return found;
         }
@@ -273,7 +273,7 @@ namespace Ixvabex.Tests.Jobs
             Assert.True(result.IsPractice);
             var trials = (JArray)JObject.Parse(result.Data)["trials"];
             Assert.Equal(new[] { false, false, false, true }, trials.Select(t => (bool?)t["isFailure"] ?? false));
-            Assert.Equal($"{result.AltValue * 1000.0:###} ms", result.Display);
+            Assert.Equal($"{result.AltValue:###} ms", result.Display);
             Assert.NotNull(await MeasureRun.ServerResultAsync(session, result));
             await MeasureRun.RealRunAsync<CuedStroopTouchTestViewModel>(session);
         }
@@ -298,6 +298,8 @@ namespace Ixvabex.Tests.Jobs
             var result = await MeasureRun.StoredResultAsync(session, 77);
             var times = JObject.Parse(result.Data)["trials"].Select(t => (double)t["reactionTime"]).ToArray();
             Assert.Equal(30, times.Length);
+            // The display is the mean reaction time, in ms.
+            Assert.Equal($"{times.Average() * 1000:###} ms", result.Display);
             Assert.Equal(3, (int)JObject.Parse(result.DisplayData)["errors"]);
             Assert.True(result.Score > 0);
             Assert.Equal(Mobile.Core.Extensions.CalculationExtensions.GetCuedStroopScore(times, 3), result.Score, 6);

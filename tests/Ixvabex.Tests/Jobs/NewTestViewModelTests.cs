@@ -30,7 +30,7 @@ namespace Ixvabex.Tests.Jobs
             Assert.Equal(1, (int)data["errorCount"]);
             Assert.Equal(16, ((JArray)data["selectionList"]).Count);
             Assert.Equal(Math.Round((double)data["millisecondsToComplete"] / 1000.0, 2), result.Score);
-            Assert.Equal(result.Score, (double)(await MeasureRun.ServerResultAsync(session, result))["score"]);
+            Assert.Equal(result.Score, (double)(await MeasureRun.ServerResultAsync(session, result, scored: true))["score"]);
             await MeasureRun.ResultScreenAsync(session);
         }
 

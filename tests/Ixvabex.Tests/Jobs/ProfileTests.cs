@@ -167,10 +167,11 @@ namespace Ixvabex.Tests.Jobs
         [Fact]
         public async Task ShareProfileGetsAnAccessLinkFromTheServerAndSharesIt()
         {
-            using var session = await AppSession.StartAsync("", seed => seed["organizations"][0]["is_ixvabex_visa_enabled"] = true);
+            // Profile actions: 2 = Share Profile.
+            using var session = await AppSession.StartAsync("2\n");
             await session.SignInAsync();
             var profile = await OpenProfileAsync(session, 2);
-            await profile.GoToShareProfile();
+            await AppSession.Run(profile.ShowActionsCommand);
             var share = await session.WaitFor<ShareProfileViewModel>();
             await AppSession.Until(() => share.ProfileAccessLinkUrl != null && share.Json?.Contains("/profile-access/") == true, 15000, "the access link");
 
