@@ -102,18 +102,17 @@ namespace Ixvabex.Mobile.iOS.Implementations.Managers
 
         private double GetSystemClockTimestampMs()
         {
-            // Here seconds are multiplied by 0.001 instead of 1000, so these values are not in the
-            // same unit as MotionManager's timestamps.
-            return NSProcessInfo.ProcessInfo.SystemUptime * 0.001;
+            // Seconds are converted to milliseconds, the same unit as MotionManager's timestamps.
+            return NSProcessInfo.ProcessInfo.SystemUptime * MsPerSecond;
         }
 
         private double GetFrameTimestamp(CMLogItem data)
         {
             // Using CMLogItem time stamp as the frame time stamp (which is essentially the same as sensor time stamp).
             if (initTimestamp.HasValue)
-                return data.Timestamp * 0.001 - initTimestamp.Value;
+                return data.Timestamp * MsPerSecond - initTimestamp.Value;
 
-            return data.Timestamp * 0.001;
+            return data.Timestamp * MsPerSecond;
         }
 
         public void StopMotionUpdates()
