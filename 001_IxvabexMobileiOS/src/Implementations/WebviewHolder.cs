@@ -41,6 +41,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 // IsImpairment is read only at creation. Changing it later does not switch an
                 // existing page to the other variant until that page is cleared and fetched again.
                 _profileTestWebView = PreloadWebView("ProfileTestWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckprofiletest" : "WebViews/dist/swaynewprofiletest", false);
+                if (_profileTestWebView == null)
+                    return null;
                 _profileTestWebView.ScrollView.Bounces = true;
                 _profileTestWebView.ScrollView.ScrollEnabled = true;
                 // PreloadWebView starts the view at Alpha 0 so it loads out of sight. This getter
@@ -88,6 +90,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _profileWebView;
 
                 _profileWebView = PreloadWebView("ProfileWebView", "WebViews/dist/swaynewprofile", false);
+                if (_profileWebView == null)
+                    return null;
                 _profileWebView.Alpha = 1;
                 _profileWebView.ScrollView.Bounces = true;
                 _profileWebView.ScrollView.ScrollEnabled = true;
@@ -134,6 +138,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _testBuilderWebView;
 
                 _testBuilderWebView = PreloadWebView("TestBuilderWebView", "WebViews/dist/testbuilder", false);
+                if (_testBuilderWebView == null)
+                    return null;
                 _testBuilderWebView.Alpha = 1;
                 _testBuilderWebView.ScrollView.Bounces = true;
                 _testBuilderWebView.ScrollView.ScrollEnabled = true;
@@ -157,6 +163,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _codeBuilderWebView;
 
                 _codeBuilderWebView = PreloadWebView("CodeBuilderWebView", "WebViews/dist/codebuilder", false);
+                if (_codeBuilderWebView == null)
+                    return null;
                 _codeBuilderWebView.Alpha = 1;
                 _codeBuilderWebView.ScrollView.Bounces = true;
                 _codeBuilderWebView.ScrollView.ScrollEnabled = true;
@@ -180,6 +188,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _protocolBuilderWebView;
 
                 _protocolBuilderWebView = PreloadWebView("ProtocolBuilderWebView", "WebViews/dist/protocolbuilder", false);
+                if (_protocolBuilderWebView == null)
+                    return null;
                 _protocolBuilderWebView.Alpha = 1;
                 _protocolBuilderWebView.ScrollView.Bounces = true;
                 _protocolBuilderWebView.ScrollView.ScrollEnabled = true;
@@ -203,6 +213,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _eventBuilderWebView;
 
                 _eventBuilderWebView = PreloadWebView("EventBuilderWebView", "WebViews/dist/eventbuilder", false);
+                if (_eventBuilderWebView == null)
+                    return null;
                 _eventBuilderWebView.Alpha = 1;
                 _eventBuilderWebView.ScrollView.Bounces = true;
                 _eventBuilderWebView.ScrollView.ScrollEnabled = true;
@@ -226,6 +238,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _eventManagerWebView;
 
                 _eventManagerWebView = PreloadWebView("EventManagerWebView", "WebViews/dist/eventmanager", false);
+                if (_eventManagerWebView == null)
+                    return null;
                 _eventManagerWebView.Alpha = 1;
                 _eventManagerWebView.ScrollView.Bounces = true;
                 _eventManagerWebView.ScrollView.ScrollEnabled = true;
@@ -249,6 +263,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _preTestInstructionsWebView;
 
                 _preTestInstructionsWebView = PreloadWebView("PreTestInstructionsWebView", "WebViews/dist/pretestinstructions", false);
+                if (_preTestInstructionsWebView == null)
+                    return null;
                 _preTestInstructionsWebView.Alpha = 1;
                 _preTestInstructionsWebView.ScrollView.Bounces = false;
                 _preTestInstructionsWebView.ScrollView.ScrollEnabled = false;
@@ -272,6 +288,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _hardwareCalibrationWebView;
 
                 _hardwareCalibrationWebView = PreloadWebView("HardwareCalibrationWebView", "WebViews/dist/hardwarecalibration", false);
+                if (_hardwareCalibrationWebView == null)
+                    return null;
                 _hardwareCalibrationWebView.Alpha = 1;
                 _hardwareCalibrationWebView.ScrollView.Bounces = false;
                 _hardwareCalibrationWebView.ScrollView.ScrollEnabled = true;
@@ -478,6 +496,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _profilesListWebView;
 
                 _profilesListWebView = PreloadWebView("ProfilesListWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckprofileslist" : "WebViews/dist/swayprofileslist", true);
+                if (_profilesListWebView == null)
+                    return null;
                 _profilesListWebView.ScrollView.Bounces = true;
                 _profilesListWebView.ScrollView.ScrollEnabled = true;
                 return _profilesListWebView;
@@ -500,6 +520,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _individualProfilesListWebView;
 
                 _individualProfilesListWebView = PreloadWebView("IndividualProfilesListWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckindividualprofileslist" : "WebViews/dist/swayindividualprofileslist", true);
+                if (_individualProfilesListWebView == null)
+                    return null;
                 _individualProfilesListWebView.ScrollView.Bounces = true;
                 _individualProfilesListWebView.ScrollView.ScrollEnabled = true;
                 return _individualProfilesListWebView;
@@ -522,6 +544,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _shareProfileWebView;
 
                 _shareProfileWebView = PreloadWebView("ShareProfileWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckshareprofile" : "WebViews/dist/swayshareprofile", true);
+                if (_shareProfileWebView == null)
+                    return null;
                 _shareProfileWebView.ScrollView.Bounces = true;
                 _shareProfileWebView.ScrollView.ScrollEnabled = true;
                 return _shareProfileWebView;
@@ -544,6 +568,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _shareCodeWebView;
 
                 _shareCodeWebView = PreloadWebView("ShareCodeWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readychecksharecode" : "WebViews/dist/swaysharecode", true);
+                if (_shareCodeWebView == null)
+                    return null;
                 _shareCodeWebView.ScrollView.Bounces = true;
                 _shareCodeWebView.ScrollView.ScrollEnabled = true;
                 return _shareCodeWebView;
@@ -566,6 +592,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _groupsListWebView;
 
                 _groupsListWebView = PreloadWebView("GroupsListWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckgroupslist" : "WebViews/dist/swaygroupslist", true);
+                if (_groupsListWebView == null)
+                    return null;
                 _groupsListWebView.ScrollView.Bounces = true;
                 _groupsListWebView.ScrollView.ScrollEnabled = true;
                 return _groupsListWebView;
@@ -587,6 +615,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     return _organizationsWebView;
 
                 _organizationsWebView = PreloadWebView("OrganizationsWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckorganizations" : "WebViews/dist/swayorganizations", true);
+                if (_organizationsWebView == null)
+                    return null;
                 _organizationsWebView.ScrollView.Bounces = true;
                 _organizationsWebView.ScrollView.ScrollEnabled = true;
                 return _organizationsWebView;
@@ -686,6 +716,8 @@ namespace Ixvabex.Mobile.iOS.Implementations
         public IxvabexWKWebView GetStaticPopupWebView(string pageName)
         {
             var webView = PreloadWebView("StaticPopup_" + pageName, "WebViews/dist/" + pageName, true);
+            if (webView == null)
+                return null;
             webView.ScrollView.Bounces = false;
             webView.ScrollView.ScrollEnabled = false;
             return webView;
