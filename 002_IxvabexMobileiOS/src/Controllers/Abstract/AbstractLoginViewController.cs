@@ -72,7 +72,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Abstract
             // Outside production no binding is made here, so the label keeps whatever visibility
             // the storyboard gives it.
             if (AppEnvironment.IsTargetingProd)
-                set.Bind(DevModeLabel).For(x => x.Hidden);
+                DevModeLabel.Hidden = true;
             
             // One flag drives three controls: once the password is showing, the email is locked,
             // and the password field and change-email link appear.
