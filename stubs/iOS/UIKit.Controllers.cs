@@ -71,6 +71,10 @@ namespace UIKit
         {
         }
 
+        public virtual void ViewDidLayoutSubviews()
+        {
+        }
+
         public virtual void DidMoveToParentViewController(UIViewController parent)
         {
         }

@@ -29,6 +29,8 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
         protected AppService App { get; set; }
         
         protected IAppEnvironment AppEnvironment { get; set; }
+
+        private CAGradientLayer _backgroundGradient;
         
         /// <summary>
         /// True from ViewWillAppear until ViewDidDisappear, so callers can tell whether the screen
@@ -100,18 +102,29 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
                     {
                         Colors = new CGColor[] { accentColor.CGColor, primaryColor.CGColor },
                         Locations = new NSNumber[] { 0, 1 },
-                        Frame = View.Frame
+                        Frame = View.Bounds
                     };
 
                     View.BackgroundColor = UIColor.Clear;
                     // Index 0 places the gradient beneath every subview's layer.
                     View.Layer.InsertSublayer(gradient, 0);
+                    _backgroundGradient = gradient;
                 }
                 else
                 {
                     View.BackgroundColor = UIColor.Clear.FromHexString(
                         ColorSettings.Instance.ViewLightGreyBackgroundColorHex, 1);
                 }
+            }
+        }
+
+        public override void ViewDidLayoutSubviews()
+        {
+            base.ViewDidLayoutSubviews();
+
+            if (_backgroundGradient != null)
+            {
+                _backgroundGradient.Frame = View.Bounds;
             }
         }
 
