@@ -445,6 +445,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
             // A new delegate is created on every load. Its first callback runs after each finished
             // navigation and after reloads; the second resets the main tab only when there is no
             // baseline session.
+            var oldDelegate = WebView.NavigationDelegate as IxvabexWebViewDelegate;
             WebView.NavigationDelegate = new IxvabexWebViewDelegate(() =>
             {
                 // The environment data is pushed before onLoadAction so the page holds current
@@ -465,6 +466,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
                 }
 
             }, WebView.Name, WebView);
+            oldDelegate?.Dispose();
             try
             {
                 //Remove from a different view controller, please. This has to be valid for the newer IOS api
@@ -544,7 +546,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
 
         public void UpdateEnvironmentDataJson()
         {
-            // In landscape the width of the status bar frame is used in place of its height. The
+            // The height of the status bar frame is used in both orientations. The
             // value goes to the page as StatusBarHeightPx.
             int statusBarHeight = 20;
             if (InterfaceOrientation == UIInterfaceOrientation.Portrait)
@@ -553,7 +555,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
             }
             else
             {
-                statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Size.Width;
+                statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Size.Height;
             }
             var organizations = Mvx.IoCProvider.Resolve<AppService>().GetAllOrganizations();
             var account = Mvx.IoCProvider.Resolve<AppService>().GetCurrentAccount();
