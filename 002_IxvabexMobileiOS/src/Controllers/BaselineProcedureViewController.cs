@@ -30,6 +30,8 @@ namespace Ixvabex.Mobile.iOS.Controllers
 		/// </summary>
 		public UIBarButtonItem CancelButton { get; set; }
 
+		private UIDocumentInteractionController recoveryDocumentController;
+
 		public BaselineProcedureViewController()
         {
 			try
@@ -87,6 +89,11 @@ namespace Ixvabex.Mobile.iOS.Controllers
 			// tracking call itself never fails on a missing blueprint.
 			Analytics.TrackEvent("TestRecoveryDownloadClicked", new Dictionary<string, string> { { "profileId", ViewModel?.ExpeditedTestBlueprint?.TestData?.ProfileId.ToString() ?? "" } });
 
+			if (ViewModel?.ExpeditedTestBlueprint == null)
+			{
+				return;
+			}
+
 			string ixvabexFileContents = ViewModel.ExpeditedTestBlueprint.GetJson();
 			
 
@@ -96,7 +103,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
 			string testRecoveryFile = Path.Combine(Path.GetTempPath(), fileName);
 			File.WriteAllText(testRecoveryFile, ixvabexFileContents);
 
-			var documentController = new UIDocumentInteractionController
+			recoveryDocumentController = new UIDocumentInteractionController
 			{
 				Name = fileName,
 				Url = NSUrl.FromFilename(testRecoveryFile),
@@ -105,7 +112,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
 
 			try
 			{
-				documentController.PresentPreview(animated: true);
+				recoveryDocumentController.PresentPreview(animated: true);
 			}catch(Exception e)
 			{
 			}
