@@ -42,6 +42,8 @@ namespace UIKit
         public virtual UIInterfaceOrientation InterfaceOrientation => UIInterfaceOrientation.Portrait;
         public virtual bool DisablesAutomaticKeyboardDismissal => false;
         public CGSize PreferredContentSize { get; set; }
+        public bool IsMovingFromParentViewController { get; set; }
+        public bool IsBeingDismissed { get; set; }
 
         public virtual void ViewDidLoad()
         {

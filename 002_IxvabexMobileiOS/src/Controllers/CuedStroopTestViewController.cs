@@ -89,6 +89,16 @@ namespace Ixvabex.Mobile.iOS.Controllers
             base.ViewWillDisappear(animated);
         }
 
+        public override void ViewDidDisappear(bool animated)
+        {
+            if (IsMovingFromParentViewController || IsBeingDismissed)
+            {
+                displayLink?.Invalidate();
+                displayLink = null;
+            }
+            base.ViewDidDisappear(animated);
+        }
+
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
 
