@@ -56,7 +56,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
 
             // Get WebView
             if(WebView is null)
-                WebView = webViewHolder.HardwareCalibrationWebView;
+                WebView = (webViewHolder ??= Mvx.IoCProvider.Resolve<WebViewHolder>()).HardwareCalibrationWebView;
 
             // Better adjust for hide of status bar
             int statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Size.Height;
