@@ -75,6 +75,13 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // Subscribed on each appearance and removed in ViewWillDisappear, so repeated
             // appearances don't stack handlers.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+
+            if (displayLink == null)
+            {
+                displayLink = CADisplayLink.Create(DisplayFired);
+                displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
+                displayLink.PreferredFramesPerSecond = 60; // 60 Hz / fps
+            }
         }
 
         void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
