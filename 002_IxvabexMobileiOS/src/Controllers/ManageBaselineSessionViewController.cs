@@ -114,6 +114,10 @@ namespace Ixvabex.Mobile.iOS.Controllers
                     GroupCell.Hidden = !ViewModel.ShowGroups;
                     this.TableView.ReloadData();
                     break;
+                case nameof(ViewModel.ShowProfiles):
+                case nameof(ViewModel.ShowEndDate):
+                case nameof(ViewModel.ShowEventOption):
+                case nameof(ViewModel.ShowProtocols):
                 case nameof(ViewModel.ShowSessionType):
                     this.TableView.ReloadData();
                     break;
