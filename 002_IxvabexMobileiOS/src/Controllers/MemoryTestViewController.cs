@@ -17,6 +17,8 @@ namespace Ixvabex.Mobile.iOS.Controllers
     {
         public MemoryTestViewController(IntPtr handle) : base(handle) { }
 
+        private NSObject _textDidChangeObserver;
+
         [Outlet]
         private UIImageView ActionImageView { get; set; }
 
@@ -144,7 +146,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // This observer fires for every text field in the app, not only these three.
             // ChangesDetected filters by sender, so notifications from other fields fall through
             // every branch and do nothing.
-            UITextField.Notifications.ObserveTextFieldTextDidChange(ChangesDetected);
+            _textDidChangeObserver = UITextField.Notifications.ObserveTextFieldTextDidChange(ChangesDetected);
 
             bindingset.Bind(Square1Button).To(vm => vm.Square1Command);
             bindingset.Bind(Square2Button).To(vm => vm.Square2Command);
@@ -191,6 +193,11 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // Subscribed on each appearance and removed in ViewWillDisappear, so the handler is
             // attached once per visible period and does not fire while the screen is off screen.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+
+            if (_textDidChangeObserver == null)
+            {
+                _textDidChangeObserver = UITextField.Notifications.ObserveTextFieldTextDidChange(ChangesDetected);
+            }
         }
 
         /// <summary>
@@ -321,6 +328,12 @@ namespace Ixvabex.Mobile.iOS.Controllers
             if (ViewModel != null)
             {
                 ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            }
+
+            if (_textDidChangeObserver != null)
+            {
+                _textDidChangeObserver.Dispose();
+                _textDidChangeObserver = null;
             }
         }
 
