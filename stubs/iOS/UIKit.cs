@@ -586,6 +586,7 @@ namespace UIKit
         public UIScrollView ScrollView { get; } = new UIScrollView();
         public bool MediaPlaybackRequiresUserAction { get; set; }
         public IUIWebViewDelegate Delegate { get; set; }
+        public UIWebLoaderControl ShouldStartLoad { get; set; }
 
         public event EventHandler LoadFinished;
         public event EventHandler<UIWebErrorArgs> LoadError;
@@ -594,6 +595,8 @@ namespace UIKit
         {
         }
     }
+
+    public delegate bool UIWebLoaderControl(UIWebView webView, NSUrlRequest request, UIWebViewNavigationType navigationType);
 
     public class UIWebErrorArgs : EventArgs
     {

@@ -50,6 +50,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             {
                 LoadingIndicator.Hidden = true;
             };
+            WebView.ShouldStartLoad = ShouldStartLoad;
             var bindingSet = this.CreateBindingSet<MobileWebviewViewController, MobileWebviewViewModel>();
             bindingSet.Bind(NavigationItem).For(p => p.Title).To(vm => vm.Title);
             bindingSet.Bind(DoneButton).To(vm => vm.DoneCommand);
