@@ -132,6 +132,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                     else
                     {
                         DelayedRecallLabel.Image = UIImage.FromBundle(ViewModel.DelayedRecallLabelName);
+                        DelayedRecallLabel.Hidden = false;
                     }
                     break;
                 case nameof(ViewModel.ShouldCirclesMove):
