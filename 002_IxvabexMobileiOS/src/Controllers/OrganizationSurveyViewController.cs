@@ -113,6 +113,9 @@ namespace Ixvabex.Mobile.iOS.Controllers
         {
             base.ViewDidAppear(animated);
 
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+
             if (WebView == null)
             {
                 WebView = webViewHolder.OrganizationSurveysWebView;
@@ -415,8 +418,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
                 }
                 if (ViewModel != null)
                 {
-                    // Detached here, so reaching ViewDidAppear again without ViewDidLoad leaves
-                    // property changes unhandled.
+                    // Detached here; ViewDidAppear attaches it again when the screen returns.
                     ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
                 }
             }
