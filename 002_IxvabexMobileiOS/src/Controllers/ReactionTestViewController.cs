@@ -109,6 +109,13 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // Subscribed on every appearance and removed in ViewWillDisappear, so each subscribe
             // must stay paired with that removal.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+
+            if (displayLink == null)
+            {
+                displayLink = CADisplayLink.Create(DisplayFired);
+                displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
+                displayLink.PreferredFramesPerSecond = 60;
+            }
         }
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
