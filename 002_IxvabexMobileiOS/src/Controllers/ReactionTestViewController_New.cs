@@ -90,6 +90,13 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // Paired with the removal in ViewWillDisappear; adding here without removing there
             // would fire the handler multiple times.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+
+            if (displayLink == null)
+            {
+                displayLink = CADisplayLink.Create(DisplayFired);
+                displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
+                displayLink.PreferredFramesPerSecond = 60;
+            }
         }
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
