@@ -31,6 +31,8 @@ namespace Ixvabex.Mobile.iOS.Controllers
         [Outlet]
         UITextView UnsyncedTestsJson { get; set; }
 
+        UIDocumentInteractionController documentInteractionController;
+
         public SyncViewController(IntPtr handle) : base(handle)
         {
         }
@@ -71,7 +73,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // The same temp file name is reused, so each export overwrites the last one.
             var path = Path.Combine(Path.GetTempPath(), fileName);
             File.WriteAllText(path, messageContent);
-            var documentInteractionController = new UIDocumentInteractionController()
+            documentInteractionController = new UIDocumentInteractionController()
             {
                 Name = fileName,
                 Url = NSUrl.FromFilename(path),
