@@ -50,6 +50,8 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // here makes the Alpha line throw.
             if (WebView == null)
             {
+                if (webViewHolder == null)
+                    webViewHolder = MvvmCross.Mvx.IoCProvider.Resolve<WebViewHolder>();
                 WebView = webViewHolder.PreTestInstructionsWebview;
             }
 
