@@ -400,14 +400,17 @@ namespace Ixvabex.Mobile.iOS.Controllers
 
                 if (InstructionsWebView != null)
                 {
+                    bool hadMeasureView = MeasureInstructionsWebView != null;
                     // ReleaseDesignerOutlets disposes and nulls every outlet, both web views
-                    // included, so after this call the web view checks below see null and only the
-                    // two holder Clear calls that match a live view run.
+                    // included, so after this call the web view checks below see null, and the
+                    // holder is cleared here for each web view that was live.
                     ReleaseDesignerOutlets();
 
                     InstructionsWebView?.Dispose();
                     InstructionsWebView = null;
                     webViewHolder.ClearTestInstructionsWebView();
+                    if (hadMeasureView)
+                        webViewHolder.ClearMeasureInstructionsWebView();
                 }
                 if (MeasureInstructionsWebView != null)
                 {
