@@ -115,8 +115,8 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
         }
 
         /// <summary>
-        /// Subscribes to view model changes on every appearance; ViewWillDisappear never
-        /// unsubscribes, so each return adds another handler and repeats every update.
+        /// Subscribes to view model changes on every appearance; ViewWillDisappear
+        /// unsubscribes again.
         /// </summary>
         public override void ViewWillAppear(bool animated)
         {
@@ -167,6 +167,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
         /// </summary>
         public override void ViewWillDisappear(bool animated)
         {
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             webViewHolder.ClearDashboardWebView();
             base.ViewWillDisappear(animated);
         }
