@@ -213,6 +213,8 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers {
             WebView.RunJavaScriptWithLogging($"window.updateAccountProfiles({ViewModel.AccountProfilesJson})");
         }
 
+        private UIDocumentInteractionController documentController;
+
         public void ExportTestPdf(DownloadPdfReportRequest request)
         {
             // The view model writes the PDF and returns a local file path; iOS then shows a
@@ -220,6 +222,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers {
             ViewModel.ExportTestPdf(request, downloadSuccessAction: (path) => {
                 var url = NSUrl.FromFilename(path);
                 var contr = UIDocumentInteractionController.FromUrl(url);
+                documentController = contr;
                 contr.Delegate = new MyInteractionDelegate(this);
                 contr.PresentPreview(true);
             });
