@@ -53,6 +53,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
 
             var set = this.CreateBindingSet<ShareProfileViewController, ShareProfileViewModel>();
             set.Bind(NavigationItem).For(p => p.Title).To(vm => vm.Title);
+            set.Apply();
 
             NavigationItem.SetLeftBarButtonItems(
                 new[] {
