@@ -231,11 +231,11 @@ namespace Ixvabex.Common.Libraries.Extensions
         /// </summary>
         public static T? GetValueOrNull<T>(this List<T> list, int index) where T : struct
         {
-            // For a value type this returns a non-null default(T), e.g. 0 for int, rather than
-            // null, whenever the index is out of range.
-            if (index < 0) return default(T);
+            // Returns null whenever the index is out of range, so a missing item can be told
+            // apart from a stored value such as 0.
+            if (index < 0) return null;
             
-            return index >= list.Count ? default(T) : list[index];
+            return index >= list.Count ? (T?)null : list[index];
         }
 
         /// <summary>
