@@ -126,9 +126,9 @@ namespace Ixvabex.Common.Libraries.Extensions
                 }
                 else
                 {
-                    // Past the end only a dequeue happens, so the window shrinks by one per step.
-                    // This keeps the averages centered until the last point.
-                    total -= window.Dequeue();
+                    // Past the end nothing is added, and the oldest value is dropped only once it
+                    // falls behind the window. This keeps the averages centered until the last point.
+                    if (i > windowSizeHalved) total -= window.Dequeue();
                 }
                 averagesList.Add(total / window.Count);
             }
@@ -172,7 +172,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                 }
                 else
                 {
-                    total -= window.Dequeue();
+                    if (i > lookBehind) total -= window.Dequeue();
                 }
                 averagesList.Add(total / window.Count);
             }
@@ -212,7 +212,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                 }
                 else
                 {
-                    window.Dequeue();
+                    if (i > lookBehind) window.Dequeue();
                 }
                 // Population variance divides by the window count, not by count - 1 as StdDev
                 // does.
