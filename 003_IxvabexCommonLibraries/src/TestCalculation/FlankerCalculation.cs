@@ -399,7 +399,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                         // 5 give j = 305.
                         j = flag + minIndex - 1;
 
-                        while (j >= 1)
+                        while (j >= flag)
                         {
                             // Here the baseline is taken at j, so j - winsize must stay a valid
                             // statistics index as j walks back.
@@ -452,7 +452,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                                 check_small_left = true;
                                 j = flag + maxIndex - 1;
 
-                                while (j >= 1)
+                                while (j >= flag)
                                 {
                                     var jStats = movStats.Stats.MVal(j - winsize);
 
@@ -471,7 +471,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 
                             j = i;
 
-                            while (j >= 1)
+                            while (j >= flag)
                             {
                                 var jStats = movStats.Stats.MVal(j - winsize);
 
@@ -920,28 +920,25 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             DateTime lastAccelDt = DateTime.MinValue;
             double lastAccelAmt = 0.0;
             // When several axes exceed the threshold, later checks overwrite earlier ones. This
-            // means Z takes precedence over Y, and Y over X, for the backtracked axis. The
-            // direction flag, however, becomes false if any high axis fell.
+            // means Z takes precedence over Y, and Y over X, for the backtracked axis and for the
+            // direction flag.
             if (accelXHigh)
             {
-                if (accelX < 0)
-                    accelInitialIncrease = false;
+                accelInitialIncrease = accelX >= 0;
 
                 lastAccelAmt = accelX;
             }
 
             if (accelYHigh)
             {
-                if (accelY < 0)
-                    accelInitialIncrease = false;
+                accelInitialIncrease = accelY >= 0;
 
                 lastAccelAmt = accelY;
             }
 
             if (accelZHigh)
             {
-                if (accelZ < 0)
-                    accelInitialIncrease = false;
+                accelInitialIncrease = accelZ >= 0;
 
                 lastAccelAmt = accelZ;
             }
@@ -1039,8 +1036,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 
             if (gyroXhigh)
             {
-                if (gyroX < 0)
-                    gyroInitialIncrease = false;
+                gyroInitialIncrease = gyroX >= 0;
 
                 lastGyroAmt = gyroX;
             }
@@ -1048,16 +1044,14 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             // Axis precedence here is Y over Z over X, because Y is checked last.
             if (gyroZhigh)
             {
-                if (gyroZ < 0)
-                    gyroInitialIncrease = false;
+                gyroInitialIncrease = gyroZ >= 0;
 
                 lastGyroAmt = gyroZ;
             }
 
             if (gyroYhigh)
             {
-                if (gyroY < 0)
-                    gyroInitialIncrease = false;
+                gyroInitialIncrease = gyroY >= 0;
 
                 lastGyroAmt = gyroY;
             }
@@ -1161,11 +1155,12 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             {
                 MotionData iData = motion[j];
                 var ts = iData.OccurredOn;
-                // The newest earlier sample becomes the reference that every later step is
-                // differenced against.
+                // The newest earlier sample seeds the walk; each step is differenced against the
+                // sample one step later.
                 if (prev == null)
                 {
                     prev = iData;
+                    lastAccelDt = ts;
                     continue;
                 }
 
@@ -1177,14 +1172,15 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                 double iaccelZ = iData.AccelerationZ - prev.AccelerationZ;
                 double itr = Math.Sqrt(iaccelX * iaccelX + iaccelY * iaccelY + iaccelZ * iaccelZ);
 
-                // If the very first comparison stops the walk, lastAccelDt is still
-                // DateTime.MinValue, and that value is returned rather than null.
+                // If the very first comparison stops the walk, the time of the reference sample
+                // is returned.
                 if (itr < curThreshold || ts <= appearedOn)
                 {
                     return lastAccelDt;
                 }
 
                 lastAccelDt = ts;
+                prev = iData;
             }
 
             return null;
