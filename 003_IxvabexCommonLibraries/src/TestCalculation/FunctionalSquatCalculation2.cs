@@ -1283,9 +1283,9 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             var raise_duration = zeros(1, length(standing_pos));
             var fall_duration = zeros(1, length(standing_pos));
 
-            // vertical_disp is reused here as the per-squat height from the lowest point to the
-            // standing point. The per-sample series is no longer needed at this stage.
-            vertical_disp = zeros(1, length(standing_pos));
+            // Per-squat height from the lowest point to the standing point, kept apart from the
+            // per-sample vertical_disp series, which later samples keep extending.
+            var squat_height = zeros(1, length(standing_pos));
 
             for (var k = 1; k <= length(standing_pos); k++)
             {
@@ -1294,7 +1294,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                     var min_dz_changes_region_detrend = min(dz.MRange(1, standing_pos.MVal(1)));
                     var changes_min_dz_index_detrend = dz.MRange(1, standing_pos.MVal(1)).MIndex(min_dz_changes_region_detrend);
                     lowest_point_dz_detrend.SetMVal(1, changes_min_dz_index_detrend);
-                    vertical_disp.SetMVal(1, dz.MVal(standing_pos.MVal(1)) - min_dz_changes_region_detrend);
+                    squat_height.SetMVal(1, dz.MVal(standing_pos.MVal(1)) - min_dz_changes_region_detrend);
 
                     var getV2 = dz.MRange(1, standing_pos.MVal(1));
                     // Samples within 5 mm of the cycle minimum. The first one is the fall end and
@@ -1332,7 +1332,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                     // Indices in the sub-range are relative, so they are shifted by the previous
                     // standing point.
                     lowest_point_dz_detrend.SetMVal(k, standing_pos.MVal(k - 1) + changes_min_dz_index_detrend);
-                    vertical_disp.SetMVal(k, dz.MVal(standing_pos.MVal(k)) - min_dz_changes_region_detrend);
+                    squat_height.SetMVal(k, dz.MVal(standing_pos.MVal(k)) - min_dz_changes_region_detrend);
 
                     var getV = dz.MRange(standing_pos.MVal(k - 1) + 1, standing_pos.MVal(k));
                     var Dip = find(getV, (double ci) => (ci < min_dz_changes_region_detrend + .005));
