@@ -339,7 +339,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 					while (failTier != null && failTier.IsFull)
 					{
 						fail++;
-						if (fail == maxTier)
+						if (fail >= maxTier)
 						{
 							passedAscendingLimit = true;
 							break;
