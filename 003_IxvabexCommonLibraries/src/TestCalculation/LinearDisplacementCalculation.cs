@@ -293,8 +293,8 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             
             // Both streams are resampled at 1 ms steps, matching dt, so sample index and time in
             // milliseconds line up for integration.
-            var evenlySpacedAccelData = filteredAccelData.GetEvenlySpacedData(1, filteredAccelData.First().SensorTimestampMs, filteredAccelData.Last().SensorTimestampMs, true);
-            var evenlySpacedQuatData = filteredQuaternionData.GetEvenlySpacedData(1, filteredQuaternionData.First().SensorTimestampMs, filteredQuaternionData.Last().SensorTimestampMs);
+            var evenlySpacedAccelData = filteredAccelData.GetEvenlySpacedData(1, startingTimestamp, endingTimestamp, true);
+            var evenlySpacedQuatData = filteredQuaternionData.GetEvenlySpacedData(1, startingTimestamp, endingTimestamp);
 
             // Both series are cut to the shorter length so every acceleration sample has a
             // matching orientation sample at the same index.
