@@ -976,7 +976,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             MatlabMatrix result = new MatlabMatrix();
             for (int i = 0; i < rows; i++)
             {
-                result.Add(arr);
+                result.Add(new MatlabArray(arr));
             }
             return result;
         }
