@@ -154,20 +154,20 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 
             double newest = 0.0;
             // When several axes cross the threshold, the later checks win, so Z takes priority
-            // over Y, and Y over X. Any negative triggering delta makes the direction negative.
+            // over Y, and Y over X. The delta of the winning axis sets the direction.
             if (accelX) 
             {
-                if (deltaX < 0.0) positive = false;
+                positive = deltaX >= 0.0;
                 newest = deltaX;
             }
             if (accelY) 
             {
-                if (deltaY < 0.0) positive = false;
+                positive = deltaY >= 0.0;
                 newest = deltaY;
             }
             if (accelZ) 
             {
-                if (deltaZ < 0.0) positive = false;
+                positive = deltaZ >= 0.0;
                 newest = deltaZ;
             }
 
@@ -260,18 +260,18 @@ namespace Ixvabex.Common.Libraries.TestCalculation
             double newest = 0.0;
             if (accelX)
             {
-                if (x < 0.0) positive = false;
+                positive = x >= 0.0;
                 newest = x;
             }
             // Checked in the order X, Z, Y, so Y takes priority when several axes trigger.
             if (accelZ)
             {
-                if (z < 0.0) positive = false;
+                positive = z >= 0.0;
                 newest = z;
             }
             if (accelY)
             {
-                if (y < 0.0) positive = false;
+                positive = y >= 0.0;
                 newest = y;
             }
 
@@ -370,11 +370,12 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                 var motionDateTime = motion[i];
                 var date = motionDateTime.OccurredOn;
 
-                // lastData is set once, to the newest earlier sample, and each older sample is
-                // measured against that same sample.
+                // lastData starts at the newest earlier sample, and each older sample is
+                // measured against the sample one step later.
                 if(lastData == null)
                 {
                     lastData = motionDateTime;
+                    lastTime = date;
                     continue;
                 }
                 double value = 0.0;
@@ -384,13 +385,14 @@ namespace Ixvabex.Common.Libraries.TestCalculation
                 var diffY = motionDateTime.AccelerationY - lastData.AccelerationY;
                 var diffZ = motionDateTime.AccelerationZ - lastData.AccelerationZ;
                 var currentMagnitude = Math.Sqrt(diffX * diffX + diffY * diffY + diffZ * diffZ);
-                // If the first comparison already stops the walk, lastTime is still
-                // DateTime.MinValue and that is returned instead of null.
+                // If the first comparison already stops the walk, lastTime is the time of the
+                // newest earlier sample.
                 if(currentMagnitude < backtrackThreshold || date <= appearedOn)
                 {
                     return lastTime;
                 }
                 lastTime = date;
+                lastData = motionDateTime;
 
 
             }
