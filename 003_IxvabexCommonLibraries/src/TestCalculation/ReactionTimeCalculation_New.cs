@@ -45,6 +45,8 @@ namespace Ixvabex.Common.Libraries.TestCalculation {
 
         private SlidingWindowStatistics AccelMovingStats { get; set; }
         private int GyroLastProcessedIndex { get; set; }
+        private int GyroSamplesSeen;
+        private int QuatSamplesSeen;
         private SlidingWindowStatistics GyroMovingStats { get; set; }
 
         private readonly double fiftyMsInTicks = TimeSpan.FromMilliseconds(50).Ticks;
@@ -202,6 +204,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation {
         }
 
         public void AddToGyro(MotionData data, MotionData prevData = null, MotionData prevPrevData = null) {
+            GyroSamplesSeen++;
             if (IsStreamingData) {
                 if (GyroData.Count >= 2) {
                     lock (GyroData) {
@@ -227,7 +230,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation {
                 // Gyro analysis runs on every 10th raw gyro sample, once more than 50 resampled
                 // points exist.
                 if (!ShouldTerminateStream && EvenGyroData.Count > 50) {
-                    if (GyroData.Count % 10 == 0) {
+                    if ((IsStreamingData ? GyroData.Count : GyroSamplesSeen) % 10 == 0) {
                         CalcGyroIteration();
                     }
                 }
@@ -235,6 +238,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation {
         }
 
         public void AddToQuat(QuaternionData data, QuaternionData prevData = null, QuaternionData prevPrevData = null) {
+            QuatSamplesSeen++;
             if (IsStreamingData) {
                 if (QuaternionData.Count >= 2) {
                     lock (QuaternionData) {
@@ -260,7 +264,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation {
                 // Accel analysis is triggered from the quaternion path because removing gravity
                 // needs both resampled accel and orientation. Both must have more than 50 points.
                 if (!ShouldTerminateStream && EvenAccelData.Count > 50 && EvenQuaternionData.Count > 50) {
-                    if (QuaternionData.Count % 10 == 0) {
+                    if ((IsStreamingData ? QuaternionData.Count : QuatSamplesSeen) % 10 == 0) {
                         CalcAccelIteration();
                     }
                 }
