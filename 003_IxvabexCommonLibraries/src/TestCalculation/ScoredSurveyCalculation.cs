@@ -72,7 +72,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 				if (string.IsNullOrEmpty(question.FreeFormAnswer))
 				{
 					// selectedAnswers stays null for free-form answers, so the survey 21 block
-					// below needs a choice-based answer here.
+					// below leaves those rows unscored.
 					selectedAnswers = referenceQuestion.Items.Where(x => question.SelectedAnswerIds.Contains(x.OrganizationSurveyItemAnswerId)).ToList();
 					answerText = string.Join(", ", selectedAnswers.Select(x => x.Text));
 					answerDesc = string.Join(", ", selectedAnswers.Select(x => x.Description));
@@ -146,7 +146,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 					}
 				}
 
-				if (surveyResponse != null && result.OrganizationSurveyId == 21)
+				if (surveyResponse != null && result.OrganizationSurveyId == 21 && selectedAnswers != null)
 				{
 					int totalitems = referenceQuestion.Items.Count;
 					// Only the first selected option counts, and its Position is measured against
