@@ -102,6 +102,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 
             //collect report data
             var report = new List<object>();
+            if (vz == null) return report;
             // The lists differ in length, so the report takes the shortest to avoid reading past
             // any list's end.
             var count = new[] { vz.Count, still.Count, AccProjectiononz.Count, A.Count, Vz.Count, dz.Count, d2z.Count, D.Count, D2z.Count }.Min();
