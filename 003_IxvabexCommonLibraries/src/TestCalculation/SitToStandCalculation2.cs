@@ -2276,8 +2276,8 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 			{
 				MatlabArray subD_LR_stand = D_LR.MRange(seat_con.MVal(jgema), stand_con.MVal(jgema));
 				MatlabArray subD_F_stand = D_F.MRange(seat_con.MVal(jgema), stand_con.MVal(jgema));
-				max_D_LR_left_con.SetMVal(jgema, abs(min(0d, min(subD_LR_stand))));
-				max_D_LR_right_con.SetMVal(jgema, max(0d, max(subD_LR_stand)));
+				max_D_LR_left_con.SetMVal(jgema - 1, abs(min(0d, min(subD_LR_stand))));
+				max_D_LR_right_con.SetMVal(jgema - 1, max(0d, max(subD_LR_stand)));
 				D_F_max_min_stand_fwd.SetMVal(jgema - 1, abs(max(subD_F_stand) - min(subD_F_stand)) * lateral_disp_threshold);
 				var left_locs = find(subD_LR_stand, n => n < -lateral_disp_threshold);
 				var right_locs = find(subD_LR_stand, n => n > lateral_disp_threshold);
