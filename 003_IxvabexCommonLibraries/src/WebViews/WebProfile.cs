@@ -94,8 +94,8 @@ namespace Ixvabex.Common.Libraries.WebViews
             // With no baseline start date this becomes DateTime.MinValue.
             BaselineStartDate = profile.BaselineStartDate.GetValueOrDefault().UtcDateTime;
 
-            // A profile with no birth date throws here.
-            BirthDate = profile.BirthDate.Value.UtcDateTime;
+            // With no birth date this becomes DateTime.MinValue.
+            BirthDate = profile.BirthDate.GetValueOrDefault().UtcDateTime;
             Gender = profile.Gender;
 
             // Invalid additional-data JSON is swallowed and leaves AdditionalData null, while
