@@ -236,9 +236,9 @@ namespace Ixvabex.Common.Libraries.WebViews
                 }
             }
 
-            // This runs after the upcoming-demand branch and overwrites its result, so
-            // HasRelevantStatuses ends up depending only on whether any latest demand exists.
-            if (!latestDemandList.Any())
+            // This runs after the upcoming-demand branch and keeps a true result from it, so
+            // upcoming demands still count when no latest demand exists.
+            if (!latestDemandList.Any() && !HasRelevantStatuses)
             {
                 HasRelevantStatuses = false;
             }
