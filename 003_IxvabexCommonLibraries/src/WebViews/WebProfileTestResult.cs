@@ -231,8 +231,8 @@ namespace Ixvabex.Common.Libraries.WebViews
 				#region Cobalt Arms
 				CobaltArmsExtendedTestDisplayData ccaeDictionary = null;
 				ccaeDictionary = Utilities.TryDeserializeSnakeOrPascal<CobaltArmsExtendedTestDisplayData>(result.DisplayData);
-				DetailRows.Add(new DetailRow("Wobble Score", ccaeDictionary.WobbleScore.ToString("F2"), ordinalTestNumber, ccaeDictionary.WobbleScore <= 0d));
-				DetailRows.Add(new DetailRow("Sweep Score", ccaeDictionary.SweepScore.ToString("F2"), ordinalTestNumber, ccaeDictionary.SweepScore <= 0d));
+				DetailRows.Add(new DetailRow("Wobble Score", (ccaeDictionary?.WobbleScore ?? 0d).ToString("F2"), ordinalTestNumber, (ccaeDictionary?.WobbleScore ?? 0d) <= 0d));
+				DetailRows.Add(new DetailRow("Sweep Score", (ccaeDictionary?.SweepScore ?? 0d).ToString("F2"), ordinalTestNumber, (ccaeDictionary?.SweepScore ?? 0d) <= 0d));
 				#endregion
 			}
 			else if (result.Test == Tests.SitToStand && !string.IsNullOrEmpty(result.DisplayData))
