@@ -93,12 +93,13 @@ namespace Ixvabex.Common.Libraries.WebViews {
 				this.ld = null;
 			}
 			var normHelper = builder.NormHelper;
-			// BirthDate is read with .Value, so a profile without one throws here.
-			int age = profile.BirthDate.Value.DateTime.GetAgeInYears();
-			this.PercentileNumber = normHelper.GetPercentile(
+			// Without a profile or birth date, age and the percentile stay null.
+			int? age = profile?.BirthDate?.DateTime.GetAgeInYears();
+			if (profile != null && age.HasValue)
+				this.PercentileNumber = normHelper.GetPercentile(
 					measure.RegulationMeasureId,
 					profile.Gender,
-					age,
+					age.Value,
 					this.Score);
 			this.PercentileDescription = normHelper.GetPercentileDescription(
 				this.PercentileNumber);
@@ -111,7 +112,7 @@ namespace Ixvabex.Common.Libraries.WebViews {
 					var norms = normHelper.GetReferenceNorms(
 						measure.RegulationMeasureId,
 						profile.Gender,
-						age);
+						age.Value);
 					// The 25th-percentile norm is the cut-off. For ChairStand a score above it
 					// flags fall risk; for the other two measures a score below it does. Without
 					// that norm, FallRiskTypeId stays null.
