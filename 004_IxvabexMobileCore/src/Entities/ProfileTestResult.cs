@@ -249,7 +249,7 @@ namespace Ixvabex.Mobile.Core.Entities
 					{
 						// A parse failure is logged and swallowed, leaving data null so the
 						// duration falls back to 0.
-						data = Utilities.DeserializeSnakeOrPascal<NumberCountingTestDisplayData>(Data);
+						data = Utilities.DeserializeSnakeOrPascal<NumberCountingTestDisplayData>(DisplayData);
 					}
 					catch(Exception e)
                     {
