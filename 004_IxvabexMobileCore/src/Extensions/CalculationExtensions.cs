@@ -79,6 +79,9 @@ namespace Ixvabex.Mobile.Core.Extensions
         /// </summary>
         public static double GetReactionScore(this double[] finalScores)
         {
+            if (finalScores.Length == 0)
+                return 0;
+
             var k = finalScores.Average();
             var sd = finalScores.StdDev();
 
