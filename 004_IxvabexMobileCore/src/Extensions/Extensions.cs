@@ -142,10 +142,10 @@ namespace Ixvabex.Mobile.Core.Extensions
 
         public static TimeSpan LocalTimeToUTCTime(this TimeSpan localTime)
         {
-            // Treats the time of day as ticks on the first day of year 1 in local time. Converting
-            // to UTC can roll the value past midnight or below zero.
-            var dateTime = new DateTime(localTime.Ticks);
-            var utc = new TimeSpan(dateTime.ToUniversalTime().Ticks);
+            // Treats the time of day as ticks on the second day of year 1 in local time, so that
+            // converting to UTC stays above the minimum date. Only the UTC time of day is kept.
+            var dateTime = new DateTime(localTime.Ticks).AddDays(1);
+            var utc = dateTime.ToUniversalTime().TimeOfDay;
             return utc;
         }
 
