@@ -34,8 +34,7 @@ namespace Ixvabex.Mobile.Core.Models
                 }
                 else
                 {
-                    // OrganizationProtocols, OrganizationSurveys and Organizations have no
-                    // default, so this throws if any is null. GroupDemandTypePreferences is not
+                    // All counted lists default to empty. GroupDemandTypePreferences is not
                     // counted.
                     _totalItems = Profiles.Count +
                                   Tests.Count +
@@ -56,7 +55,7 @@ namespace Ixvabex.Mobile.Core.Models
         
         public List<Profile> Profiles { get; set; } = new List<Profile>();
         public List<ProfileTest> Tests { get; set; } = new List<ProfileTest>();
-        public List<OrganizationProtocol> OrganizationProtocols { get; set; }
+        public List<OrganizationProtocol> OrganizationProtocols { get; set; } = new List<OrganizationProtocol>();
         public List<RegulationMeasure> AllMeasures { get; set; } = new List<RegulationMeasure>();
         public List<ProfileEvent> ProfileEvents { get; set; } = new List<ProfileEvent>();
         public List<Group> Groups { get; set; } = new List<Group>();
@@ -65,9 +64,9 @@ namespace Ixvabex.Mobile.Core.Models
         public List<OrgConnect> OrgConnects { get; set; } = new List<OrgConnect>();
         public List<MobileWebview> MobileWebviews { get; set; } = new List<MobileWebview>();
         public List<ProfileTestDemand> ProfileTestDemands { get; set; } = new List<ProfileTestDemand>();
-        public List<OrganizationSurvey> OrganizationSurveys { get; set; }
+        public List<OrganizationSurvey> OrganizationSurveys { get; set; } = new List<OrganizationSurvey>();
         public AccountProfile AccountProfile { get; set; }
         public SyncAccount Account { get; set; }
-        public List<Organization> Organizations { get; set; }
+        public List<Organization> Organizations { get; set; } = new List<Organization>();
     }
 }
