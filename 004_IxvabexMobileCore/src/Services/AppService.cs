@@ -1041,9 +1041,10 @@ namespace Ixvabex.Mobile.Core.Services
 
                     }
 
+                    return Result.Success();
                 }
             }
-            // Every path, including a successful save, returns this failure.
+            // A null event returns this failure.
             return Result.Failure(ResultErrorType.Validation,
                     "Issue saving Event. Please try again or contact Ixvabex Support.");
         }
