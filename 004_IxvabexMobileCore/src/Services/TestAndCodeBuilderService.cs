@@ -77,7 +77,7 @@ namespace Ixvabex.Mobile.Core.Services
             // When symptoms are enabled, a step with measure id 9999 and order -1 is put first so
             // the symptom survey runs before the protocol's own measures; 9999 matches the
             // "Symptoms" entry added to the available measures.
-            if (ProtocolNonRealm.SymptomsEnabled)
+            if (ProtocolNonRealm?.SymptomsEnabled == true)
                 ProtocolNonRealm.Items.Insert(0, new OrganizationProtocolItem { RegulationMeasureId = 9999, RegulationMeasureOrder = -1 });
 
 
