@@ -152,10 +152,12 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
             {
                 IsRefreshingData = true;               
 
-                // Fire-and-forget: this method returns before loading finishes, and an exception
-                // from a loader would leave IsRefreshingData true, blocking later refreshes.
+                // Fire-and-forget: this method returns before loading finishes; an exception
+                // from a loader is logged and clears IsRefreshingData.
                 _ = Task.Run(async () =>
                 {
+                    try
+                    {
                     // Get current account to see if we should actually load data
                     var account = App.GetCurrentAccount();
                     if (account != null && account.HasAgreedToTerms)
@@ -180,6 +182,12 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                         // would block every later refresh.
                         IsRefreshingData = false;
                     }
+                    }
+                    catch (Exception e)
+                    {
+                        IsRefreshingData = false;
+                        DebugHelper.DebugException(e);
+                    }
                 });
             }
 
@@ -197,10 +205,12 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                 IsRefreshingInitialData = true;
 
 
-                // Fire-and-forget, like UpdateData; a loader that throws leaves
-                // IsRefreshingInitialData set.
+                // Fire-and-forget, like UpdateData; a loader that throws is logged and
+                // clears IsRefreshingInitialData.
                 _ = Task.Run(async () =>
                 {
+                    try
+                    {
                     // Get current account to see if we should actually load data
                     var account = App.GetCurrentAccount();
                     if (account != null && account.HasAgreedToTerms)
@@ -224,6 +234,12 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                     else
                     {
                         IsRefreshingInitialData = false;
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        IsRefreshingInitialData = false;
+                        DebugHelper.DebugException(e);
                     }
                 });
             }
@@ -340,24 +356,37 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                 }
                 else
                 {
+                    Task switchTask = Task.CompletedTask;
                     // Switch organization if needed
                     if (deepLinkProfile.OrganizationId != App.CurrentOrgId)
                     {
                         // A profile with no organization is shown without switching.
                         if (deepLinkProfile.OrganizationId.HasValue)
                         {
-                            // Not awaited, so ShowProfile can run before the organization switch
-                            // completes.
-                            SwitchOrganization(deepLinkProfile.OrganizationId.Value);
+                            // ShowProfile waits for this organization switch to complete.
+                            switchTask = SwitchOrganization(deepLinkProfile.OrganizationId.Value);
                         }
                     }
 
                     // Show the profile (based on UI control)
-                    ShowProfile(deepLinkProfile.Id);
+                    _ = ShowProfileAfterSwitch(switchTask, deepLinkProfile.Id);
                 }
 
                 // Reset if nothing found, so we don't navigate on refresh
                 App.DeepLinkGoToProfileUniqueId = null;
+            }
+        }
+
+        private async Task ShowProfileAfterSwitch(Task switchTask, int profileId)
+        {
+            try
+            {
+                await switchTask;
+                await ShowProfile(profileId);
+            }
+            catch (Exception e)
+            {
+                DebugHelper.DebugException(e);
             }
         }
 
