@@ -194,10 +194,10 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
         public override void ViewAppeared()
         {
             base.ViewAppeared();
-            // The handler runs on a thread-pool thread, so UpdateTests and UpdateJson must
-            // tolerate being off the UI thread. Each appearance takes a new token; it is disposed
+            // The handler runs on the UI thread, so UpdateTests and UpdateJson use a realm
+            // instance of that thread. Each appearance takes a new token; it is disposed
             // in ViewDisappeared and ViewDestroy.
-            _syncSubscriptionToken = MessengerHub.SubscribeOnThreadPoolThread<SyncMessage>((message) => UpdateTestsAndJson());
+            _syncSubscriptionToken = MessengerHub.SubscribeOnMainThread<SyncMessage>((message) => UpdateTestsAndJson());
         }
 
         protected void BeginTestingProcess()
@@ -298,8 +298,7 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                     {
                         result = await App.UpdateBaselineStartDateAsync(ProfileId, startDate);
                     }
-                    UpdateTests();
-                    UpdateJson();
+                    MainThread.BeginInvokeOnMainThread(UpdateTestsAndJson);
                     if(result.IsSuccess)
                     {
                         SuccessfulBaselineUpdate = true;

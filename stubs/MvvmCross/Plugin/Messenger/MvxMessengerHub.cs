@@ -48,13 +48,15 @@ namespace MvvmCross.Plugin.Messenger
     public interface IMvxMessenger
     {
         MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage;
+        MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage;
         MvxSubscriptionToken SubscribeOnThreadPoolThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage;
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
     }
 
     /// <summary>
-    /// Delivers a message to the subscribers of its exact type: synchronously for Subscribe, on a
-    /// thread pool thread for SubscribeOnThreadPoolThread.
+    /// Delivers a message to the subscribers of its exact type: synchronously for Subscribe and
+    /// SubscribeOnMainThread (there is no UI thread here), on a thread pool thread for
+    /// SubscribeOnThreadPoolThread.
     /// </summary>
     public class MvxMessengerHub : IMvxMessenger
     {
@@ -73,6 +75,11 @@ namespace MvvmCross.Plugin.Messenger
         private readonly Dictionary<Guid, Subscription> _subscriptions = new Dictionary<Guid, Subscription>();
 
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage
+        {
+            return Add(deliveryAction, reference, false);
+        }
+
+        public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage
         {
             return Add(deliveryAction, reference, false);
         }
