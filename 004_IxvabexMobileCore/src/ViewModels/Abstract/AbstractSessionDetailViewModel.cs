@@ -137,8 +137,8 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
         }
 
         /// <summary>
-        /// Sends one update per result id, one after another. Only the last response decides the
-        /// outcome, so an earlier failure can be hidden; an empty id list counts as success.
+        /// Sends one update per result id, one after another. Any failed response makes the
+        /// outcome a failure; an empty id list counts as success.
         /// </summary>
         public async Task<bool> UpdateProfileTestResultsIsExcluded(List<int> profileTestResultIds, bool shouldExclude, int profileId, int profileTestId)
         {
@@ -151,7 +151,7 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                     Id = profileTestResultId,
                     IsExcluded = shouldExclude
                 };
-                successfulResponse = await App.UpdateProfileTestResultIsExcluded(profileId, profileTestId, profileTestResult);
+                successfulResponse &= await App.UpdateProfileTestResultIsExcluded(profileId, profileTestId, profileTestResult);
             }
 
             var message = "";
