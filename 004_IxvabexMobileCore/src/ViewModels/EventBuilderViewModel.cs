@@ -115,7 +115,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
             try
             {
                 // An event already attached to the builder wins over the profile's open event.
-                var Event = TestAndCodeBuilderService.CurrentTestAndCodeBuilder.CurrentEvent;
+                var Event = TestAndCodeBuilderService.CurrentTestAndCodeBuilder?.CurrentEvent;
                 if (Event != null)
                 {
                     Json = JsonConvert.SerializeObject(Event);
