@@ -202,8 +202,8 @@ namespace Ixvabex.Mobile.Core.ViewModels
                 // Runs even when no matching row was found, so SaveEvent may get null.
                 await App.SaveEvent(thisEvent);
 
-                // Keeps the live Realm object, whose instance is disposed when this block ends.
-                ProfileEvent = thisEvent;
+                // Keeps a detached copy, since the Realm instance is disposed when this block ends.
+                ProfileEvent = thisEvent == null ? null : JsonConvert.DeserializeObject<ProfileEvent>(JsonConvert.SerializeObject(thisEvent));
                 await UpdateData();
             }
         }
