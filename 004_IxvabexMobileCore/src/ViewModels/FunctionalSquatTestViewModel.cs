@@ -43,6 +43,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
             AccelData = new List<MotionData>();
             GyroData = new List<MotionData>();
             QuaternionData = new List<QuaternionData>();
+            TimesUp = false;
             if (Constants.IsDevMode)
             {
                 await CountdownAsync(1, false);
