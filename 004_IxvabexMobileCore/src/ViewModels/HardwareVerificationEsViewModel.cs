@@ -242,7 +242,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
             MotionData prevData = null;
 
             // Make sure the data isn't significantly different from the last data point
-            foreach (var item in MotionData)
+            foreach (var item in GyroData)
             {
                 var posX = item.RotationX;
                 var posY = item.RotationY;
