@@ -459,6 +459,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
                 var newViewModel = new InspectionTimeTestViewModel(Test, true, RegulationMeasureId, IsExpeditedPractice);
                 newViewModel.TestNumber = TestNumber;
                 newViewModel.TotalTests = TotalTests;
+                newViewModel.ProtocolId = ProtocolId;
                 newViewModel.TestBlueprint = TestBlueprint;
                 newViewModel.TrialData = new TrialDataModel
                 {
@@ -491,6 +492,8 @@ namespace Ixvabex.Mobile.Core.ViewModels
             ActionImageName = (IsLeft) ? "InspectionTimeLeft" : "InspectionTimeRight";
             CompletedOn = null;
             IsShowingStimulus = false;
+            LeftBtnClicked = false;
+            RightBtnClicked = false;
             base.ResetTest();
         }
 

@@ -253,6 +253,26 @@ namespace Ixvabex.Tests.Jobs
         }
 
         [Fact]
+        public async Task InspectionTimeScoresTheWrongSideAfterAnEarlyTapAsAFailure()
+        {
+            using var session = await AppSession.StartAsync();
+            var trial = await MeasureRun.StartAsync<InspectionTimeTestViewModel>(session, 86, assessment: true);
+            MeasureRun.Start(trial);
+            await AppSession.Until(() => trial.IsTesting);
+            // A tap before the stimulus sends the trial back to its instructions.
+            await AppSession.Run(trial.LeftBtnCommand);
+            Assert.True(trial.IsShowingInstructions);
+            // Its cancelled wait for the stimulus sets the instructions again 300 ms later.
+            await Task.Delay(500);
+
+            MeasureRun.Start(trial);
+            await AppSession.Until(() => trial.IsShowingStimulus);
+            await AppSession.Run(trial.ActionImageName == "InspectionTimeLeft" ? trial.RightBtnCommand : trial.LeftBtnCommand);
+
+            Assert.True((bool)JObject.Parse(trial.TrialData.Data)["isFailure"]);
+        }
+
+        [Fact]
         public async Task CuedStroopTouchPracticeScoresTheColoursTapped()
         {
             using var session = await AppSession.StartAsync();
