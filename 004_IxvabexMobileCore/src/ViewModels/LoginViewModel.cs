@@ -80,7 +80,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
             // and is cleared so it runs only once.
             if (!String.IsNullOrEmpty(AutomaticBaselineCode))
             {
-                await App.GetCameraPermissions().ConfigureAwait(false);
+                await App.GetCameraPermissions();
                 var result = await App.BeginBaselineProcedure(AutomaticBaselineCode);
                 AutomaticBaselineCode = null;
             }
