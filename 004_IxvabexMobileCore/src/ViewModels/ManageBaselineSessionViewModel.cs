@@ -283,8 +283,8 @@ namespace Ixvabex.Mobile.Core.ViewModels
             if (IsMassBaseline)
             {
                 var realm = App.GetRealmInstance();
-                // This matches on OrganizationProtocolId. The protocol picker is keyed by Id.
-                var orgProtocol = realm.All<OrganizationProtocol>().FirstOrDefault(i => i.OrganizationProtocolId == ProtocolId);
+                // This matches on Id, as the protocol picker is keyed by Id.
+                var orgProtocol = realm.All<OrganizationProtocol>().FirstOrDefault(i => i.Id == ProtocolId);
                 // A protocol whose LegacyProtocolId is 28 overrides the organization's
                 // expedited-baseline setting, so this check must come first.
                 if (orgProtocol?.LegacyProtocolId == 28)
