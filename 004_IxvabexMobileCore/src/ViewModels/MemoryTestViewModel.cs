@@ -366,6 +366,8 @@ namespace Ixvabex.Mobile.Core.ViewModels
             IsStep2Complete = false;
             IsStep3Complete = false;
             IsStep4Complete = false;
+            Sequence = "";
+            UserSequence = "";
 
             await base.Initialize();
 
