@@ -54,10 +54,14 @@ namespace Ixvabex.Mobile.Core.ViewModels
             using (realm)
             {
                 var existingObject = realm.All<MobileWebview>().Where(x => x.Id == MobileWebviewId).FirstOrDefault();
+                if (existingObject == null)
+                {
+                    await Navigation.Close(this);
+                    return;
+                }
                 using (Realm realmToWrite = App.GetRealmInstance())
                 {
-                    // Throws if no row with MobileWebviewId exists, because existingObject is then
-                    // null.
+                    // existingObject is non-null here; a missing row closes the screen above.
                     var entityToUpdate = realmToWrite.Find<MobileWebview>(existingObject.ClientId);
 
                     if (entityToUpdate != null)
