@@ -626,9 +626,9 @@ namespace Ixvabex.Mobile.Core.ViewModels
 
         private void BackspacePressed()
         {
-            // This trims the target Sequence, not UserSequence.
-            if (Sequence.Length > 0)
-                Sequence = Sequence.Remove(Sequence.Length - 1);
+            // This trims the user's answer in UserSequence.
+            if (UserSequence.Length > 0)
+                UserSequence = UserSequence.Remove(UserSequence.Length - 1);
         }
 
         private async Task SetAllWorkingMemoryCirclesBlue()
