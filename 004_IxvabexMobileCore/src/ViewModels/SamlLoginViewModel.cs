@@ -147,8 +147,11 @@ namespace Ixvabex.Mobile.Core.ViewModels
 
                 HideLoading();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                HideLoading();
+                Crashes.TrackError(ex);
+                await Dialogs.AlertAsync("Login failed. Please try again.");
             }
         }
 
