@@ -102,14 +102,14 @@ namespace Ixvabex.Mobile.Core.ViewModels
             var isSelected = !row.IsSelected;
 
             // Update your current storage of SelectedItems to add/remove selected item
-            var savedItem = SelectedItems.FirstOrDefault(i => i.Equals(row.Id));
-            if (isSelected && savedItem == 0)
+            var isSaved = SelectedItems.Contains(row.Id);
+            if (isSelected && !isSaved)
             {
                 SelectedItems.Add(row.Id);
             }
-            else if (!isSelected && savedItem != 0)
+            else if (!isSelected && isSaved)
             {
-                SelectedItems.Remove(savedItem);
+                SelectedItems.Remove(row.Id);
             }
 
             // Propagate change to the available item
