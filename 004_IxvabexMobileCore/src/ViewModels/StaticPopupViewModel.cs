@@ -36,7 +36,7 @@ namespace Ixvabex.Mobile.Core.ViewModels {
             // the set time is far away, so the loading screen cannot stay up indefinitely.
             if (AutoCloseUtcTime != null) {
                 int count = 0;
-                while (true) {
+                while (!CloseCalled) {
                     await Task.Delay(500);
                     ++count;
                     var now = DateTime.UtcNow;
@@ -86,6 +86,7 @@ namespace Ixvabex.Mobile.Core.ViewModels {
         /// always closes after the action, so each platform closes at most once here.
         /// </summary>
         private async Task OkayClicked() {
+            CloseCalled = true;
             if (OkayAction == null || ShouldCloseAfterOkayActionIos) {
                 if (DeviceInfo.Platform == DevicePlatform.iOS) await Navigation.Close(this);
             }
@@ -98,6 +99,7 @@ namespace Ixvabex.Mobile.Core.ViewModels {
         }
 
         private async Task CancelClicked() {
+            CloseCalled = true;
             await Navigation.Close(this);
         }
 
