@@ -656,7 +656,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
                     await NavigateToTest(freshViewModels.First());
                     return;
                 }
-                InvalidatedTest().Wait();
+                await InvalidatedTest();
             }
         }
 
