@@ -62,7 +62,7 @@ namespace Ixvabex.Mobile.Core.Sports.Services
 
                 var measures = realm.All<RegulationMeasure>().ToList();
                 // protocol may be null if no protocol has LegacyProtocolId 28, and
-                // ProceedToTestsFromTestBuilder then reads Protocol.SymptomsEnabled.
+                // ProceedToTestsFromTestBuilder then runs without symptoms and with no protocol id.
                 var protocol = realm.All<OrganizationProtocol>().FirstOrDefault(x => x.LegacyProtocolId == 28);
 
                 // Stored as a lazy query; GetRefreshedTestViewModels re-reads it later, so it must
@@ -119,9 +119,9 @@ namespace Ixvabex.Mobile.Core.Sports.Services
                 return new ShowTestResponse { IsProceedingToTest = false };
             }
 
-            var symptoms = testBuilder.Protocol.SymptomsEnabled;
+            var symptoms = testBuilder.Protocol?.SymptomsEnabled ?? false;
             var isNonBaseline = testBuilder.IsNonBaseline;
-            var protocolId = testBuilder.Protocol.Id;
+            var protocolId = testBuilder.Protocol?.Id;
             // Must run only after the version check passes, since it creates the session and
             // navigates away.
             await ShowTestBaselineProcedure(profile, selectedMeasures, isNonBaseline, symptoms, protocolId, testBuilder.Name, testBuilder.IsFullAssessment);
