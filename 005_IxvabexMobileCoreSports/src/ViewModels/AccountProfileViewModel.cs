@@ -149,9 +149,9 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 this.HasUpcomingScheduledTest = this.NextDemand != null;
             }
 
-            // Both flags can only be true when lastTest is non-null, so lastTest is safe to read
+            // This branch runs only when lastTest is non-null, so lastTest is safe to read
             // on this branch. The countdown then runs to the latest demand's end date.
-            if (this.HasScheduledTest || this.HasFailedFirstTest)
+            if (lastTest != null && (this.HasScheduledTest || this.HasFailedFirstTest))
             {
                 NextTestLabelText = "TIME REMAINING";
                 TestCountdownText = "00:00:00";
