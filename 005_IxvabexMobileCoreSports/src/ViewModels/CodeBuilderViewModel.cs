@@ -75,7 +75,8 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             }
 
             //set it to the end of the day
-            var endDate = new DateTime(c.EndsOn.Year, c.EndsOn.Month, c.EndsOn.Day, 23, 59, 59, DateTimeKind.Local);
+            var chosenDay = c.EndsOn.Kind == DateTimeKind.Utc ? c.EndsOn.ToLocalTime() : c.EndsOn;
+            var endDate = new DateTime(chosenDay.Year, chosenDay.Month, chosenDay.Day, 23, 59, 59, DateTimeKind.Local);
 
             // The chosen day is set to 23:59:59 local time and then converted to UTC, so the code
             // stays valid through the whole local day. For example, in UTC-5 it ends at 04:59:59
