@@ -172,15 +172,21 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             var selectedOrg = App.GetCurrentOrganization();
             Title = selectedOrg.Name;
             // The loads run one after another off the calling thread, and the loading indicator is
-            // hidden only once all of them have finished.
+            // hidden once all of them have finished or one of them throws.
             await Task.Run(async () =>
             {
-                await LoadData();
-                await LoadRecentTests();
-                await LoadOpenEvents();
-                await LoadRecentSessions();
-                await LoadStatsData();
-                HideLoading();
+                try
+                {
+                    await LoadData();
+                    await LoadRecentTests();
+                    await LoadOpenEvents();
+                    await LoadRecentSessions();
+                    await LoadStatsData();
+                }
+                finally
+                {
+                    HideLoading();
+                }
             });
         }
 
@@ -391,14 +397,15 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 .Select(x =>
                 {
                     var profile = realm.All<Profile>().FirstOrDefault(i => i.Id == x.LatestEvent.ProfileId);
+                    if (profile == null) return null;
                     var allProfileTest = allTests.Where(y => y.ProfileId == profile.Id);
                     // CompletedOn in the model is the time of the profile's most recent test, or
-                    // null when the profile has no tests.
+                    // null when the profile has no completed tests.
                     DateTime? updateDate = null;
                     if (allProfileTest.Any())
                     {
                         var lastTest = allProfileTest.OrderByDescending(z => z.CompletedOn).FirstOrDefault();
-                        updateDate = lastTest.CompletedOn.Value.DateTime;
+                        updateDate = lastTest.CompletedOn?.DateTime;
                     }
                 
                     return new OpenEventModel
@@ -412,7 +419,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                         EventStartedOn = x.LatestEvent.StartedOn.DateTime,
                     };
                 }).ToList();
-            OpenEventsJson = JsonConvert.SerializeObject(models.OrderByDescending(x => x.EventStartedOn));
+            OpenEventsJson = JsonConvert.SerializeObject(models.Where(x => x != null).OrderByDescending(x => x.EventStartedOn));
             IsFirstSyncComplete = App.IsFirstSyncComplete;
         }
 
