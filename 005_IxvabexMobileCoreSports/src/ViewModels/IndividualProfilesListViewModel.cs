@@ -105,7 +105,7 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     var latestTest = testsForUser.OrderByDescending(y => y.CompletedOn).FirstOrDefault();
 
-                    latestTestDate = latestTest?.CompletedOn.Value.DateTime;
+                    latestTestDate = latestTest?.CompletedOn?.DateTime;
                 }
 
                 return new ProfileCellModel
@@ -203,8 +203,8 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 // Only year, month and day are compared, so time of day and kind do not matter. A
                 // cancelled prompt returns silently, and a mismatch shows an error. Either way,
                 // nothing is logged and there is no navigation.
-                if (!date.Ok || date.SelectedDate.Year != profile.BirthDate.Value.Year || date.SelectedDate.Month != profile.BirthDate.Value.Month
-                    || date.SelectedDate.Day != profile.BirthDate.Value.Day)
+                if (!date.Ok || date.SelectedDate.Year != profile.BirthDate?.Year || date.SelectedDate.Month != profile.BirthDate?.Month
+                    || date.SelectedDate.Day != profile.BirthDate?.Day)
                 {
                     this.HideLoading();
 
