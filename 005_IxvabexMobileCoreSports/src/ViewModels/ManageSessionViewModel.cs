@@ -69,6 +69,8 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
             // ProfileCount is read from each group's Profiles list as the groups are copied.
             model.Groups.AddRange(groups.Select(x => new NonRealmGroupModel { Id = x.Id, Name = x.Name, Position = x.Position, OrganizationId = x.OrganizationId, ProfileCount = x.Profiles.Count()}));
             model.Profiles.AddRange(profiles.Select(x => new ProfileListModel { Id = x.Id, Name = x.Name, BirthDate = x.BirthDate }).ToList());
+
+            Json = JsonConvert.SerializeObject(model);
         }
 
         public override async void ViewAppeared()
