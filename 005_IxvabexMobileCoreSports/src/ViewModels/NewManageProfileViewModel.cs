@@ -164,7 +164,10 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 // The groups are fetched before -1 is stripped, so the same id is filtered from
                 // both the selection and the choices.
                 var nonRealmGroups = await App.GetNonRealmAllGroups();
-                profile.GroupIds = profile.Groups.Select(x => x.Id).ToList();
+                if (profile.IsManaged)
+                {
+                    profile.GroupIds = profile.Groups.Select(x => x.Id).ToList();
+                }
                 if (profile.GroupIds.Any(x => x == -1))
                 {
                     profile.GroupIds.Remove(-1);

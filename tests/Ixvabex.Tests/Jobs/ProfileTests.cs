@@ -16,6 +16,17 @@ namespace Ixvabex.Tests.Jobs
     /// <summary>Jobs 12-18: dashboard, groups, profiles, profile create/edit/view, PDF, share link.</summary>
     public class ProfileTests
     {
+        /// <summary>Signs in and opens the Junior Varsity group's list of profiles from the Groups tab.</summary>
+        private static async Task<ProfilesViewModel> OpenJuniorVarsityAsync(AppSession session)
+        {
+            await session.SignInAsync();
+            session.Presenter.SelectTab(1);
+            var groups = (GroupsViewModel)session.Presenter.Tabs[1];
+            await AppSession.Until(() => groups.Groups != null, 15000, "the groups");
+            await groups.ShowProfiles(groups.Groups.Single(g => g.Name == "Junior Varsity"));
+            return await session.WaitFor<ProfilesViewModel>();
+        }
+
         // The dashboard view calls ShowProfile(id) when a profile is tapped.
         private static async Task<ProfileViewModel> OpenProfileAsync(AppSession session, int profileId)
         {
@@ -46,14 +57,7 @@ namespace Ixvabex.Tests.Jobs
         public async Task AGroupOpensTheListOfItsProfiles()
         {
             using var session = await AppSession.StartAsync();
-            await session.SignInAsync();
-            session.Presenter.SelectTab(1);
-            var groups = (GroupsViewModel)session.Presenter.Tabs[1];
-            await AppSession.Until(() => groups.Groups != null, 15000, "the groups");
-
-            await groups.ShowProfiles(groups.Groups.Single(g => g.Name == "Junior Varsity"));
-
-            var profiles = await session.WaitFor<ProfilesViewModel>();
+            var profiles = await OpenJuniorVarsityAsync(session);
             await AppSession.Until(() => !string.IsNullOrEmpty(profiles.Json), 15000, "the profiles JSON");
             Assert.Equal("Junior Varsity", profiles.Title);
             var ids = JObject.Parse(profiles.Json)["profiles"].Select(p => (string)p["id"]).OrderBy(i => i);
@@ -101,6 +105,19 @@ namespace Ixvabex.Tests.Jobs
             Assert.Equal(1, (int)stored["organization_id"]);
             var local = session.App.GetRealmInstance().All<Profile>().ToList().Single(p => p.LastName == "Hart");
             Assert.Equal((int)stored["id"], local.Id);
+        }
+
+        [Fact]
+        public async Task AddProfileFromAGroupsListPreselectsThatGroup()
+        {
+            // Group Actions: 1 = Add Profile.
+            using var session = await AppSession.StartAsync("1\n");
+            var profiles = await OpenJuniorVarsityAsync(session);
+            await AppSession.Run(profiles.ShowActionsCommand);
+
+            var manage = await session.WaitFor<NewManageProfileViewModel>();
+            await AppSession.Until(() => manage.Json != null, 15000, "the form JSON");
+            Assert.Equal(new List<int> { 2 }, JsonConvert.DeserializeObject<ManageProfileModel>(manage.Json).Profile.GroupIds);
         }
 
         [Fact]
