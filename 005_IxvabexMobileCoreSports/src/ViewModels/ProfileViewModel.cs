@@ -172,9 +172,9 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                         actionSheetConfig = actionSheetConfig.Add("Download Report", async () => RaisePropertyChanged(nameof(DownloadPdfCommand)), null);
                     }
 
-                    // Unlike the line above, this dereferences the current organization without a
-                    // null check.
-                    if (App.GetCurrentOrganization().IsAtHomeTestingEnabled && !App.IsSafetyCoach)
+                    // As above, a missing current organization counts as at-home testing
+                    // disabled.
+                    if ((App.GetCurrentOrganization()?.IsAtHomeTestingEnabled ?? false) && !App.IsSafetyCoach)
                     {
                         actionSheetConfig = actionSheetConfig.Add("Assign Test (Create Code)", async () => await ShowEditAtHomeTests(), null);
                     }
