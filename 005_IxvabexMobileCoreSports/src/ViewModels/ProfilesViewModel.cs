@@ -301,8 +301,8 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
 				config.iOSPickerStyle = iOSPickerStyle.Wheels;
 				var result = await Dialogs.DatePromptAsync(config);
 				// Only year, month and day are compared, so the time part of either date does not
-				// matter; BirthDate.Value throws if the profile has no birth date.
-				if (!result.Ok || ((result.SelectedDate.Year != profile.BirthDate.Value.Year || result.SelectedDate.Month != profile.BirthDate.Value.Month ||
+				// matter; a profile with no birth date never matches.
+				if (!result.Ok || profile.BirthDate == null || ((result.SelectedDate.Year != profile.BirthDate.Value.Year || result.SelectedDate.Month != profile.BirthDate.Value.Month ||
 					result.SelectedDate.Day != profile.BirthDate.Value.Day)))
 				{
 					// A cancelled prompt returns quietly; a wrong date shows an error first. Both
