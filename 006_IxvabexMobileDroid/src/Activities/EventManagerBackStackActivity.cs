@@ -10,9 +10,9 @@ namespace Ixvabex.Mobile.Droid.Activities
     #region EventManagerBackStackActivity
     /// <summary>
     /// NoHistory removes this activity once the user leaves it, so it is never returned to through
-    /// Back. Only orientation changes skip recreation.
+    /// Back. Only orientation and screen size changes skip recreation.
     /// </summary>
-    [Activity(NoHistory = true, LaunchMode = LaunchMode.SingleTask, Theme = "@style/AppTheme", Exported = false, ConfigurationChanges = ConfigChanges.Orientation)]
+    [Activity(NoHistory = true, LaunchMode = LaunchMode.SingleTask, Theme = "@style/AppTheme", Exported = false, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class EventManagerBackStackActivity : BaseMvvmBackStackActivity<EventManagerBackStackViewModel>
     {
     }
