@@ -69,7 +69,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
             // Drawable is looked up by lower-case resource name; GetIdentifier returns 0 when no
             // name matches.
             var imgName = Resources.GetIdentifier(ViewModel.InactiveViewImageNameLower.ToLower(), "drawable", Activity.PackageName);
-            var drawable = Context.GetDrawable(imgName);
+            var drawable = imgName != 0 ? Context.GetDrawable(imgName) : null;
             // If nothing is found only a log line is written and the inactive view stays blank.
             if (drawable != null)
             {
