@@ -84,7 +84,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
             }
             else
             {
-                var image = ContextCompat.GetDrawable(Activity, setarrowid);
+                var image = setarrowid != 0 ? ContextCompat.GetDrawable(Activity, setarrowid) : null;
                 // A null drawable leaves the image view as laid out in fragment_instructions.
                 if (image != null)
                 {
