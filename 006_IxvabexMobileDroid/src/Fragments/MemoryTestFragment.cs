@@ -263,6 +263,12 @@ namespace Ixvabex.Mobile.Droid.Fragments
                         return;
                     }
 
+                    if (string.IsNullOrEmpty(viewModel.DelayedRecallLabelName))
+                    {
+                        DelayedRecallLabel.Visibility = ViewStates.Invisible;
+                        return;
+                    }
+
                     DelayedRecallLabel.Visibility = ViewStates.Visible;
                     // Reloads the label image on leaving instructions, since the name may have
                     // changed while the label was hidden.
