@@ -4,6 +4,13 @@ using System.Collections.Generic;
 
 namespace Android.Views
 {
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+
+    public class MotionEvent
+    {
+        public MotionEventActions Action { get; set; }
+    }
+
     public enum ViewStates
     {
         Visible = 0,
@@ -112,6 +119,7 @@ namespace Android.Views
         public class TouchEventArgs : EventArgs
         {
             public bool Handled { get; set; }
+            public MotionEvent Event { get; set; }
         }
 
         public virtual View FindViewById(int id) => null;

@@ -280,6 +280,8 @@ namespace Ixvabex.Mobile.Droid.Fragments
                 // report the touched square and assign the resulting background when it comes back
                 button.Touch += async (object sender, View.TouchEventArgs e) =>
                 {
+                    if (e.Event.Action != MotionEventActions.Up)
+                        return;
                     // Each square captures its own buttonNumber and displayText, so the view model
                     // receives the 1-based grid position and the number printed on it, for example
                     // 3 and whatever Sequence[2] holds.
@@ -305,6 +307,8 @@ namespace Ixvabex.Mobile.Droid.Fragments
                         // then returns to the base background with black text; it stays enabled,
                         // so it can be tapped again.
                         await Task.Delay(500);
+                        if (Activity == null)
+                            return;
                         var ViewModelLowerPrasingID2 = Resources.GetIdentifier(ViewModel.BaseSquareImageName.ToLower(), "drawable", Activity.PackageName);
                         button.Background = ContextCompat.GetDrawable(Activity, ViewModelLowerPrasingID2);
                         button.SetTextColor(Color.Black);
