@@ -140,7 +140,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
                         // GetIdentifier returns 0 when nothing matches, which leads to the
                         // "Drawable not found" branch.
                         resourceID = Resources.GetIdentifier(vm.ActionImageNameLower.ToLower(), "drawable", Activity.PackageName);
-                        drawable = Context.GetDrawable(resourceID);
+                        drawable = resourceID != 0 ? Context.GetDrawable(resourceID) : null;
 
                         if (drawable != null)
                         {
