@@ -92,7 +92,7 @@ namespace Ixvabex.Mobile.Droid.Fragments
                     // The name is lowered because Android resource names are lowercase;
                     // GetIdentifier returns 0 when no match exists.
                     var imageId = Resources.GetIdentifier(vm.ActionImageNameLower.ToLower(), "drawable", Activity.PackageName);
-                    var drawable = Context.GetDrawable(imageId);
+                    var drawable = imageId != 0 ? Context.GetDrawable(imageId) : null;
 
                     if (drawable != null)
                     {
