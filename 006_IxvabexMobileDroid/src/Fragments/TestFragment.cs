@@ -243,7 +243,9 @@ namespace Ixvabex.Mobile.Droid.Fragments
 			// No binding takes effect until Apply runs, so every Bind call has to come before it.
 			set.Apply();
 
+#if DEBUG
 			WebView.SetWebContentsDebuggingEnabled(true);
+#endif
 
 			// Gives subclasses the chance to attach their draw listeners before the first
 			// interaction.
