@@ -50,9 +50,15 @@ namespace Ixvabex.Mobile.Droid.Sports.Fragments
             var bindingSet = this.CreateBindingSet<DashboardFragment, DashboardViewModel>();
             bindingSet.Apply();
 
-            // This subscription is never removed in this class, so property changes keep arriving
-            // after the view is gone; UpdateData's null check on WebView is the only guard.
+            // This subscription is removed in OnDestroyView, so property changes stop arriving
+            // once the view is gone.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+        }
+
+        public override void OnDestroyView()
+        {
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            base.OnDestroyView();
         }
 
         /// <summary>
