@@ -100,12 +100,12 @@ namespace Ixvabex.Mobile.Droid.Sports.Fragments
         }
 
         /// <summary>
-        /// RemovePasscodeAsync is not awaited, so the menu refresh can run before the passcode is
-        /// cleared and still show Change PIN.
+        /// RemovePasscodeAsync is awaited, so the menu refresh runs after the passcode is
+        /// cleared.
         /// </summary>
-        private void RemovePasscodeClicked(object sender, EventArgs e)
+        private async void RemovePasscodeClicked(object sender, EventArgs e)
         {
-            ViewModel.RemovePasscodeAsync();
+            await ViewModel.RemovePasscodeAsync();
             SetupConditionalMenuItems();
         }
     }
