@@ -89,16 +89,16 @@ namespace Ixvabex.Mobile.Droid.Sports.Fragments
             base.OnDestroyView();
         }
 
-        protected override void OnJsCommandReceived(object sender, JsCommand command)
+        protected override async void OnJsCommandReceived(object sender, JsCommand command)
         {
             if (command.Command == "profileSelected")
             {
                 string payload = command.Payload;
                 var profile = JsonConvert.DeserializeObject<ProfileListModel>(payload);
-                // Wait blocks the calling thread until selection handling is complete, so the
-                // screen is only popped after it finishes.
-                ViewModel.HandleProfileSelected(profile).Wait();
-                Activity.OnBackPressed();
+                // Selection handling is awaited, so the screen is only popped on the UI thread
+                // after it finishes.
+                await ViewModel.HandleProfileSelected(profile);
+                Activity?.RunOnUiThread(() => Activity?.OnBackPressed());
             }
         }
 
