@@ -57,12 +57,12 @@ namespace Ixvabex.Mobile.Droid.Sports
                 // Request code 100 is shared by both branches, so a new message updates the
                 // previous pending intent.
                 pendingIntent = PendingIntent.GetActivity(this, 100, intent,
-                                    PendingIntentFlags.Mutable);
+                                    PendingIntentFlags.Mutable | PendingIntentFlags.UpdateCurrent);
             }
             else
             {
                 pendingIntent = PendingIntent.GetActivity(this, 100, intent,
-                                PendingIntentFlags.OneShot);
+                                PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             }
 
             // The notification posts to the channel "my_notification_channel", not the channel

@@ -376,7 +376,8 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         OneShot = 1073741824,
-        Mutable = 33554432
+        Mutable = 33554432,
+        UpdateCurrent = 134217728
     }
 
     public class PendingIntent : Java.Lang.Object
