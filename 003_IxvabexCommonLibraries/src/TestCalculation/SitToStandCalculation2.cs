@@ -657,8 +657,8 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 			var stop = Math.Min(accelData.Last().SensorTimestampMs, quatData.Last().SensorTimestampMs);
 			stop = Math.Min(stop, start + graceMs);
 
-			var evenAccel = MathExtensions.GetEvenlySpacedData(accelData, 1, accelData.First().SensorTimestampMs, accelData.Last().SensorTimestampMs, true);
-			var evenQuat = MathExtensions.GetEvenlySpacedData(quatData, 1, quatData.First().SensorTimestampMs, quatData.Last().SensorTimestampMs);
+			var evenAccel = MathExtensions.GetEvenlySpacedData(accelData, 1, start, stop, true);
+			var evenQuat = MathExtensions.GetEvenlySpacedData(quatData, 1, start, stop);
 
 			var maxSize = Math.Min(evenAccel.Count, evenQuat.Count);
 			if (evenAccel.Count > maxSize)
