@@ -96,8 +96,8 @@ namespace Ixvabex.Common.Libraries.WebViews
             var gender = "Z";
             if (profile != null)
             {
-                // BirthDate.Value throws if a profile has no birth date.
-                age = profile.BirthDate.Value.DateTime.GetAgeInYears();
+                // A profile with no birth date keeps age 0.
+                age = profile.BirthDate?.DateTime.GetAgeInYears() ?? 0;
                 gender = profile.Gender;
             }
 

@@ -490,7 +490,7 @@ namespace Ixvabex.Mobile.Core.Services
 				IsEvent = isEvent,
 				IsAssessment = isAssessment,
 				ProfileGender = profile.Gender,
-				ProfileAge = profile.BirthDate.Value.DateTime.GetAgeInYears(),
+				ProfileAge = profile.BirthDate?.DateTime.GetAgeInYears() ?? 0,
 				TestData = new TestDataModel
 				{
 					ProfileId = profile.Id,
