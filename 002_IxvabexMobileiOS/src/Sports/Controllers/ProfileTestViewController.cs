@@ -29,11 +29,14 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
         {
         }
 
+        private UIDocumentInteractionController documentController;
+
         public async void ExportTestPdf(DownloadPdfReportRequest request)
         {
             ViewModel.ExportTestPdf(request, downloadSuccessAction: (path) => {
                 var url = NSUrl.FromFilename(path);
                 var contr = UIDocumentInteractionController.FromUrl(url);
+                documentController = contr;
                 contr.Delegate = new MyInteractionDelegate(this);
                 contr.PresentPreview(true);
             });
