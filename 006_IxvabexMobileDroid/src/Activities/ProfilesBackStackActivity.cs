@@ -9,10 +9,10 @@ namespace Ixvabex.Mobile.Droid.Activities
 {
     #region ProfilesBackStackActivity
     /// <summary>
-    /// SingleTask gives one instance. Only Orientation is listed, so a screen size change on its
-    /// own still recreates the activity.
+    /// SingleTask gives one instance. Orientation and ScreenSize are listed, so a rotation does
+    /// not recreate the activity.
     /// </summary>
-    [Activity(LaunchMode = LaunchMode.SingleTask, Theme = "@style/AppTheme", Exported = false, ConfigurationChanges = ConfigChanges.Orientation)]
+    [Activity(LaunchMode = LaunchMode.SingleTask, Theme = "@style/AppTheme", Exported = false, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class ProfilesBackStackActivity : BaseMvvmBackStackActivity<ProfilesBackStackViewModel>
     {
     }

@@ -12,7 +12,7 @@ namespace Ixvabex.Mobile.Droid.Activities
     /// NoHistory means leaving the builder finishes it, so Back never returns to a builder that is
     /// half filled in.
     /// </summary>
-    [Activity(NoHistory = true, LaunchMode = LaunchMode.SingleTask, Theme = "@style/AppTheme", Exported = false, ConfigurationChanges = ConfigChanges.Orientation)]
+    [Activity(NoHistory = true, LaunchMode = LaunchMode.SingleTask, Theme = "@style/AppTheme", Exported = false, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class TestBuilderBackStackActivity : BaseMvvmBackStackActivity<TestBuilderBackStackViewModel>
     {
     }

@@ -9,7 +9,7 @@ namespace Ixvabex.Mobile.Droid.Activities
     /// <summary>
     /// Handles orientation changes itself and inherits all stack behaviour from the base class.
     /// </summary>
-    [Activity(Theme = "@style/AppTheme", LaunchMode = LaunchMode.SingleTask, Exported = false, ConfigurationChanges = ConfigChanges.Orientation)]
+    [Activity(Theme = "@style/AppTheme", LaunchMode = LaunchMode.SingleTask, Exported = false, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class VideoBackStackActivity : BaseMvvmBackStackActivity<VideoBackStackViewModel>
     {
     }
