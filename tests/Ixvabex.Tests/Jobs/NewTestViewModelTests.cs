@@ -9,7 +9,7 @@ using Xunit;
 namespace Ixvabex.Tests.Jobs
 {
     /// <summary>
-    /// The four test view models written for issue 8, each run from its measure to the result
+    /// The four test view models that the first commit lacked, each run from its measure to the result
     /// TestingService compiles and stores.
     /// </summary>
     public class NewTestViewModelTests
