@@ -548,15 +548,7 @@ namespace Ixvabex.Mobile.iOS.Controllers.Base
         {
             // The height of the status bar frame is used in both orientations. The
             // value goes to the page as StatusBarHeightPx.
-            int statusBarHeight = 20;
-            if (InterfaceOrientation == UIInterfaceOrientation.Portrait)
-            {
-                statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Size.Height;
-            }
-            else
-            {
-                statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Size.Height;
-            }
+            int statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Size.Height;
             var organizations = Mvx.IoCProvider.Resolve<AppService>().GetAllOrganizations();
             var account = Mvx.IoCProvider.Resolve<AppService>().GetCurrentAccount();
 
