@@ -35,10 +35,9 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
         {
             ViewModel.ExportTestPdf(request, downloadSuccessAction: (path) => {
                 var url = NSUrl.FromFilename(path);
-                var contr = UIDocumentInteractionController.FromUrl(url);
-                documentController = contr;
-                contr.Delegate = new MyInteractionDelegate(this);
-                contr.PresentPreview(true);
+                documentController = UIDocumentInteractionController.FromUrl(url);
+                documentController.Delegate = new MyInteractionDelegate(this);
+                documentController.PresentPreview(true);
             });
         }
 
