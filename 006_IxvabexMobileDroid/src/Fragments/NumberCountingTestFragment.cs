@@ -290,8 +290,8 @@ namespace Ixvabex.Mobile.Droid.Fragments
                     if (result == true) {
                         // Drawable names come from the view model and are lower-cased before
                         // lookup, because Android resource names are lower case.
-                        var ViewModelLowerPrasingID = Resources.GetIdentifier(ViewModel.CorrectSquareImageName.ToLower(), "drawable", Activity.PackageName);
-                        button.Background = ContextCompat.GetDrawable(Activity, ViewModelLowerPrasingID);
+                        var squareDrawableId = Resources.GetIdentifier(ViewModel.CorrectSquareImageName.ToLower(), "drawable", Activity.PackageName);
+                        button.Background = ContextCompat.GetDrawable(Activity, squareDrawableId);
                         button.SetTextColor(Color.ParseColor("#65CDBE"));
                         // A correct square is disabled after turning green, so it no longer takes
                         // taps and cannot be reported twice until SetAllButtonsToDefault enables
@@ -300,8 +300,8 @@ namespace Ixvabex.Mobile.Droid.Fragments
                     }
                     else
                     {
-                        var ViewModelLowerPrasingID = Resources.GetIdentifier(ViewModel.IncorrectSquareImageName.ToLower(), "drawable", Activity.PackageName);
-                        button.Background = ContextCompat.GetDrawable(Activity, ViewModelLowerPrasingID);
+                        var squareDrawableId = Resources.GetIdentifier(ViewModel.IncorrectSquareImageName.ToLower(), "drawable", Activity.PackageName);
+                        button.Background = ContextCompat.GetDrawable(Activity, squareDrawableId);
                         button.SetTextColor(Color.Red);
                         // A wrong square keeps the incorrect background and red text for 500 ms,
                         // then returns to the base background with black text; it stays enabled,
@@ -309,8 +309,8 @@ namespace Ixvabex.Mobile.Droid.Fragments
                         await Task.Delay(500);
                         if (Activity == null)
                             return;
-                        var ViewModelLowerPrasingID2 = Resources.GetIdentifier(ViewModel.BaseSquareImageName.ToLower(), "drawable", Activity.PackageName);
-                        button.Background = ContextCompat.GetDrawable(Activity, ViewModelLowerPrasingID2);
+                        var baseSquareDrawableId = Resources.GetIdentifier(ViewModel.BaseSquareImageName.ToLower(), "drawable", Activity.PackageName);
+                        button.Background = ContextCompat.GetDrawable(Activity, baseSquareDrawableId);
                         button.SetTextColor(Color.Black);
                     }
                 };
