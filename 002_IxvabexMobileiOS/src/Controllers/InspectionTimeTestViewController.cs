@@ -41,12 +41,6 @@ namespace Ixvabex.Mobile.iOS.Controllers
 		{
 			base.ViewDidLoad();
 
-            displayLink = CADisplayLink.Create(DisplayFired);
-            displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
-            // At 60 fps each frame lasts about 16.7 ms, so a StimulusNumberOfFrames of 3 shows the
-            // stimulus for roughly 50 ms.
-            displayLink.PreferredFramesPerSecond = 60; // 60 Hz / fps
-
             ActionImageView.Image = UIImage.FromBundle(ViewModel.ActionImageName ?? "InspectionTimeLeft");
 
             var bindingSet = this.CreateBindingSet<InspectionTimeTestViewController, InspectionTimeTestViewModel>();
@@ -76,10 +70,13 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // appearances don't stack handlers.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 
+            // Made on each appearance, as ViewWillDisappear invalidates it.
             if (displayLink == null)
             {
                 displayLink = CADisplayLink.Create(DisplayFired);
                 displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
+                // At 60 fps each frame lasts about 16.7 ms, so a StimulusNumberOfFrames of 3 shows the
+                // stimulus for roughly 50 ms.
                 displayLink.PreferredFramesPerSecond = 60; // 60 Hz / fps
             }
         }

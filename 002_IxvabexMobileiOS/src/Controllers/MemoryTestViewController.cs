@@ -143,11 +143,6 @@ namespace Ixvabex.Mobile.iOS.Controllers
             SetMaxLength(DelayedRecallText2, 1);
             SetMaxLength(DelayedRecallText3, 1);
 
-            // This observer fires for every text field in the app, not only these three.
-            // ChangesDetected filters by sender, so notifications from other fields fall through
-            // every branch and do nothing.
-            _textDidChangeObserver = UITextField.Notifications.ObserveTextFieldTextDidChange(ChangesDetected);
-
             bindingset.Bind(Square1Button).To(vm => vm.Square1Command);
             bindingset.Bind(Square2Button).To(vm => vm.Square2Command);
             bindingset.Bind(Square3Button).To(vm => vm.Square3Command);
@@ -194,6 +189,10 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // attached once per visible period and does not fire while the screen is off screen.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 
+            // This observer fires for every text field in the app, not only these three.
+            // ChangesDetected filters by sender, so notifications from other fields fall through
+            // every branch and do nothing. It is taken on each appearance, as ViewWillDisappear
+            // disposes it.
             if (_textDidChangeObserver == null)
             {
                 _textDidChangeObserver = UITextField.Notifications.ObserveTextFieldTextDidChange(ChangesDetected);

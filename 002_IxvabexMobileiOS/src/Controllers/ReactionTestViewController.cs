@@ -42,12 +42,6 @@ namespace Ixvabex.Mobile.iOS.Controllers
         {
             base.ViewDidLoad();
 
-            // The display link calls DisplayFired once per screen refresh; Common mode keeps it
-            // firing while touches are tracked.
-            displayLink = CADisplayLink.Create(DisplayFired);
-            displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
-            displayLink.PreferredFramesPerSecond = 60;
-
             var set = this.CreateBindingSet<ReactionTestViewController, ReactionTestViewModel>();
 
             // For inspection time, the inactive view and action image are not bound to view-model
@@ -110,6 +104,9 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // must stay paired with that removal.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 
+            // The display link calls DisplayFired once per screen refresh; Common mode keeps it
+            // firing while touches are tracked. Made on each appearance, as ViewWillDisappear
+            // invalidates it.
             if (displayLink == null)
             {
                 displayLink = CADisplayLink.Create(DisplayFired);

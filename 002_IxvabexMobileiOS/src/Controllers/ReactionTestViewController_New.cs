@@ -40,10 +40,6 @@ namespace Ixvabex.Mobile.iOS.Controllers
         {
             base.ViewDidLoad();
 
-            displayLink = CADisplayLink.Create(DisplayFired);
-            displayLink.AddToRunLoop(NSRunLoop.Main, NSRunLoopMode.Common);
-            displayLink.PreferredFramesPerSecond = 60;
-
             var set = this.CreateBindingSet<ReactionTestViewController_New, ReactionTestViewModel_New>();
 
             // Inspection time manages inactive view and action image visibility itself, so
@@ -91,6 +87,7 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // would fire the handler multiple times.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 
+            // Made on each appearance, as ViewWillDisappear invalidates it.
             if (displayLink == null)
             {
                 displayLink = CADisplayLink.Create(DisplayFired);
