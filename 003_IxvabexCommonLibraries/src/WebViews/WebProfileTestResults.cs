@@ -95,7 +95,7 @@ namespace Ixvabex.Common.Libraries.WebViews {
 			var normHelper = builder.NormHelper;
 			// Without a profile or birth date, age and the percentile stay null.
 			int? age = profile?.BirthDate?.DateTime.GetAgeInYears();
-			if (profile != null && age.HasValue)
+			if (age.HasValue)
 				this.PercentileNumber = normHelper.GetPercentile(
 					measure.RegulationMeasureId,
 					profile.Gender,
