@@ -158,30 +158,30 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                 {
                     try
                     {
-                    // Get current account to see if we should actually load data
-                    var account = App.GetCurrentAccount();
-                    if (account != null && account.HasAgreedToTerms)
-                    {
-                        var recentTestsTask = LoadRecentTests();
-                        var openEventsTask = LoadOpenEvents();
-                        var statsTask = LoadStatsData();
+                        // Get current account to see if we should actually load data
+                        var account = App.GetCurrentAccount();
+                        if (account != null && account.HasAgreedToTerms)
+                        {
+                            var recentTestsTask = LoadRecentTests();
+                            var openEventsTask = LoadOpenEvents();
+                            var statsTask = LoadStatsData();
 
-                        await Task.WhenAll(recentTestsTask, openEventsTask, statsTask);
+                            await Task.WhenAll(recentTestsTask, openEventsTask, statsTask);
 
-                        // Cleared before the web views are shown, so a refresh can start while the
-                        // pop-ups are being navigated to.
-                        IsRefreshingData = false;
+                            // Cleared before the web views are shown, so a refresh can start while the
+                            // pop-ups are being navigated to.
+                            IsRefreshingData = false;
 
 
-                        // Try to show mobile webviews after testing loaded
-                        await TryShowMobileWebviews();
-                    }
-                    else
-                    {
-                        // Cleared on this path too, otherwise a missing account or unagreed terms
-                        // would block every later refresh.
-                        IsRefreshingData = false;
-                    }
+                            // Try to show mobile webviews after testing loaded
+                            await TryShowMobileWebviews();
+                        }
+                        else
+                        {
+                            // Cleared on this path too, otherwise a missing account or unagreed terms
+                            // would block every later refresh.
+                            IsRefreshingData = false;
+                        }
                     }
                     catch (Exception e)
                     {
@@ -211,30 +211,30 @@ namespace Ixvabex.Mobile.Core.ViewModels.Abstract
                 {
                     try
                     {
-                    // Get current account to see if we should actually load data
-                    var account = App.GetCurrentAccount();
-                    if (account != null && account.HasAgreedToTerms)
-                    {
-                        // Both loaders are started before the wait, so they run concurrently.
-                        var sessionsTask = LoadRecentSessions();
-                        var dataTask = LoadData();
-
-                        // Android will not layout collections or process measuring until this
-                        // task is finished.  To allow layout, we need to add a delay here to
-                        // allow things to continue
-                        if (DeviceInfo.Platform == DevicePlatform.Android)
+                        // Get current account to see if we should actually load data
+                        var account = App.GetCurrentAccount();
+                        if (account != null && account.HasAgreedToTerms)
                         {
-                            await Task.Delay(50);
+                            // Both loaders are started before the wait, so they run concurrently.
+                            var sessionsTask = LoadRecentSessions();
+                            var dataTask = LoadData();
+
+                            // Android will not layout collections or process measuring until this
+                            // task is finished.  To allow layout, we need to add a delay here to
+                            // allow things to continue
+                            if (DeviceInfo.Platform == DevicePlatform.Android)
+                            {
+                                await Task.Delay(50);
+                            }
+
+                            await Task.WhenAll(sessionsTask, dataTask);
+
+                            IsRefreshingInitialData = false;
                         }
-
-                        await Task.WhenAll(sessionsTask, dataTask);
-
-                        IsRefreshingInitialData = false;
-                    }
-                    else
-                    {
-                        IsRefreshingInitialData = false;
-                    }
+                        else
+                        {
+                            IsRefreshingInitialData = false;
+                        }
                     }
                     catch (Exception e)
                     {
