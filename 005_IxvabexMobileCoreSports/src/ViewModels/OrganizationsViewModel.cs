@@ -94,7 +94,8 @@ namespace Ixvabex.Mobile.Core.Sports.ViewModels
                 {
                     OrganizationId = realmOrganization.Id,
                     OrganizationName = realmOrganization.Name,
-                    ProfileCount = profiles.Count()
+                    ProfileCount = profiles.Count(),
+                    GroupCount = groupsCount.Count()
                 });
             }
 

@@ -152,6 +152,9 @@ namespace Ixvabex.Tests.Jobs
             var changed = new List<OrganizationChangedMessage>();
             using var token = Mvx.IoCProvider.Resolve<MvxMessengerHub>().Subscribe<OrganizationChangedMessage>(changed.Add, MvxReference.Strong);
             await AppSession.Until(() => session.App.IsFirstSyncComplete, 15000, "the first sync");
+            organizations.ViewAppeared();
+            var riverside = JObject.Parse(organizations.Json)["organizations"].First(o => (string)o["organizationName"] == "Riverside Athletics");
+            Assert.Equal(2, (int)riverside["groupCount"]);
             await AppSession.Run(organizations.ShowGroupsCommand, 2);
 
             Assert.Equal(2, session.App.CurrentOrgId);
