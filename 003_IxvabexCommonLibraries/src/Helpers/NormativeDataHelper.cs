@@ -66,9 +66,8 @@ namespace Ixvabex.Common.Libraries.Helpers
             {
                 retVal += matchingLine.Parameters[i] * Math.Pow(z, matchingLine.Parameters.Count - 1 - i);
             }
-            // The order of these checks matters. A result below -1 becomes 1, not 0, so it must be
-            // tested before the plain negative case.
-            if (retVal < -1) retVal = 1;
+            // Results below 0 (below -1 too) become 0, and results above 1 become 1.
+            if (retVal < -1) retVal = 0;
             else if (retVal < 0) retVal = 0;
             else if (retVal > 1) retVal = 1;
 

@@ -47,6 +47,8 @@ namespace Ixvabex.Tests.Common
         [InlineData(true, 120, 1.0)]
         // z = 3 gives 1.25, clamped to 1.
         [InlineData(false, 92.5, 100.0)]
+        // z = -8 gives -1.5, a very poor result: clamped to the bottom, not the top.
+        [InlineData(false, 10, 0.0)]
         public void Percentile_IsPinnedAndClamped(bool isInverse, double score, double expected)
         {
             Assert.Equal(expected, Helper(isInverse, 1, 0.25, 0.5).GetPercentile(Measure, "F", 30, score));
