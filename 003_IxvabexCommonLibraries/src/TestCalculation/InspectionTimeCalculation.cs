@@ -631,9 +631,8 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 					if (slope == 0)
 					{
 						var total = sixDownCounts.Sum(x => x.AnsweredCount);
-						// Unlike the five-point branch, this one subtracts twice the correct count
-						// rather than twice the wrong count.
-						geeZero = ((double)(total - (sixDownCounts.Sum(x => x.CorrectCount) * 2)) / total) * sixDownCounts.Count;
+						// As in the five-point branch: (answered − 2 × wrong) / answered × 6.
+						geeZero = ((double)(total - (sixDownCounts.Sum(x => x.AnsweredCount - x.CorrectCount) * 2)) / total) * sixDownCounts.Count;
 					}
 					else
 					{

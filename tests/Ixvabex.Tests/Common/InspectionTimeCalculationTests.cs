@@ -69,6 +69,15 @@ namespace Ixvabex.Tests.Common
         }
 
         [Fact]
+        public void Score_SixFullTiersAllCorrect_UseTheFlatLineRule()
+        {
+            for (var frameCount = 6; frameCount <= 11; frameCount++) Add(frameCount, "cccc");
+            // Six full tiers give the max ceiling 11. The line is flat, so geeZero is
+            // (24 - 2 × 0 wrong) / 24 × 6 = 6 and the score is (11 - 6 + 1) × 17 = 102.
+            Assert.Equal(102, _calculation.GetScore_New(_trials), 9);
+        }
+
+        [Fact]
         public void Score_MissAtTwentyNine_IsTheMaximum()
         {
             Add(29, "x");
