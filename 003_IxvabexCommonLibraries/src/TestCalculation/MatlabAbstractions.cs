@@ -1033,7 +1033,7 @@ namespace Ixvabex.Common.Libraries.TestCalculation
 
         public static MatlabArray resample(MatlabArray x, int p, int q)
         {
-            return new MatlabArray(x.LinearResample(p));
+            return new MatlabArray(x.LinearResample((int)Math.Ceiling((double)x.Count * p / q)));
         }
         public static MatlabArray cat(int dim, MatlabMatrix x)
         {
