@@ -72,7 +72,7 @@ namespace Ixvabex.Common.Libraries.Extensions
         {
             List<MotionData> returnVal = new List<MotionData>();
 
-            for (int i = 0; i < motionData.Count - 1; i++)
+            for (int i = 0; i < motionData.Count; i++)
             {
                 if (isMG)
                 {
@@ -85,7 +85,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                         SensorTimestampMs = motionData[i].SensorTimestampMs
                     });
 
-                    if ((motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) > maxGap)
+                    if (i < motionData.Count - 1 && (motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) > maxGap)
                     {
                         int nBetween = Convert.ToInt32((motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) / maxGap);
 
@@ -101,12 +101,12 @@ namespace Ixvabex.Common.Libraries.Extensions
                                 AccelerationY = yBetween[j],
                                 AccelerationZ = zBetween[j],
                                 OccurredOn = motionData[i + 1].OccurredOn,
-                                SensorTimestampMs = motionData[i].SensorTimestampMs + maxGap
+                                SensorTimestampMs = motionData[i].SensorTimestampMs + (j + 1) * maxGap
                             });
                         }
                     }
 
-                    if (motionData[motionData.Count - 1].SensorTimestampMs < testEnd && Enumerable.Last(returnVal) != null)
+                    if (i == motionData.Count - 1 && motionData[motionData.Count - 1].SensorTimestampMs < testEnd && Enumerable.Last(returnVal) != null)
                     {
                         int nBetween = Convert.ToInt32(Math.Ceiling((testEnd - Enumerable.Last(returnVal).SensorTimestampMs) / maxGap)) - 1;
 
@@ -121,7 +121,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                                 AccelerationX = xBetween[j],
                                 AccelerationY = yBetween[j],
                                 AccelerationZ = zBetween[j],
-                                OccurredOn = motionData[i + 1].OccurredOn,
+                                OccurredOn = motionData[i].OccurredOn,
                                 SensorTimestampMs = motionData[i].SensorTimestampMs + (j + 1) * maxGap
                             });
                         }
@@ -138,7 +138,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                         SensorTimestampMs = motionData[i].SensorTimestampMs
                     });
 
-                    if ((motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) > maxGap)
+                    if (i < motionData.Count - 1 && (motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) > maxGap)
                     {
                         int nBetween = Convert.ToInt32((motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) / maxGap);
 
@@ -154,12 +154,12 @@ namespace Ixvabex.Common.Libraries.Extensions
                                 RotationY = yBetween[j],
                                 RotationZ = zBetween[j],
                                 OccurredOn = motionData[i + 1].OccurredOn,
-                                SensorTimestampMs = motionData[i].SensorTimestampMs + maxGap
+                                SensorTimestampMs = motionData[i].SensorTimestampMs + (j + 1) * maxGap
                             });
                         }
                     }
 
-                    if (motionData[motionData.Count - 1].SensorTimestampMs < testEnd && Enumerable.Last(returnVal) != null)
+                    if (i == motionData.Count - 1 && motionData[motionData.Count - 1].SensorTimestampMs < testEnd && Enumerable.Last(returnVal) != null)
                     {
                         int nBetween = Convert.ToInt32(Math.Ceiling((testEnd - Enumerable.Last(returnVal).SensorTimestampMs) / maxGap) - 1);
 
@@ -174,7 +174,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                                 RotationX = xBetween[j],
                                 RotationY = yBetween[j],
                                 RotationZ = zBetween[j],
-                                OccurredOn = motionData[i + 1].OccurredOn,
+                                OccurredOn = motionData[i].OccurredOn,
                                 SensorTimestampMs = motionData[i].SensorTimestampMs + (j + 1) * maxGap
                             });
                         }
@@ -189,7 +189,7 @@ namespace Ixvabex.Common.Libraries.Extensions
         {
             List<QuaternionData> returnVal = new List<QuaternionData>();
 
-            for (int i = 0; i < motionData.Count - 1; i++)
+            for (int i = 0; i < motionData.Count; i++)
             {
                 returnVal.Add(new QuaternionData()
                 {
@@ -201,7 +201,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                     SensorTimestampMs = motionData[i].SensorTimestampMs
                 });
 
-                if ((motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) > maxGap)
+                if (i < motionData.Count - 1 && (motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) > maxGap)
                 {
                     int nBetween = Convert.ToInt32((motionData[i + 1].SensorTimestampMs - motionData[i].SensorTimestampMs) / maxGap);
 
@@ -220,19 +220,19 @@ namespace Ixvabex.Common.Libraries.Extensions
                             QW = qwBetween[j],
 
                             OccurredOn = motionData[i + 1].OccurredOn,
-                            SensorTimestampMs = motionData[i].SensorTimestampMs + maxGap
+                            SensorTimestampMs = motionData[i].SensorTimestampMs + (j + 1) * maxGap
                         });
                     }
                 }
 
-                if (motionData[motionData.Count - 1].SensorTimestampMs < testEnd && Enumerable.Last(returnVal) != null)
+                if (i == motionData.Count - 1 && motionData[motionData.Count - 1].SensorTimestampMs < testEnd && Enumerable.Last(returnVal) != null)
                 {
                     int nBetween = Convert.ToInt32(Math.Ceiling((testEnd - Enumerable.Last(returnVal).SensorTimestampMs) / maxGap)) - 1;
 
-                    var xBetween = ListofeElements(motionData[motionData.Count - 1].QW, Enumerable.Last(returnVal).QW, nBetween);
-                    var yBetween = ListofeElements(motionData[motionData.Count - 1].QX, Enumerable.Last(returnVal).QX, nBetween);
-                    var zBetween = ListofeElements(motionData[motionData.Count - 1].QY, Enumerable.Last(returnVal).QY, nBetween);
-                    var qwBetween = ListofeElements(motionData[motionData.Count - 1].QZ, Enumerable.Last(returnVal).QZ, nBetween);
+                    var xBetween = ListofeElements(motionData[motionData.Count - 1].QX, Enumerable.Last(returnVal).QX, nBetween);
+                    var yBetween = ListofeElements(motionData[motionData.Count - 1].QY, Enumerable.Last(returnVal).QY, nBetween);
+                    var zBetween = ListofeElements(motionData[motionData.Count - 1].QZ, Enumerable.Last(returnVal).QZ, nBetween);
+                    var qwBetween = ListofeElements(motionData[motionData.Count - 1].QW, Enumerable.Last(returnVal).QW, nBetween);
 
                     for (int j = 0; j < nBetween - 1; j++)
                     {
@@ -242,7 +242,7 @@ namespace Ixvabex.Common.Libraries.Extensions
                             QY = yBetween[j],
                             QZ = zBetween[j],
                             QW = qwBetween[j],
-                            OccurredOn = motionData[i + 1].OccurredOn,
+                            OccurredOn = motionData[i].OccurredOn,
                             SensorTimestampMs = motionData[i].SensorTimestampMs + (j + 1) * maxGap
                         });
                     }
