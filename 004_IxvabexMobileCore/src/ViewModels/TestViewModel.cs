@@ -764,7 +764,7 @@ namespace Ixvabex.Mobile.Core.ViewModels
 
             IsActuallySaveTheTestDataCalled = true;
 
-            var profileViewModelParameters = await testingService.SaveSingleMeasure(TestBlueprint.MeasureBlueprint, this);
+            var profileViewModelParameters = await testingService.SaveSingleMeasure(TestBlueprint?.MeasureBlueprint, this);
 
             // While a baseline session sequence is incomplete, the next measure opens and replaces
             // the previous view model instead of the results.
