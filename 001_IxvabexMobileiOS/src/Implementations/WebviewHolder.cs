@@ -65,9 +65,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                     }
                 }
                 catch (Exception ex) { }
-
-                if (_organizationSurveysWebView != null)
-                    return _organizationSurveysWebView;
                 _organizationSurveysWebView = PreloadWebView("OrganizationSurveysWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readychecksurvey" : "WebViews/dist/index", true);
                 return _organizationSurveysWebView;
             }
@@ -85,9 +82,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _profileWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_profileWebView != null)
-                    return _profileWebView;
 
                 _profileWebView = PreloadWebView("ProfileWebView", "WebViews/dist/swaynewprofile", false);
                 if (_profileWebView == null)
@@ -111,9 +105,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_manageProfileWebView != null)
-                    return _manageProfileWebView;
-
                 _manageProfileWebView = PreloadWebView("ManageProfileWebView", "WebViews/dist/swaymanageprofile", false);
                 _manageProfileWebView.Alpha = 1;
                 _manageProfileWebView.ScrollView.Bounces = true;
@@ -133,9 +124,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _testBuilderWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_testBuilderWebView != null)
-                    return _testBuilderWebView;
 
                 _testBuilderWebView = PreloadWebView("TestBuilderWebView", "WebViews/dist/testbuilder", false);
                 if (_testBuilderWebView == null)
@@ -159,9 +147,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_codeBuilderWebView != null)
-                    return _codeBuilderWebView;
-
                 _codeBuilderWebView = PreloadWebView("CodeBuilderWebView", "WebViews/dist/codebuilder", false);
                 if (_codeBuilderWebView == null)
                     return null;
@@ -183,9 +168,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _protocolBuilderWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_protocolBuilderWebView != null)
-                    return _protocolBuilderWebView;
 
                 _protocolBuilderWebView = PreloadWebView("ProtocolBuilderWebView", "WebViews/dist/protocolbuilder", false);
                 if (_protocolBuilderWebView == null)
@@ -209,9 +191,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_eventBuilderWebView != null)
-                    return _eventBuilderWebView;
-
                 _eventBuilderWebView = PreloadWebView("EventBuilderWebView", "WebViews/dist/eventbuilder", false);
                 if (_eventBuilderWebView == null)
                     return null;
@@ -233,9 +212,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _eventManagerWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_eventManagerWebView != null)
-                    return _eventManagerWebView;
 
                 _eventManagerWebView = PreloadWebView("EventManagerWebView", "WebViews/dist/eventmanager", false);
                 if (_eventManagerWebView == null)
@@ -259,9 +235,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_preTestInstructionsWebView != null)
-                    return _preTestInstructionsWebView;
-
                 _preTestInstructionsWebView = PreloadWebView("PreTestInstructionsWebView", "WebViews/dist/pretestinstructions", false);
                 if (_preTestInstructionsWebView == null)
                     return null;
@@ -284,9 +257,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_hardwareCalibrationWebView != null)
-                    return _hardwareCalibrationWebView;
-
                 _hardwareCalibrationWebView = PreloadWebView("HardwareCalibrationWebView", "WebViews/dist/hardwarecalibration", false);
                 if (_hardwareCalibrationWebView == null)
                     return null;
@@ -308,9 +278,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _dashboardWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_dashboardWebView != null)
-                    return _dashboardWebView;
 
                 // This getter does not set Alpha, so the view stays at the Alpha 0 set in
                 // PreloadWebView until a caller changes it.
@@ -339,9 +306,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_sessionsWebView != null)
-                    return _sessionsWebView;
-
                 _sessionsWebView = PreloadWebView("SessionsWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readychecksessions" : "WebViews/dist/swaysessions", true);
 
                 if (_sessionsWebView == null)
@@ -365,9 +329,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_sessionDetailWebView != null)
-                    return _sessionDetailWebView;
-
                 _sessionDetailWebView = PreloadWebView("SessionDetailWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readychecksessiondetail" : "WebViews/dist/swaysessiondetail", true);
 
                 if (_sessionDetailWebView == null)
@@ -389,9 +350,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _multiFactorAuthWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_multiFactorAuthWebView != null)
-                    return _multiFactorAuthWebView;
 
                 _multiFactorAuthWebView = PreloadWebView("MultiFactorAuthWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckmultifactorauth" : "WebViews/dist/swaymultifactorauth", true);
 
@@ -416,9 +374,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_changePasswordWebView != null)
-                    return _changePasswordWebView;
-
                 _changePasswordWebView = PreloadWebView("ChangePasswordWebView", "WebViews/dist/changepassword", true);
 
                 if (_changePasswordWebView == null)
@@ -441,9 +396,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_testSettingsWebView != null)
-                    return _testSettingsWebView;
-
                 _testSettingsWebView = PreloadWebView("TestSettingsWebView", "WebViews/dist/testsettings", true);
 
                 if (_testSettingsWebView == null)
@@ -465,9 +417,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _manageSessionWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_manageSessionWebView != null)
-                    return _manageSessionWebView;
 
                 _manageSessionWebView = PreloadWebView("ManageSessionWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckmanagesession" : "WebViews/dist/swaymanagesession", true);
 
@@ -492,9 +441,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_profilesListWebView != null)
-                    return _profilesListWebView;
-
                 _profilesListWebView = PreloadWebView("ProfilesListWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckprofileslist" : "WebViews/dist/swayprofileslist", true);
                 if (_profilesListWebView == null)
                     return null;
@@ -515,9 +461,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _individualProfilesListWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_individualProfilesListWebView != null)
-                    return _individualProfilesListWebView;
 
                 _individualProfilesListWebView = PreloadWebView("IndividualProfilesListWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckindividualprofileslist" : "WebViews/dist/swayindividualprofileslist", true);
                 if (_individualProfilesListWebView == null)
@@ -540,9 +483,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_shareProfileWebView != null)
-                    return _shareProfileWebView;
-
                 _shareProfileWebView = PreloadWebView("ShareProfileWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckshareprofile" : "WebViews/dist/swayshareprofile", true);
                 if (_shareProfileWebView == null)
                     return null;
@@ -563,9 +503,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _shareCodeWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_shareCodeWebView != null)
-                    return _shareCodeWebView;
 
                 _shareCodeWebView = PreloadWebView("ShareCodeWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readychecksharecode" : "WebViews/dist/swaysharecode", true);
                 if (_shareCodeWebView == null)
@@ -588,9 +525,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_groupsListWebView != null)
-                    return _groupsListWebView;
-
                 _groupsListWebView = PreloadWebView("GroupsListWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckgroupslist" : "WebViews/dist/swaygroupslist", true);
                 if (_groupsListWebView == null)
                     return null;
@@ -611,9 +545,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 }
                 catch (Exception ex) { }
 
-                if (_organizationsWebView != null)
-                    return _organizationsWebView;
-
                 _organizationsWebView = PreloadWebView("OrganizationsWebView", AppEnvironment.IsImpairment ? "WebViews/dist/readycheckorganizations" : "WebViews/dist/swayorganizations", true);
                 if (_organizationsWebView == null)
                     return null;
@@ -633,9 +564,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _testInstructionsWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_testInstructionsWebView != null)
-                    return _testInstructionsWebView;
 
                 // Both branches name the same page, so IsImpairment has no effect on this view.
                 _testInstructionsWebView = PreloadWebView("TestInstructionsWebview", AppEnvironment.IsImpairment ? "WebViews/dist/testinstructions"
@@ -663,9 +591,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _measureInstructionsWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_measureInstructionsWebView != null)
-                    return _measureInstructionsWebView;
 
                 _measureInstructionsWebView = PreloadWebView("MeasureInstructionsWebView", AppEnvironment.IsImpairment ? "WebViews/dist/measureinstructions" : "WebViews/dist/measureinstructions", false);
 
@@ -735,9 +660,6 @@ namespace Ixvabex.Mobile.iOS.Implementations
                         return _baselineProcedureWebView;
                 }
                 catch (Exception ex) { }
-
-                if (_baselineProcedureWebView != null)
-                    return _baselineProcedureWebView;
 
                 _baselineProcedureWebView = PreloadWebView("BaselineProcedureWebView", AppEnvironment.IsImpairment ? "WebViews/dist/baselineprocedure" : "WebViews/dist/baselineprocedure", false);
 
@@ -1156,6 +1078,22 @@ namespace Ixvabex.Mobile.iOS.Implementations
                 {
                     _changePasswordWebView.RemoveFromSuperview();
                     _changePasswordWebView = null;
+                }
+            }
+            catch (Exception ex) { }
+        }
+
+        /// <summary>
+        /// Detaches and forgets the test settings view. The next access starts a fresh load.
+        /// </summary>
+        public void ClearTestSettingsWebView()
+        {
+            try
+            {
+                if (_testSettingsWebView != null)
+                {
+                    _testSettingsWebView.RemoveFromSuperview();
+                    _testSettingsWebView = null;
                 }
             }
             catch (Exception ex) { }

@@ -202,7 +202,7 @@ namespace Ixvabex.Mobile.iOS.Sports.Controllers
                     WebView = null;
                     // The holder is cleared so a fresh web view is obtained on the next
                     // appearance.
-                    webViewHolder.ClearChangePasswordWebView();
+                    webViewHolder.ClearTestSettingsWebView();
                 }
             }
             catch (Exception)
