@@ -28,6 +28,12 @@ namespace Ixvabex.Mobile.iOS.Controllers
             // Subscribed before the base call so changes raised during appearance are seen;
             // removed in ViewWillDisappear.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+            // TouchDown answers on press, not release, so the response time is taken at first
+            // contact. Like the property handler, these are removed in ViewWillDisappear.
+            RedButton.TouchDown += ViewModel.RedButtonClicked;
+            BlueButton.TouchDown += ViewModel.BlueButtonClicked;
+            GreenButton.TouchDown += ViewModel.GreenButtonClicked;
+            YellowButton.TouchDown += ViewModel.YellowButtonClicked;
             if (View != null)
             {
                 View.BackgroundColor = UIColor.Clear.FromHexString("333333", 1);
@@ -47,13 +53,6 @@ namespace Ixvabex.Mobile.iOS.Controllers
             StimulusLabel.Hidden = true;
 
             var set = this.CreateBindingSet<CuedStroopTouchTestViewController, CuedStroopTouchTestViewModel>();
-
-            // TouchDown answers on press, not release, so the response time is taken at first
-            // contact.
-            RedButton.TouchDown += ViewModel.RedButtonClicked;
-            BlueButton.TouchDown += ViewModel.BlueButtonClicked;
-            GreenButton.TouchDown += ViewModel.GreenButtonClicked;
-            YellowButton.TouchDown += ViewModel.YellowButtonClicked;
 
             // The answer buttons and the cue are hidden while instructions show; there is no
             // negation here.
