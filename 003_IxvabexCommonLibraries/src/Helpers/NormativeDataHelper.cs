@@ -66,9 +66,8 @@ namespace Ixvabex.Common.Libraries.Helpers
             {
                 retVal += matchingLine.Parameters[i] * Math.Pow(z, matchingLine.Parameters.Count - 1 - i);
             }
-            // Results below 0 (below -1 too) become 0, and results above 1 become 1.
-            if (retVal < -1) retVal = 0;
-            else if (retVal < 0) retVal = 0;
+            // Results below 0 become 0, and results above 1 become 1.
+            if (retVal < 0) retVal = 0;
             else if (retVal > 1) retVal = 1;
 
             // For inverse measures, where a lower score is better, the percentile is flipped. For
